@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Marker attribute with no data; it only tags a field.
+/// </summary>
+public class AssetBundleIdAttribute : PropertyAttribute
+{
+    public AssetBundleIdAttribute()
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+using Lorrevia.Utils;
+
+[CreateAssetMenu(menuName = "Definitions/Character/Body Definition")]
+public class CharacterBodyDefinition : CharacterItemDefinition
+{
+    public BodyTypes BodyType;
+
+    /// <summary>
+    /// Category prefixes FullId, so it must stay distinct per subclass.
+    /// </summary>
+    public override AvatarCustomizationCategory Category => AvatarCustomizationCategory.Body;
+}

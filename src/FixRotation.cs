@@ -1,0 +1,19 @@
+using UnityEngine;
+
+public partial class FixRotation : MonoBehaviour
+{
+    /// <summary>
+    /// Captures the world rotation on enable and reapplies it each frame, so turning the parent has
+    /// no effect.
+    /// </summary>
+    private void OnEnable()
+    {
+        rotation = transform.rotation;
+    }
+
+    void LateUpdate()
+    {
+        transform.rotation = rotation;  
+    }
+
+}

@@ -1,0 +1,4 @@
+/// <summary>
+/// Count stays last and equals 4.
+/// </summary>
+public enum HouseItemType { Tools, Decoration, InternalBuilding, Appliance, Count };

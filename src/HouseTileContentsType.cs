@@ -1,0 +1,5 @@
+/// <summary>
+/// Count stays last and equals 3.
+/// </summary>
+public enum HouseTileContentsType
+{ Decoration, InternalBuilding, Tool, Count }

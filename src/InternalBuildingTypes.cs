@@ -1,0 +1,4 @@
+/// <summary>
+/// SpawnPoint is 0, the value an unassigned field takes.
+/// </summary>
+public enum InternalBuildingTypes { SpawnPoint, UnlockChunk }

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[CreateAssetMenu(fileName = "RoadResource", menuName = "Definitions/Farm/RoadResource")]
+public class RoadResourceDefinition : ShopResourceDefinition
+{
+    public GameObject Group;
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Marker attribute with no data; it only tags a field for custom drawing.
+/// </summary>
+public class SpriteIdAttribute : PropertyAttribute
+{
+    public SpriteIdAttribute()
+    {
+    }
+}

@@ -1,0 +1,4 @@
+/// <summary>
+/// Count stays last and equals 3.
+/// </summary>
+public enum VehicleCustomizationCategory { Body, Pattern, Antenna, Count };

@@ -1,0 +1,111 @@
+using DG.Tweening;
+using UnityEngine;
+using UnityEngine.UI;
+using TMPro;
+using Lorrevia.Utils;
+using Logic;
+using Logic.Farm;
+using System.Linq;
+using Logic.Farm.Buildings;
+using System.Text;
+using Lorrevia;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+using Config;
+
+namespace _Scripts.UI.Hud
+{
+    /// <summary>
+    /// Grid of enabled, owned harvest items; picking one sets what the decoration sign shows.
+    /// </summary>
+    class SignEditPanel : MilkPanel
+    {
+        public GameObject ButtonPrefab;
+
+        private Decoration decoration;
+        private LocalPlayerScript player;
+
+        public void SetDecoration(Decoration decoration, LocalPlayerScript player)
+        {
+            this.decoration = decoration;
+            this.player = player;
+        }
+
+        public override void Start()
+        {
+            base.Start();
+
+            GridLayoutGroup grid = GetComponentInChildren<GridLayoutGroup>();
+
+            var harvestItems = ShopManager.GetHarvestItems();
+            var strBuilder = new StringBuilder();
+            FarmData farmData = StageScript.Instance.FarmData;
+            foreach (var sid in harvestItems)
+            {
+                if (!sid.IsEnabled)
+                    continue;
+
+                if (sid.RequiresDLC)
+                {
+                    if (!FarmManager.Instance.OwnsDLC(sid.RequiredDLC))
+                        continue;
+                }
+
+                GameObject buttonObject = (GameObject)Instantiate(ButtonPrefab, grid.transform);
+
+                BaseShopHud.SetupShopButton(buttonObject, strBuilder, SpriteLibrary.GetSprite(sid.SpriteId));
+
+                Button button = buttonObject.GetComponent<Button>();
+                button.onClick.AddListener(() => selectItem(sid));
+
+                // Preselects the item the sign already shows, and otherwise the first button
+                // added.
+                if (decoration != null && decoration.SignContents != null && decoration.SignContents.Item != null && sid == decoration.SignContents.Item)
+                    button.Select();
+                else if (grid.transform.childCount <= 1)
+                    button.Select();
+            }
+        }
+
+        private void selectItem(FarmItemDefinition item)
+        {
+            // The sign change and resume are deferred to the end of the frame so they run after
+            // the panel has closed.
+            StartCoroutine(Coroutines.DelayUntilEndOfFrame(() =>
+            {
+                decoration.SetSignData(player, item);
+                StageScript.Instance.Resume();
+            }));
+
+            base.ActionBack();
+        }
+
+        public void ActionOK()
+        {
+            // Confirm clicks the focused button; with no focus it only resumes the stage and
+            // leaves the panel open.
+            if (EventSystem.current != null && EventSystem.current.currentSelectedGameObject != null)
+            {
+                Button b = EventSystem.current.currentSelectedGameObject.GetComponent<Button>();
+                if (b != null)
+                    b.onClick.Invoke();
+            }
+            else
+            {
+                StartCoroutine(Coroutines.DelayUntilEndOfFrame(() =>
+                {
+                    StageScript.Instance.Resume();
+                }));
+            }
+        }
+
+        public override void ActionBack()
+        {
+            StartCoroutine(Coroutines.DelayUntilEndOfFrame(() =>
+            {
+                StageScript.Instance.Resume();
+            }));
+            base.ActionBack();
+        }
+    }
+}
