@@ -7,6 +7,7 @@ using UnityEngine;
 /// </summary>
 public class AudioLoopPathHelper : AudioLoopHelper
 {
+    private Vector3 posVelocity;
     public GameObject[] PathNodes;
 
     private GameObject go;

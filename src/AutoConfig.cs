@@ -1,6 +1,5 @@
 using Config;
 using Logic.Mode;
-using LorreviaAPI.Mods.Logic;
 using Lorrevia.GameUtils.Mode;
 using Lorrevia.Utils;
 using System.Collections;

@@ -30,6 +30,7 @@ public abstract partial class BaseFurnitureView : MonoBehaviour
     private HouseDataView houseDataView;
 
     private IEnumerator wobbleCoroutine;
+    private Vector3 baseScale;
     #endregion
 
 

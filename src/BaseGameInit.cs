@@ -27,6 +27,7 @@ public abstract partial class BaseGameInit : MonoBehaviour
     public string DataCorruptedPanel = "UI/Menu/DataCorrupted";
 
     private float lastMouseMove;
+    private Vector3 lastMousePosition;
     private bool showCursor = true;
     private CursorLockMode lockMode;
     private bool lockCursor = true;

@@ -46,6 +46,7 @@ public abstract class BaseShopHud : MilkPanel
         public Transform cameraTarget;
 
         public GameObject previewGO;
+        public Animator previewAnimator;
         public GameObject floorGO;
     }
 

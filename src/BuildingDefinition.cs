@@ -4,7 +4,6 @@ using UnityEngine;
 
 using Logic.Farm;
 
-using Lorrevia.Localization;
 
 [CreateAssetMenuAttribute(fileName = "BuildingDefinition", menuName = "Definitions/Farm/Building")]
 public class BuildingDefinition : BaseBuildingDefinition
@@ -29,6 +28,7 @@ public class BuildingDefinition : BaseBuildingDefinition
         BoostIncome,
         PayFarmhands,
         ExtraStorage,
+        Recycler,
         Count,
     }
 

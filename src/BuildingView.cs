@@ -31,7 +31,7 @@ internal class BuildingView : BaseBuildingView
 		// Effects are skipped while the view is hidden, for example when it is auto-disabled.
 		if (!gameObject.activeInHierarchy) return;
 
-		if (state == Building.BuildingState.FuelWaiting || state == Building.BuildingState.WaterWaiting)
+		if (state == Building.BuildingState.FuelWaiting)
 		{
 			foreach (var effect in HarvestEffects)
 			{

@@ -5,9 +5,9 @@ using Logic.Mode;
 using Lorrevia.GameUtils.Mode;
 using Lorrevia.Input;
 using Lorrevia.Input.Controller;
-using Lorrevia.Input.Gamepad;
+using static Lorrevia.Input.Gamepad;
 
-using static Lorrevia.Utils.UnityUtils;
+using Lorrevia;
 
 /// <summary>
 /// Wraps one player's input group: builds the action lists, loads that player's binds and exposes

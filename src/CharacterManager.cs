@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Logic;
-using Logic.Characters;
-using Lorrevia.Logic;
 using UnityEngine;
 using Lorrevia.Utils;
 using Lorrevia.GameUtils;

@@ -6,6 +6,7 @@ using UnityEngine.Audio;
 public partial class CharacterVehicle : MonoBehaviour
 {
 	private Animator anim;
+	private VehicleWheel[] vehicleWheels;
 
 	/// <summary>
 	/// Drives wheel spin and tilt from its own frame-to-frame movement, and sets engine volume and

@@ -2,7 +2,7 @@ using Logic.Mode;
 using Lorrevia.GameUtils.Mode;
 using Lorrevia.Utils;
 using UnityEngine;
-using MilkUIChat;
+using static MilkUIChat;
 
 /// <summary>
 /// Feeds chat entries from the network layer into the chat UI and styles each line by its message
@@ -77,24 +77,24 @@ public class ChatFilter : MonoBehaviour, MilkUIChatFilter
 
                 string message = entry.Text;
                 if (Config.GameConfig.GameConfigSection.TextChatSettings ==
-                    Config.GameConfigSection.TextChatSettingsValues.FilteredText)
+                    Config.GameConfigSection.TextChatSettingsValues.Enabled_Censor)
                 {
                     message = ProfanityFilter.CensorText(message);
                 }
-                MilkUIChat.MilkUIChat.PostMessage(entry.Gamertag + ": " + message, (int) messageType);
+                MilkUIChat.PostMessage(entry.Gamertag + ": " + message, (int) messageType);
                 
                 //other methods of filtering include setting it to string.empty or asterisks.
                 break;
             case FWFNetworkLogic.ChatMsgTypes.Connected:
                 // The join sound only plays once more than a second has passed since the first
                 // entry, so the replay at start stays silent.
-                MilkUIChat.MilkUIChat.PostMessage(string.Format(Localization.Get("Chat_PlayerJoinedLobby"), entry.Gamertag), 1, (Time.time - firstMsgTime) > 1f ? PlayerLogInSfx : null);
+                MilkUIChat.PostMessage(string.Format(Localization.Get("Chat_PlayerJoinedLobby"), entry.Gamertag), 1, (Time.time - firstMsgTime) > 1f ? PlayerLogInSfx : null);
                 break;
             case FWFNetworkLogic.ChatMsgTypes.Disconnected:
-                MilkUIChat.MilkUIChat.PostMessage(string.Format(Localization.Get("Chat_PlayerLeftLobby"), entry.Gamertag), 1, PlayerLogOutSfx);
+                MilkUIChat.PostMessage(string.Format(Localization.Get("Chat_PlayerLeftLobby"), entry.Gamertag), 1, PlayerLogOutSfx);
                 break;
             case FWFNetworkLogic.ChatMsgTypes.ChatLimitWarning:
-                MilkUIChat.MilkUIChat.PostMessage(string.Format(Localization.Get("Chat_LimitReached"), entry.Gamertag), 1);
+                MilkUIChat.PostMessage(string.Format(Localization.Get("Chat_LimitReached"), entry.Gamertag), 1);
                 break;
         }
     }

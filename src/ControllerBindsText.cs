@@ -308,7 +308,7 @@ public static class ControllerBindsText
         {
             // Rebuilds on first use, when the main player changes, or when gamepad input is
             // switched on or off.
-            return !isInitialized || (lastPlayer != GameUtils.Mode.GameManager.MainPlayerIndex || GameInit.Instance.GamepadInput != lastGamepadInput);
+            return !isInitialized || (lastPlayer != Lorrevia.GameUtils.Mode.GameManager.MainPlayerIndex || GameInit.Instance.GamepadInput != lastGamepadInput);
         }
     }
 
@@ -323,7 +323,7 @@ public static class ControllerBindsText
     public static void Refresh()
     {
         isInitialized = true;
-        PlayerIndex? playerIndex = GameUtils.Mode.GameManager.MainPlayerIndex;
+        PlayerIndex? playerIndex = Lorrevia.GameUtils.Mode.GameManager.MainPlayerIndex;
         bool invalidGamer = false;
         if (playerIndex == null)
         {

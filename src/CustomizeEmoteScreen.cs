@@ -1,7 +1,6 @@
 #pragma warning disable 0649
 using Logic;
 using Logic.Mode;
-using Logic.Input;
 using System.Collections.Generic;
 using Lorrevia.Utils;
 using UnityEngine;
@@ -100,7 +99,7 @@ public class CustomizeEmoteScreen : CustomizeBaseScreen
 			characterAnimator.SetCurrentGesture( emote, selection.Body.BodyType );
 			if( props != null )
 			{
-				if( emote.Prop == BindingEmotePropsEnum.NONE )
+				if( emote.Prop == CharacterProps.PropType.None )
 				{
 					props.StopAnim();
 				}

@@ -42,9 +42,9 @@ public class CustomizeEmoteSelectionScreen : MilkPanel
 			var label = buttonInstance.GetComponentInChildren<TMPro.TextMeshProUGUI>();
 			if ( label != null )
 			{
-				// Assumes Emote1 to Emote4 are consecutive enum values, so slot i maps to Emote1 +
+				// Assumes Gesture1 to Gesture4 are consecutive enum values, so slot i maps to Gesture1 +
 				// i.
-				var action = CharacterInput.InputActions.Emote1 + i;
+				var action = CharacterInput.InputActions.Gesture1 + i;
 				label.text = ControllerBindsText.Get(action);
 			}
 			var button = buttonInstance.GetComponent<Button>();

@@ -1,7 +1,6 @@
 #pragma warning disable 0649
 using Logic;
 using Logic.Mode;
-using Logic.Input;
 using System;
 using System.Collections.Generic;
 using Lorrevia.Utils;

@@ -1,8 +1,6 @@
 #pragma warning disable 0649
 using Logic;
 using Logic.Mode;
-using Logic.Input;
-using Logic.Tutorial;
 using System.Collections.Generic;
 using Lorrevia.Utils;
 using UnityEngine;

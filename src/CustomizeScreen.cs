@@ -40,7 +40,7 @@ public class CustomizeScreen : MilkPanel
                 }
 
                 var state = FarmManager.Instance.IsUnlocked(item, null);
-                if (state == UnlockState.UnLocked)
+                if (state == UnlockState.Unlocked)
                 {
                     someoneUnlocked = true;
                 }

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Logic;
 using Logic.Farm;
 using Logic.Mode;
-using Lorrevia.GameData;
 using UnityEngine;
 
 [CreateAssetMenu(fileName = "DecorationDefinition", menuName = "Definitions/Farm/Decoration")]

@@ -84,7 +84,7 @@ internal class EditWelcomeMessageTextDialog : MilkPanel
         var selectedLine = WelcomeMessageManager.GetLine(index);
 
         // Lines that take a parameter are still used, with a warning logged.
-        if (selectedLine.ParameterType != WelcomeMessageManager.LineDefinition.Parameter.None)
+        if (selectedLine.ParameterType != WelcomeMessageManager.LineDefinition.LineParameters.None)
         {
             Debug.LogWarning("Line parameters not implemented!");
         }

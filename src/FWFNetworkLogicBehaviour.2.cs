@@ -4,13 +4,9 @@ using Lorrevia.GameUtils.Mode;
 using Lorrevia.GameUtils;
 using UnityEngine.Events;
 using Logic.Farm;
-using Logic.Farm.Fisher;
 using Logic.Farm.Buildings;
 using Logic.Mode;
 using Logic.Farm.House.Furniture;
-using DG.Tweening;
-using LorreviaGameAnalytics;
-using Logic.Farm.Machines;
 
 public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
 {

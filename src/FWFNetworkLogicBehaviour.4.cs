@@ -474,7 +474,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
         networkWriter.WritePackedUInt32((uint)itemHash);
         // The tiles go after itemHash and before rotation, and the server must read them in that
         // same position.
-        global::Unity.GeneratedNetworkCode.blt(networkWriter, tiles);
+        global::Unity.GeneratedNetworkCode._WriteArrayFarmTileId_Copy1(networkWriter, tiles);
         networkWriter.WritePackedUInt32((uint)rotation);
         networkWriter.Write(usingVehicle);
         SendCommandInternal(networkWriter, 0, "CmdPerformWork");
@@ -507,7 +507,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
         networkWriter.Write((int)workType);
         networkWriter.WritePackedUInt32((uint)itemHash);
         // The tiles sit between itemHash and rotation, as in CmdPerformWork.
-        global::Unity.GeneratedNetworkCode.blw(networkWriter, tiles);
+        global::Unity.GeneratedNetworkCode._WriteArrayHouseTileData_Copy1(networkWriter, tiles);
         networkWriter.WritePackedUInt32((uint)rotation);
         SendCommandInternal(networkWriter, 0, "CmdPerformWorkHouse");
     }

@@ -83,7 +83,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				writer.WritePackedUInt32((uint)rotation);
 				// The tile list comes after the rotation here. The perform-work messages put it
 				// before the rotation.
-				Unity.GeneratedNetworkCode.WriteStartWorkTiles(writer, tiles);
+				Unity.GeneratedNetworkCode._WriteArrayFarmTileId_Copy2(writer, tiles);
 				// Channel 0 is passed to every send in this class, so all these messages share one
 				// channel's delivery rules.
 				SendRPCInternal(writer, 0, "RpcStartWork");
@@ -103,7 +103,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				writer.Write((int)workType);
 				writer.WritePackedUInt32((uint)itemHash);
 				writer.WritePackedUInt32((uint)rotation);
-				Unity.GeneratedNetworkCode.WriteStartWorkHouseTiles(writer, tiles);
+				Unity.GeneratedNetworkCode._WriteArrayHouseTileData_Copy2(writer, tiles);
 				SendRPCInternal(writer, 0, "RpcStartWorkHouse");
 		}
 
@@ -122,7 +122,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				writer.WritePackedUInt32((uint)itemHash);
 				// The tiles come before rotation and the vehicle flag. This order differs from the
 				// start-work message and must match the perform-work reader.
-				Unity.GeneratedNetworkCode.WritePerformWorkTiles(writer, tiles);
+				Unity.GeneratedNetworkCode._WriteArrayFarmTileId_Copy3(writer, tiles);
 				// The rotation is an int here, not a short as in the start messages. Negative
 				// values still cast to large packed uints.
 				writer.WritePackedUInt32((uint)rotation);
@@ -147,7 +147,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				writer.WritePackedUInt32((uint)itemHash);
 				// The house tiles use their own writer, distinct from the field tile writer. The
 				// two formats are not interchangeable.
-				Unity.GeneratedNetworkCode.WritePerformWorkHouseTiles(writer, tiles);
+				Unity.GeneratedNetworkCode._WriteArrayHouseTileData_Copy3(writer, tiles);
 				writer.WritePackedUInt32((uint)rotation);
 				SendRPCInternal(writer, 0, "RpcPerformWorkHouse");
 		}

@@ -7,6 +7,29 @@ using UnityEngine.Networking;
 
 public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
 {
+    // The message ids that the static constructor assigns and registers.
+    private static int kCmdCmdAbandonQuest, kCmdCmdPinQuest, kCmdCmdUnpinQuest, kCmdCmdStartWork;
+    private static int kCmdCmdStartWorkHouse, kCmdCmdPerformWork, kCmdCmdPerformWorkHouse, kCmdCmdEndWork;
+    private static int kCmdCmdJumpFence, kCmdCmdStartGesture, kCmdCmdStartDecorationGesture;
+    private static int kCmdCmdEndGesture, kCmdCmdSendEnterHouse, kCmdCmdSendExitHouse, kCmdCmdSetRoomMaterial;
+    private static int kCmdCmdTeleport, kCmdCmdSetSignData, kCmdCmdSetFlagData, kCmdCmdStartRecipe;
+    private static int kCmdCmdSetPlanterData, kCmdCmdSendSignGuestBook, kCmdCmdEmptyFarm;
+    private static int kCmdCmdInteractionTrigger, kCmdCmdResetBall, kCmdCmdFarmhandStartWork;
+    private static int kCmdCmdFarmhandIdle, kCmdCmdFarmhandPerformWork, kCmdCmdFarmhandGoToTile;
+    private static int kCmdCmdFarmhandTeleport, kCmdCmdFarmhandStartTeleport, kCmdCmdFarmhandJumpFence;
+    private static int kCmdCmdHouseInteractionTrigger;
+    private static int kRpcRpcTick, kRpcRpcSanityCheck, kRpcRpcAbandonQuest, kRpcRpcPinQuest;
+    private static int kRpcRpcUnpinQuest, kRpcRpcSetPermissions, kRpcRpcSetCustomPermissions;
+    private static int kRpcRpcStartWork, kRpcRpcStartWorkHouse, kRpcRpcPerformWork, kRpcRpcPerformWorkHouse;
+    private static int kRpcRpcEndWork, kRpcRpcJumpFence, kRpcRpcStartGesture, kRpcRpcStartDecorationGesture;
+    private static int kRpcRpcEndGesture, kRpcRpcSendEnterHouse, kRpcRpcSendExitHouse, kRpcRpcSetRoomMaterial;
+    private static int kRpcRpcTeleport, kRpcRpcSetSignData, kRpcRpcSetFlagData, kRpcRpcStartRecipe;
+    private static int kRpcRpcSetPlanterData, kRpcRpcSendSignGuestBook, kRpcRpcEmptyFarm;
+    private static int kRpcRpcInteractionTrigger, kRpcRpcResetBall, kRpcRpcFarmhandStartWork;
+    private static int kRpcRpcFarmhandIdle, kRpcRpcFarmhandPerformWork, kRpcRpcFarmhandGoToTile;
+    private static int kRpcRpcFarmhandTeleport, kRpcRpcFarmhandStartTeleport, kRpcRpcFarmhandJumpFence;
+    private static int kRpcRpcHouseInteractionTrigger;
+
     /// <summary>
     /// Runs once, before the type is first used, and fills UNET's per-type lookup from message ID
     /// to invoke delegate. A Cmd or Rpc whose ID is not registered here cannot be dispatched on the

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
 using Logic.Farm;
-using Logic.Store;
 
 public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
 {

@@ -308,7 +308,7 @@ public struct FarmMoney : IComparable<FarmMoney>
         return retVal + ((byte)amountOf1000 << 24);
     }
 
-    public static string ToStringPretty(long number, bool showPlusIcon)
+    public static string ToStringPretty(long number, bool showPlusIcon = false)
     {
         StringBuilder sb = new StringBuilder();
         ToStringPretty(number, sb, showPlusIcon);

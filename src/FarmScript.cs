@@ -309,7 +309,7 @@ public class FarmScript : MonoBehaviour
                                 }
 
                                 FarmData.SaveError err = farmData.Save(backup);
-                                if (err == FarmData.SaveError.Success)
+                                if (err == FarmData.SaveError.None)
                                 {
                                     Debug.Log("Save time: " + time);
                                     lastSave = time;

@@ -1,4 +1,3 @@
-using FarmingTea.UI;
 using Lorrevia.Utils;
 using Logic.Events;
 using System.Collections.Generic;
@@ -305,7 +304,7 @@ public class FarmShopHud : BaseShopHud {
     protected override void setInitialCategory() {
         // The last selected item is restored along with the remembered category when the shop
         // opens.
-        anz = currentItem;
+        base.currentItem = currentItem;
         setCategory((int)currentFarmCategory, true);
     }
 

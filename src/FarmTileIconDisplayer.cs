@@ -1,14 +1,10 @@
-using Localization;
 using Logic;
-using Logic.Economy;
 using Logic.Farm;
 using Logic.Farm.Buildings;
 using Logic.Farm.Contents;
 using Logic.Farm.House;
 using Logic.Farm.House.Contents;
 using Logic.Farm.House.Furniture;
-using Logic.Items;
-using Lorrevia.Audio;
 using Lorrevia.Utils;
 using System.Collections.Generic;
 using UnityEngine;
@@ -342,7 +338,7 @@ public class FarmTileIconDisplayer : MonoBehaviour
 					// short of resources shows nothing here.
 					foreach (var furniture in layout.Furniture)
 					{
-						if (furniture.Definition.Category != HouseFurnitureDefinition.FurnitureCategory.Tool)
+						if (furniture.Definition.Category != HouseItemType.Tools)
 							continue;
 
 						var tool = furniture as HouseTool;
@@ -435,7 +431,7 @@ public class FarmTileIconDisplayer : MonoBehaviour
 				height = treeIconHeight;
 				switch (tree.State)
 				{
-					case Logic.Farm.Contents.FarmTree.TreeState.ReadyToHarvest:
+					case Logic.Farm.Contents.FarmTree.TreeState.ReadyToGather:
 						icon.renderer.sprite = CropHarvestSprite;
 						break;
 					default:

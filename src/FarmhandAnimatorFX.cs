@@ -1,6 +1,5 @@
 using Config;
 using Logic;
-using Lorrevia.Audio;
 using Lorrevia.Utils;
 using System;
 using System.Collections;

@@ -19,7 +19,6 @@ using Lorrevia.Game.Steam.Network;
 using Lorrevia.GameUtils.Mode;
 using Lorrevia.Input;
 using Lorrevia.Utils;
-using Lorrevia.Utils.UI;
 using Lorrevia.WishAPI.Network;
 using Lorrevia.WishAPI.Session;
 using Newtonsoft.Json;
@@ -38,7 +37,6 @@ using UnityEngine.Networking.Types;
 using UnityEngine.Scripting;
 using UnityEngine.UI;
 using Debug = UnityEngine.Debug;
-using Lorrevia.Utils.UI.TextMeshPro;
 				
 /// <summary>
 /// Lists joinable online farms as buttons, sorted with favourites first, then friends, then by the
@@ -142,7 +140,7 @@ public class FindFarmsScreen : MilkPanel
 		// read during search and sorting.
 		if (FarmManager.Instance == null)
 		{
-			FarmManager.Initialize(PlayerIndex.One);
+			FarmManager.Initialize(Lorrevia.PlayerIndex.One);
 		}
 
 		typewriter = infoLabelText != null

@@ -17,6 +17,7 @@ public partial class FloatingText : MonoBehaviour {
 
 	private float lifeTime;
 	private float startTime;
+	private Vector3 position;
 
 	public FloatingText() {
 		position = Vector3.zero;

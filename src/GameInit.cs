@@ -1,14 +1,11 @@
 using Logic.Events;
-using Logic.LeaderBoard;
 using Logic.Mode;
 using Lorrevia;
 using Lorrevia.Game;
 using Lorrevia.Game.Storage;
 using Lorrevia.GameUtils;
 using Lorrevia.GameUtils.Mode;
-using Lorrevia.GameUtils.Session;
 using Lorrevia.Input;
-using Lorrevia.Online;
 using Lorrevia.Utils;
 using RenderHeads.Media.AVProVideo;
 using System;

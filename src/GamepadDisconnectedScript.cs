@@ -15,7 +15,7 @@ using Lorrevia.Game.Network;
 using Lorrevia.GameUtils.Mode;
 using Lorrevia.Input;
 using Lorrevia.Utils;
-using Lorrevia.Utils.UI;
+using Lorrevia;
 using Lorrevia.WishAPI.Network;
 using Lorrevia.WishAPI.Session;
 using Newtonsoft.Json;

@@ -1,7 +1,6 @@
 using Lorrevia.Utils;
 using Lorrevia;
 using UnityEngine;
-using Lorrevia.DecisionMaking;
 
 public static class ApplianceHelper
 {

@@ -56,5 +56,6 @@ public class HouseDecorationDefinition : HouseFurnitureDefinition
 		/// </summary>
 		[Range( 0, 360 )]
 		public float Rotation;
+		public Vector3 PositionOffset;
 	}
 }

@@ -4,6 +4,8 @@ using UnityEngine;
 
 partial class HouseDecorationViewRoomba : HouseDecorationView
 {
+    private Vector3 target, startingPos;
+    private Quaternion startingRot;
     #region Exposed Variables
     public GameObject Roomba;
 

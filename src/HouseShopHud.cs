@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Text;
 using Logic;
-using Logic.DLC;
 using Logic.Events;
 using Logic.Farm;
 using Logic.Farm.Buildings;
@@ -182,7 +181,7 @@ public class HouseShopHud : BaseShopHud
     {
         // The remembered item must be handed over before setCategory, so the category can open
         // with it selected.
-        anz = currentItem;
+        base.currentItem = currentItem;
         setCategory((int)currentCategory, true);
     }
 
@@ -611,6 +610,11 @@ public class HouseShopHud : BaseShopHud
     /// framed by a camera set from its size and layer. The preview room also copies the player's
     /// current floor and walls.
     /// </summary>
+    private void LogAnimators(Animator animator)
+    {
+        Debug.Log("Preview animator: " + animator.name);
+    }
+
     private void Update3DPreview(HouseItemDefinition houseItem)
     {
         var resources = ShopManager.GetResources<HouseResourceDefinition>(houseItem);

@@ -1,4 +1,3 @@
-using Lorrevia.Utils.UI.TextMeshPro;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -16,7 +15,6 @@ using Lorrevia.Game.Network;
 using Lorrevia.GameUtils.Mode;
 using Lorrevia.Input;
 using Lorrevia.Utils;
-using Lorrevia.Utils.UI;
 using Lorrevia.WishAPI.Network;
 using Lorrevia.WishAPI.Session;
 using Newtonsoft.Json;

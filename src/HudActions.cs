@@ -144,7 +144,7 @@ public class HudActions : HudOwner
     void LocalPlayer_OnFailedAction(FailedActionReason reason)
     {
         // Servicing failures stay silent; every other failure reason plays the denied sound.
-        if (ActionDeniedSfx != null && reason != FailedActionReason.Servicing)
+        if (ActionDeniedSfx != null && reason != FailedActionReason.NotReady)
         {
             AudioUtils.PlaySound(ActionDeniedSfx);
         }
@@ -364,7 +364,7 @@ public class HudActions : HudOwner
                         remove = false;
                         // check house tile
                         if (player.CurrentHouseTile != null && player.CurrentHouseTile.ContentsAny != null
-                            && player.CurrentHouseTile.ContentsAny.Category == ShopItemType.InternalBuilding)
+                            && player.CurrentHouseTile.ContentsAny.Category == HouseTileContentsType.InternalBuilding)
 						{
                             remove = true;
                             if (player.CurrentHouseTile.ContentsAny.CanBeMoved)
@@ -377,7 +377,7 @@ public class HudActions : HudOwner
                     {
                         move = false;
                         // An empty tile offers recycling only when its floor contains grass.
-                        if ((player.CurrentTile.Floor & Floor.Grass) == Floor.Undefined)
+                        if (player.CurrentTile.Floor != FarmTileState.Grass)
                             remove = false;
                     }
                     else
@@ -424,7 +424,7 @@ public class HudActions : HudOwner
                             switch (moveItem.Value.itemType)
                             {
                                 case LocalPlayerScript.MoveItemData.ItemType.HouseTile:
-                                    rotate = moveItem.Value.nextHouseTile != null;
+                                    rotate = moveItem.Value.houseTile != null;
                                     break;
                                 case LocalPlayerScript.MoveItemData.ItemType.FarmTile:
                                     if (!moveItem.Value.farmTile.IsEmpty)
@@ -447,10 +447,10 @@ public class HudActions : HudOwner
                         // The move prompt stays only if the player has MoveBuild permission and
                         // faces a fence on the border of the tile.
                         FarmTileId tileId = StageScript.Instance.FarmData.GetPosToBorder(player.transform.position, player.OrientationRotation, out b);
-                        if (player.Permissions < Permission.MoveBuild || StageScript.Instance.FarmData.GetFence(tileId, b) == null)
+                        if (player.Permissions < PlayerPermissions.Build || StageScript.Instance.FarmData.GetFence(tileId, b) == null)
                         {
                             move = false;
-                            if (player.CurrentTile == null || (player.CurrentTile.Floor & Floor.Grass) == Floor.Undefined)
+                            if (player.CurrentTile == null || player.CurrentTile.Floor != FarmTileState.Grass)
                                 remove = false;
                         }
                         // Cancel appears only while a shop item is selected.

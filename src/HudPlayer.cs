@@ -3,7 +3,6 @@ using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
 using Logic.Farm;
-using Lorrevia.ECS;
 using Lorrevia.Utils;
 using Lorrevia.Game;
 using TMPro;

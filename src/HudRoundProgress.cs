@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using Lorrevia.Utils;
-using Lorrevia.MathUtils;
 using System.Collections;
 
 /// <summary>

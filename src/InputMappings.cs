@@ -7,8 +7,6 @@ using Lorrevia.Input.Controller;
 using Lorrevia.Utils;
 using UnityEngine.UI;
 using TMPro;
-using Lorrevia.Graphics;
-using Lorrevia.Config;
 using Lorrevia.GameUtils.Mode;
 using Logic.Mode;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Lorrevia;
-using Lorrevia.Config;
 using Lorrevia.GameUtils.Mode;
 using Lorrevia.Game;
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using Logic.Farm;
-using Logic.Farm.FarmhandActions;
 using Lorrevia.Utils;
 
 class LocalFarmhandScript : FarmhandScript {
@@ -20,6 +19,7 @@ class LocalFarmhandScript : FarmhandScript {
 
     private float expectedTravelTime = 1f;
     private Vector2 velDamp;
+    private Vector3 headOffset, targetPosition;
 
     public LocalFarmhandScript() {
         this.headOffset = Vector3.up * 0.2f;

@@ -9,7 +9,7 @@ using Logic.Farm;
 using Logic.Farm.House.Furniture;
 using Logic.Farm.House.Contents;
 using Logic.Farm.House;
-using Logic.Farm.Pond;
+using static Logic.Farm.Pond;
 
 public class LocalPlayerScript : PlayerScript
 {
@@ -477,7 +477,7 @@ public class LocalPlayerScript : PlayerScript
                 {
                     // ================ END ===============
 
-                    var gesture = GestureIndex.Default;
+                    var gesture = default(GestureIndex);
                     // Gestures are never started from a vehicle. Interact release is read only
                     // when no other input this frame took priority.
                     if (!UsingVehicle && input.Gesture(out gesture))
@@ -928,7 +928,7 @@ public class LocalPlayerScript : PlayerScript
         {
             GameObject obj = StageScript.Instance.PushPanel("UI/Game/SellGold", this);
 
-            SellGoldScreen sellGoldScreen = obj.GetComponent<SellGoldScreen>();
+            _Scripts.UI.Hud.SellGoldScreen sellGoldScreen = obj.GetComponent<_Scripts.UI.Hud.SellGoldScreen>();
             sellGoldScreen.SetBuilding(building, this);
         }));
     }
@@ -1166,7 +1166,7 @@ public class LocalPlayerScript : PlayerScript
             }
             else
             {
-                failReason = isRecycle ? FailedActionReason.ItemCannotBeRecycled : FailedActionReason.ItemCannotBeMoved;
+                failReason = isRecycle ? FailedActionReason.NotPermitted : FailedActionReason.TileNotMovable;
                 return false;
             }
         }
@@ -1279,7 +1279,7 @@ public class LocalPlayerScript : PlayerScript
             }
             else
             {
-                failReason = isRecycle ? FailedActionReason.ItemCannotBeRecycled : FailedActionReason.ItemCannotBeMoved;
+                failReason = isRecycle ? FailedActionReason.NotPermitted : FailedActionReason.TileNotMovable;
                 return false;
             }
         }
@@ -1869,7 +1869,7 @@ public class LocalPlayerScript : PlayerScript
                                         availableAction = canInteract ? PlayerAvailableAction.BuyResources : PlayerAvailableAction.BuyResourcesDenied;
                                         break;
                                     case BuildingDefinition.BuildingInteractions.RefillFuel:
-                                        availableAction = canInteract ? PlayerAvailableAction.BuyFuel : PlayerAvailableAction.BuyFuelDenied;
+                                        availableAction = canInteract ? PlayerAvailableAction.Refuel : PlayerAvailableAction.RefuelDenied;
                                         break;
                                     case BuildingDefinition.BuildingInteractions.SellResources:
                                     case BuildingDefinition.BuildingInteractions.SellGold:
@@ -1884,7 +1884,7 @@ public class LocalPlayerScript : PlayerScript
                                         availableAction = canInteract ? PlayerAvailableAction.Teleport : PlayerAvailableAction.TeleportDenied;
                                         break;
                                     default:
-                                        availableAction = canInteract ? PlayerAvailableAction.Interact : PlayerAvailableAction.InteractDenied;
+                                        availableAction = canInteract ? PlayerAvailableAction.Interact : PlayerAvailableAction.TeleportDenied;
                                         break;
                                 }
 
@@ -1992,7 +1992,7 @@ public class LocalPlayerScript : PlayerScript
                             if (CheckPermissions(PlayerPermissions.Full, out failReason))
                             {
                                 bool canBuild = houseContents.House.CanInteract(this, out failReason);
-                                availableAction = canBuild ? PlayerAvailableAction.BuildHouse : PlayerAvailableAction.BuildHouseDenied;
+                                availableAction = canBuild ? PlayerAvailableAction.AdvanceJob : PlayerAvailableAction.AdvanceJobDenied;
 
                                 if (canBuild)
                                 {
@@ -2080,7 +2080,7 @@ public class LocalPlayerScript : PlayerScript
                     case ShopItemType.House:
                     case ShopItemType.Decoration:
                     case ShopItemType.InternalBuilding:
-                        if (CheckPermissions(selectedShopItem.Category == ShopItemType.House ? PlayerPermissions.Build : PlayerPermissions.Building, out failReason))
+                        if (CheckPermissions(PlayerPermissions.Build, out failReason))
                         {
                             if (StageScript.Instance.FarmData.CanBuy(this, selectedShopItem, out _, out failReason)
                                 && StageScript.Instance.FarmData.CanPlaceBuilding(selectedShopItem as BaseBuildingDefinition, transform.position, PlacementRotation, out tile, out failReason))
@@ -2569,7 +2569,7 @@ public class LocalPlayerScript : PlayerScript
                             {
                                 // Online, nothing is applied locally here; the request goes to the
                                 // network logic. Offline, Work with true applies it directly.
-                                StageScript.Instance.NetworkLogic.SendPerformWork(this, WorkType.Recycle, null, l, (int)border);
+                                StageScript.Instance.NetworkLogic.SendPerformWork(this, WorkType.Recycle, null, l, (int)border, UsingVehicle);
                             }
                             else
                             {
@@ -2592,7 +2592,7 @@ public class LocalPlayerScript : PlayerScript
 
                                 if (StageScript.Instance.IsOnline)
                                 {
-                                    StageScript.Instance.NetworkLogic.SendPerformWork(this, WorkType.Recycle, null, l);
+                                    StageScript.Instance.NetworkLogic.SendPerformWork(this, WorkType.Recycle, null, l, -1, UsingVehicle);
                                 }
                                 else
                                 {
@@ -2619,7 +2619,7 @@ public class LocalPlayerScript : PlayerScript
 
                                 if (StageScript.Instance.IsOnline)
                                 {
-                                    StageScript.Instance.NetworkLogic.SendPerformWorkHouse(this, WorkType.Recycle, null, l2);
+                                    StageScript.Instance.NetworkLogic.SendPerformWorkHouse(this, WorkType.Recycle, null, l2, -1);
                                 }
                                 else
                                 {
@@ -3102,7 +3102,7 @@ public class LocalPlayerScript : PlayerScript
                             HouseTool.ToolStates toolState = toolContents.Tool.State;
                             switch (toolState)
                             {
-                                case HouseTool.ToolStates.InUse:
+                                case HouseTool.ToolStates.InProgress:
                                     // While a tool is busy, the tool itself decides whether a
                                     // press or release moves its job on.
                                     if (toolContents.Tool.Interact(this, performWork, released, out failReason))
@@ -3498,7 +3498,7 @@ public class LocalPlayerScript : PlayerScript
         }
 
         // If not, proceed normally
-        if (workState.WorkSite == WorkJob.Site.Farm)
+        if (workState.WorkSite == WorkStateInfo.WorkSites.Farm)
         {
             if (StageScript.Instance.IsOnline)
             {

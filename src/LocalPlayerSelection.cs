@@ -1,7 +1,5 @@
-using Logic.Core;
 using Logic.Farm;
 using Logic.Mode;
-using Logic.Pets;
 using Lorrevia;
 using Lorrevia.Game;
 using UnityEngine;

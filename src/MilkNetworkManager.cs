@@ -1508,7 +1508,7 @@ public class MilkNetworkManager : NetworkManager
     {
         var doSend = false;
 
-        if (voiceSettings == GameConfigSection.VoiceChatSettingsValues.Unrestricted)
+        if (voiceSettings == GameConfigSection.VoiceChatSettingsValues.OpenMic)
         {
             doSend = true;
         }

@@ -1,9 +1,9 @@
+using System;
 using UnityEngine;
 using UnityEngine.Networking;
 using Lorrevia.GameUtils.Mode;
 using Lorrevia.Game;
 using Lorrevia.Game.Network;
-using Lorrevia.Game.Online;
 using Lorrevia.GameUtils;
 using Lorrevia.Utils;
 using Config;
@@ -521,6 +521,51 @@ public class MilkNetworkPlayerBehaviour : NetworkBehaviour
 		{
 			MilkNetworkManager.singleton.Kicked( this );
 		}
+	}
+
+	// What UNET's weaver generates for CmdLeave and TargetKicked: ids, registration, sending and receiving.
+	private static int kCmdCmdLeave = -1222709548;
+	private static int kTargetRpcTargetKicked = 1225778189;
+
+	static MilkNetworkPlayerBehaviour()
+	{
+		NetworkBehaviour.RegisterCommandDelegate(typeof(MilkNetworkPlayerBehaviour), kCmdCmdLeave, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdLeave));
+		NetworkBehaviour.RegisterRpcDelegate(typeof(MilkNetworkPlayerBehaviour), kTargetRpcTargetKicked, new NetworkBehaviour.CmdDelegate(InvokeRpcTargetKicked));
+	}
+
+	protected static void InvokeCmdCmdLeave(NetworkBehaviour obj, NetworkReader reader)
+	{
+		((MilkNetworkPlayerBehaviour)obj).CmdLeave();
+	}
+
+	protected static void InvokeRpcTargetKicked(NetworkBehaviour obj, NetworkReader reader)
+	{
+		((MilkNetworkPlayerBehaviour)obj).TargetKicked(ClientScene.readyConnection);
+	}
+
+	public void CallCmdLeave()
+	{
+		if (isServer)
+		{
+			CmdLeave();
+			return;
+		}
+		NetworkWriter writer = new NetworkWriter();
+		writer.Write((short)0);
+		writer.Write((short)5);
+		writer.WritePackedUInt32((uint)kCmdCmdLeave);
+		writer.Write(GetComponent<NetworkIdentity>().netId);
+		SendCommandInternal(writer, 0, "CmdLeave");
+	}
+
+	public void CallTargetKicked(NetworkConnection nc)
+	{
+		NetworkWriter writer = new NetworkWriter();
+		writer.Write((short)0);
+		writer.Write((short)2);
+		writer.WritePackedUInt32((uint)kTargetRpcTargetKicked);
+		writer.Write(GetComponent<NetworkIdentity>().netId);
+		SendTargetRPCInternal(nc, writer, 0, "TargetKicked");
 	}
 
 	#endregion

@@ -3,7 +3,6 @@ using UnityEngine.Networking;
 using Lorrevia.GameUtils.Mode;
 using Lorrevia.Game;
 using Lorrevia.Game.Network;
-using Lorrevia.Game.Online;
 using Lorrevia.GameUtils;
 
 public class MilkNetworkServerBehaviour : NetworkBehaviour

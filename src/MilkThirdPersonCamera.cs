@@ -46,6 +46,7 @@ public partial class MilkThirdPersonCamera : MonoBehaviour
     public float IsoDistance = 12f;
     [Range(1,20)] public float ListenerMaxDistance = 5f;
     
+    public Vector3 TargetOffset, TopDownOffset, IsoOffset;
     private Vector2 topDownAngle = new Vector3(50f, 90f);
     private Vector2 isoAngle = new Vector3(45f, 135f);
     #endregion Variables (public)
@@ -81,6 +82,7 @@ public partial class MilkThirdPersonCamera : MonoBehaviour
     public float OverheadHeight = 0.75f;
 
     private bool useMouse = true;
+    private Vector3 smoothTargetPos, smoothTargetPosVel, currentTarget, currentOffset, currentOffsetVel, idealCamPos, safeTarget, safeCamPos;
     #endregion Variables (private)
     /// <summary>
     /// Runs once on Start: reads sensitivity and invert flags from the game config and seeds

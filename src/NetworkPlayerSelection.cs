@@ -1,7 +1,6 @@
 using Lorrevia.Game;
 using Logic.Mode;
 using Logic.Farm;
-using Logic.Registry;
 
 /// <summary>
 /// A player selection for a remote player, whose gamer is looked up by slot on the network manager.

@@ -7,6 +7,7 @@ using UnityEngine;
 /// </summary>
 public partial class NightFairy : MonoBehaviour
 {
+    private Vector3 targetPos;
     public Transform Target;
 
     private const float BaseHeight = 1.75f;

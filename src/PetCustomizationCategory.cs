@@ -1,4 +1,4 @@
 /// <summary>
 /// Count stays last and equals 3.
 /// </summary>
-public enum PetCustomizationCategory { Pet, Collar, Tag, Count };
+public enum PetCustomizationCategory { Pet, Collar, Tag, Count, All };

@@ -9,6 +9,9 @@ using Lorrevia.Utils;
 public abstract partial class PetScript : MonoBehaviour
 {
 	// Pet behaviour variables
+	private Vector3 headOffset;
+	private Vector3 lastValidTargetPos;
+	private Vector3 velDamp;
 	private const float TurnSpeed = 4;
 	/// <summary>
 	/// A pet farther than this from the owner is teleported back; it is halved when the owner is

@@ -8,6 +8,9 @@ using System;
 
 public partial class PhotoMode : MonoBehaviour
 {
+    private Vector3 centerPosition;
+    private Vector3 targetCenterPosition;
+    private Vector3 centerPositionLerp;
     public event Action<string> OnPictureTaken;
 
     private enum PhotoInputActions

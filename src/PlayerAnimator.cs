@@ -1,5 +1,4 @@
 using LibTwitch.PubSub;
-using Lorrevia.Threading;
 using UnityEngine;
 using RootMotion.FinalIK;
 using Lorrevia;
@@ -56,7 +55,7 @@ public class PlayerAnimator : CharacterAnimator
     {
         // Only a looped gesture with a prop stops the prop here; one-shot props are left to finish
         // on their own.
-        if(props != null && currentGesture != null && currentGesture.IsLooped && currentGesture.Prop != ResourcePropDefinition.PropTypes.None)
+        if(props != null && currentGesture != null && currentGesture.IsLooped && currentGesture.Prop != CharacterProps.PropType.None)
         {
             props.StopAnim();
         }

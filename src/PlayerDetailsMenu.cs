@@ -228,8 +228,8 @@ public class PlayerDetailsMenu : MilkPanel
 		// Index 0 is the global entry, which shifts every permission one place.
 		permissions.Options.Add(Localization.Get("PermissionUseGlobal"));
 
-		// Relies on the permission values running contiguously from None to Admin.
-		for (PlayerPermissions perm = PlayerPermissions.None; perm <= PlayerPermissions.Admin; ++perm)
+		// Relies on the permission values running contiguously from None to Full.
+		for (PlayerPermissions perm = PlayerPermissions.None; perm <= PlayerPermissions.Full; ++perm)
 		{
 			permissions.Options.Add(Localization.Get(string.Concat("Permission", perm.ToString())));
 		}
@@ -243,7 +243,7 @@ public class PlayerDetailsMenu : MilkPanel
 
 	public void ActionShowProfile()
 	{
-		PlatformInterface.Instance.ShowGamerCard(GameUtils.Mode.GameManager.MainPlayerIndex.Value, Gamer);
+		PlatformInterface.Instance.ShowGamerCard(Lorrevia.GameUtils.Mode.GameManager.MainPlayerIndex.Value, Gamer);
 	}
 
 	public void ActionKick()

@@ -12,4 +12,5 @@ public class PlayerEffectDefinition : ScriptableObject
 	public ClipGroup Sound;
 	public UnityEngine.Audio.AudioMixerGroup OverrideMixerGroup;
 	public bool UsePlayerScale = true;
+	public Vector3 Offset;
 }

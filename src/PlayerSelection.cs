@@ -1,8 +1,6 @@
 using System;
-using Logic.Core;
 using Logic.Farm;
 using Logic.Mode;
-using Logic.Pets;
 using Lorrevia;
 using Lorrevia.Game;
 using UnityEngine;

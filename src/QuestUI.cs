@@ -9,7 +9,6 @@ using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
 using UnityEngine.EventSystems;
 using System.Text;
-using Lorrevia.Core;
 using Logic;
 
 /// <summary>

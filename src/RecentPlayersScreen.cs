@@ -5,15 +5,14 @@ using System.Linq;
 using System.Text;
 using Logic;
 using Lorrevia;
-using Lorrevia.Core;
 using Lorrevia.Game;
 using Lorrevia.Utils;
-using Lorrevia.Utils.Extension;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
+using Logic.Mode;
 
 /// <summary>
 /// Lists recent players as buttons with avatar, join time and time played together; clicking opens

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using TimeUtils = Lorrevia.TimeUtils;
 using UnityEngine;
 using Logic.Mode;
-using Lorrevia.DecisionMaking;
 using Lorrevia.Utils;
 
 [CreateAssetMenu(fileName = "RecipeDefinition", menuName = "Definitions/Farm/Recipe")]

@@ -1,4 +1,3 @@
-using Lorrevia.Extensions;
 using Lorrevia.Utils;
 using UnityEngine;
 using UnityEngine.Audio;

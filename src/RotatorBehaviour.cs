@@ -2,6 +2,7 @@ using UnityEngine;
 
 public partial class RotatorBehaviour : MonoBehaviour
 {
+    private Quaternion startRotation;
     public bool SpeedVariation;
     public bool RandomStartX = true;
     public bool RandomStartY = true;

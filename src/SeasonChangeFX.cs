@@ -1,5 +1,3 @@
-using Core.DataContainers;
-using Lorrevia.Audio;
 using UnityEngine;
 
 public class SeasonChangeFX : MonoBehaviour

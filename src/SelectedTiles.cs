@@ -7,9 +7,12 @@ using Logic.Farm.Buildings;
 using Logic.Farm.Contents;
 using Logic.Farm.House.Furniture;
 using System;
-using Logic.Farm.House.Appliances;
 
 partial class SelectedTiles : MonoBehaviour {
+    private static Vector3[] linePoints;
+    private static readonly Quaternion lineBaseRotation = Quaternion.Euler(90f, 0f, 0f);
+    private Vector3 customPreviewPosition;
+    private Quaternion customPreviewRotation;
 
     /// <summary>
     /// Line colours also act as keys. setBorderColor picks material and layer by exact colour
@@ -502,7 +505,7 @@ partial class SelectedTiles : MonoBehaviour {
 
 		// The player stands where no farm tile exists. A single red outline marks the spot and the
 		// ghost is hidden.
-		if (player.CurrentTile == null && player.ControlState != LocalPlayerScript.ControlStates.None) {
+		if (player.CurrentTile == null && player.ControlState != LocalPlayerScript.ControlStates.Default) {
 			//Show single hidden border
 			setActiveBorders(1);
 			setBorderColor(0, NotValidColor);
@@ -526,7 +529,7 @@ partial class SelectedTiles : MonoBehaviour {
 
 		// Edge cases
 		if ((player.CurrentTile == null || WorkableTiles.Count <= 0 || StageScript.Instance.PhotoMode
-			|| player.State == PlayerScript.PlayerState.Working || (!hideWhenNotInteracting && player.ControlState == LocalPlayerScript.ControlStates.None))) {
+			|| player.State == PlayerScript.PlayerState.Working || (!hideWhenNotInteracting && player.ControlState == LocalPlayerScript.ControlStates.Default))) {
 				setActiveBorders(0);
 				showPreview(false);
 				if (!StageScript.Instance.PhotoMode)
@@ -824,7 +827,7 @@ partial class SelectedTiles : MonoBehaviour {
 
 		// Edge cases
 		if (player.CurrentHouseTile == null || House_CurrentTile == null || StageScript.Instance.PhotoMode
-			|| player.State == PlayerScript.PlayerState.Working || (!hideWhenNotInteracting && player.ControlState == LocalPlayerScript.ControlStates.None)) {
+			|| player.State == PlayerScript.PlayerState.Working || (!hideWhenNotInteracting && player.ControlState == LocalPlayerScript.ControlStates.Default)) {
 				setActiveBorders(0);
 				showPreview(false);
 

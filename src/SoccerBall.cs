@@ -25,6 +25,7 @@ partial class SoccerBall : MonoBehaviour
     KeyValuePair<PlayerScript, float> lastImpact = new KeyValuePair<PlayerScript, float>();
     AudioSource aSource;
     float lastBounce = 0.0f;
+    Vector3 initialPosition;
 
     public Vector3 InitialPosition { get { return initialPosition; } }
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Lorrevia;
-using Lorrevia.Utils.VisualUtils;
 using TMPro;
 using Lorrevia.Input;
 using UnityEngine.EventSystems;

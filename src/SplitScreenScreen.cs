@@ -250,7 +250,7 @@ public class SplitScreenScreen : MilkPanel
     {
         PlayerAvatar avatar=new PlayerAvatar();
 
-        BodyTypes bodyType = GameMath.Random.NextBool() ? BodyTypes.Human : BodyTypes.Lizard;
+        BodyTypes bodyType = GameMath.Random.NextBool() ? BodyTypes.Male : BodyTypes.Female;
 
         List<CharacterBodyDefinition> BodyList = new List<CharacterBodyDefinition>();
         List<CharacterHairDefinition> HairList = new List<CharacterHairDefinition>();

@@ -1,11 +1,9 @@
-using DG.Tweening;
 using Logic.Mode;
 using Lorrevia.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 using Config;
 using Lorrevia;
-using Lorrevia.Utils.VisualUtils;
 
 // Makes child RectTransforms to appear as a zoomed area
 

@@ -4,17 +4,12 @@ using UnityEngine;
 using System;
 using Logic;
 using Logic.Mode;
-using Logic.Shop;
-using Logic.Plants;
 using Logic.Farm;
 using Logic.Farm.Buildings;
 using Config;
 using Lorrevia.GameUtils.Mode;
-using Lorrevia.Localization;
 using Lorrevia.Input;
-using Lorrevia.Input.Menu;
 using Lorrevia.Utils;
-using Lorrevia.Loading;
 
 //The game is initialized in this script by calling methods 
 //to load all the elements: farm, players... 
@@ -188,7 +183,7 @@ public class StageScript : BaseStageScript {
 
 		if(IsOnline) {
 			fwfGameRound.GameData.NetworkLogic.GameLoaded();
-			StartCoroutine(Utils.Coroutines.DelayOneFrame(() => {
+			StartCoroutine(Coroutines.DelayOneFrame(() => {
 				//Call "InGameplay" one frame later to workaround bug where after joining host hadn't yet registered us on the network
 				if(fwfGameRound != null && fwfGameRound.GameData != null && fwfGameRound.GameData.NetworkLogic != null) {
 					fwfGameRound.GameData.NetworkLogic.InGameplay(true);
@@ -209,7 +204,7 @@ public class StageScript : BaseStageScript {
 					Localization.Get("WelcomeBack"),
 					string.Format(Localization.Get("DailyReward{0}"), rewards.ToString()),
 					b => {
-						StartCoroutine(Utils.Coroutines.DelayUntilEndOfFrame(() => {
+						StartCoroutine(Coroutines.DelayUntilEndOfFrame(() => {
 							Instance.Resume();
 						}));
 					});
@@ -222,7 +217,7 @@ public class StageScript : BaseStageScript {
 					Localization.Get("Welcome"),
 					farmData.WelcomeMessage.GetText(),
 					b => {
-						StartCoroutine(Utils.Coroutines.DelayUntilEndOfFrame(() => {
+						StartCoroutine(Coroutines.DelayUntilEndOfFrame(() => {
 							Resume();
 						}));
 					});
@@ -246,7 +241,7 @@ public class StageScript : BaseStageScript {
 		if(!GameManager.MainPlayerIndex.HasValue) {
 			return;
 		}
-		Game.PlatformInterface.Instance.SetPresence(GameManager.MainPlayerIndex.Value, "Playing");
+		Lorrevia.Game.PlatformInterface.Instance.SetPresence(GameManager.MainPlayerIndex.Value, "Playing");
 	}
 
 	public void ShowFarmError() {
@@ -301,7 +296,7 @@ public class StageScript : BaseStageScript {
 
 	public void PlayerPermissionsChanged(PlayerScript ps, PlayerPermissions before, PlayerPermissions current) {
 		if(!ps.IsRemote && before != current) {
-			MilkUIChat.PostMessage(string.Format(Localization.Get("Chat_PlayerPermissionsChanged"), Localization.Get("Permission" + current.ToString())));
+			MilkUIChat.PostMessage(string.Format(Localization.Get("Chat_PlayerPermissionsChanged"), Localization.Get("Permission" + current.ToString())), 1);
 		}
 	}
 
@@ -738,7 +733,7 @@ public class StageScript : BaseStageScript {
 		if(farmScript != null && farmScript.FarmData != null && farmScript.FarmData.IsLocal) {
 			farmScript.CheckTickBeforeExit();
 
-			farmScript.FarmData.Save();
+			farmScript.FarmData.Save(false);
 		}
 
 		ExitGame(StageLoader.Sections.MainMenu, disconnected ? MenuScreenScript.MainMenuStartPanels.Disconnected : MenuScreenScript.MainMenuStartPanels.MainMenu);

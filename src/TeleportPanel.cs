@@ -135,7 +135,7 @@ internal class TeleportPanel : MilkPanel
 		{
 			if (b is InternalBuilding internalBuilding)
 			{
-				if ((internalBuilding).Definition.InternalType == InternalBuildingType.Transport)
+				if ((internalBuilding).Definition.InternalType == InternalBuildingTypes.SpawnPoint)
 					tlist.Add(b);
 			}
 			else if (b is Building building)
@@ -377,12 +377,12 @@ internal class TeleportPanel : MilkPanel
 				});
 			}
 
-			// -2 asks for a preselection. The Shop preference picks the last non-Building entry.
+			// -2 asks for a preselection. The BusStation preference picks the last non-Building entry.
 			// Otherwise the point closest to this panel's player is picked, by squared distance.
 			if (CurrentTeleportIndex == -2)
 			{
 				var preferredPoiConfiguration = GameConfig.GameConfigSection.PreferredPoi;
-				if (preferredPoiConfiguration == GameConfig.GameConfigSection.PreferredPoiType.Shop)
+				if (preferredPoiConfiguration == Config.GameConfigSection.PoiFilter.BusStation)
 				{
 					if (teleportIndex == -1)
 					{
@@ -642,7 +642,7 @@ internal class TeleportPanel : MilkPanel
 										tileLookup[t._TileX, t._TileY] = currentGroup;
 
 										// Check all neighbors for same type.
-										for (Border b = Border.Top; b < Border.Max; b++)
+										for (Border b = Border.Top; b <= Border.Left; b++)
 										{
 											var tt = t + b.GetBorderOffset();
 
@@ -939,7 +939,6 @@ internal class TeleportPanel : MilkPanel
 					return MinimapTileState.Quest;
 				return MinimapTileState.Pond;
 
-			case FarmTileState.Empty:
 			case FarmTileState.Grass:
 			default:
 				return MinimapTileState.Empty;

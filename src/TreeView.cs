@@ -187,7 +187,7 @@ internal class TreeView : FarmTileContentsView
         while (true)
         {
             // Update growth progress
-            if (tree.State == FarmTree.TreeState.Ready)
+            if (tree.State == FarmTree.TreeState.ReadyToGather)
             {
                 progress = 1f;
             }
@@ -219,7 +219,7 @@ internal class TreeView : FarmTileContentsView
     private void Tree_OnStateChange(FarmTree.TreeState state)
     {
         // if ready, set to full visual growth, otherwise zero.
-        updateVisualGrowth(state == FarmTree.TreeState.Ready ? 1 : 0);
+        updateVisualGrowth(state == FarmTree.TreeState.ReadyToGather ? 1 : 0);
     }
 
     private void Tree_OnHarvest(bool isSuperHarvest)

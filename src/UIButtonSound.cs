@@ -1,4 +1,3 @@
-using Lorrevia.Event;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -3,7 +3,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using System.Collections;
 using Lorrevia.Utils;
-using Lorrevia.Extension;
 
 /// <summary>
 /// Adds wrap-around controller navigation to the edges of a GridLayoutGroup whose constraintCount

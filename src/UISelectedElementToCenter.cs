@@ -1,4 +1,3 @@
-using Lorrevia.Extension;
 using Lorrevia.Utils;
 using System;
 using UnityEngine;

@@ -183,7 +183,7 @@ public class WelcomeMessage
 
 		public static WelcomeMessage.WelcomeMessageLineData FromJson(JObject json)
 		{
-			string attribute = JsonHelper.GetAttribute<string>(json, WelcomeMessage.WelcomeMessageLineData.JSON_ID, string.Empty);
+			string attribute = JsonHelper.GetAttribute(json, WelcomeMessage.WelcomeMessageLineData.JSON_ID, string.Empty);
 			WelcomeMessageManager.LineDefinition line = WelcomeMessageManager.GetLine(attribute);
 			if (line == null)
 			{

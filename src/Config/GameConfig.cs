@@ -1,5 +1,4 @@
 using System;
-using Logic.Settings;
 using Lorrevia;
 using Lorrevia.Game.Storage;
 using Lorrevia.GameUtils.Config;
@@ -99,6 +98,8 @@ namespace Config
         }
         #endregion
 
+
+        public static bool ShareDeviceFarm { get; } = true;
 
         /// <summary>
         /// Throws NullReferenceException if read before InitInstance. The volume properties below

@@ -1,5 +1,4 @@
 using Lorrevia.GameUtils.Config;
-using Lorrevia.Game.Audio;
 using Lorrevia.Game.Network;
 using Lorrevia.Input;
 
@@ -161,7 +160,7 @@ namespace Config
 
             AddItem(ConfigParameter.CreateBoolParameter(RUN_TOGGLE, false));
             AddItem(ConfigParameter.CreateBoolParameter(ENABLE_STATS, true));
-            AddItem(ConfigParameter.CreateIntParameter(DEFAULT_CAMERA, (int)MilkThirdPersonCamera.CameraModes.Follow));
+            AddItem(ConfigParameter.CreateIntParameter(DEFAULT_CAMERA, (int)MilkThirdPersonCamera.CameraModes.ThirdPerson));
             AddItem(ConfigParameter.CreateIntParameter(SHOW_3D_ICONS, (int)IconSize.Enabled));
 
             AddItem(ConfigParameter.CreateIntParameter(SAFE_AREA, (int)SafeAreaSizes.Default));

@@ -708,7 +708,7 @@ namespace Logic.Farm
                 uint neededTicks = 0;
                 for ( int i = 0; i < frd.Tiles.Count; ++i )
                 {
-                    if ( frd.Tiles[i].State == AnimalState.Idle )
+                    if ( frd.Tiles[i].State == AnimalFieldContents.AnimalState.Growing )
                     {
                         neededTicks += System.Math.Min(ticksPassed, frd.Tiles[i].RemainingTime);
                     }

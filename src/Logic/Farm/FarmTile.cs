@@ -9,7 +9,6 @@ using Logic.Farm.Contents;
 using Logic.Farm.Buildings;
 using System.Runtime.CompilerServices;
 using System.IO;
-using Logic.Farm.Conveyors;
 
 namespace Logic.Farm
 {
@@ -45,6 +44,7 @@ namespace Logic.Farm
         private bool irrigated;
 
         private FarmChunk chunk;
+        private Vector3 worldPosition;
         #endregion Members
 
         #region Events

@@ -57,9 +57,9 @@ namespace Logic.Mode
 			this.name = name;
 			this.playMode = playMode;
 			this.farmStyle = farmStyle;
-			// Choosing to play the tutorial starts at Introduction; declining marks it skipped,
+			// Choosing to play the tutorial starts at the first step; declining marks it skipped,
 			// which TutorialInProgress treats the same as finished.
-			this.tutorialStep = ((!playTutorial) ? Logic.Farm.FarmTutorial.TutorialSteps.TutorialSkipped : Logic.Farm.FarmTutorial.TutorialSteps.Introduction);
+			this.tutorialStep = ((!playTutorial) ? Logic.Farm.FarmTutorial.TutorialSteps.TutorialSkipped : Logic.Farm.FarmTutorial.TutorialSteps.Step1_MoveAround);
 			this.Initialize(farmStyle);
 		}
 		

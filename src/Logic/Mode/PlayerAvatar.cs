@@ -1,6 +1,4 @@
 using System.Xml.Linq;
-using Logic.Core;
-using Logic.Pets;
 using Lorrevia.Utils;
 using UnityEngine;
 using UnityEngine.Networking;

@@ -1,4 +1,3 @@
-using Logic.Pets;
 using Lorrevia.Utils;
 using System.Xml.Linq;
 using UnityEngine;

@@ -249,6 +249,7 @@ namespace Logic.Mode
 		// --------------------------------------------------- PRIVATE FIELDS
 
 		private bool hasPosition;
+		private Vector3 position;
 		private float rotation;
 		private uint fuel;
 

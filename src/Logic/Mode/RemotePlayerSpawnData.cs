@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Networking;
 using Logic.Mode;
-using Logic.Registry;
 using Logic.Farm;
 
 namespace Logic.Mode

@@ -3,7 +3,6 @@ using UnityEngine;
 using Logic.Farm;
 using Logic.Mode;
 using Lorrevia.Game;
-using Logic.Registry;
 using Lorrevia.Utils;
 
 namespace Logic.Mode

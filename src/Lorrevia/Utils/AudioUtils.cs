@@ -277,7 +277,7 @@ namespace Lorrevia.Utils {
             FakeStereoSpatializer(aSource, GetClosestListener(aSource.gameObject), baseVolume);
         }
 
-        public static void FakeStereoSpatializer(AudioSource aSource) {
+        public static void FakeStereoSpatializer(this AudioSource aSource) {
             FakeStereoSpatializer(aSource, GetClosestListener(aSource.gameObject), aSource.volume);
         }
     }

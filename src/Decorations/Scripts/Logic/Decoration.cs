@@ -3,6 +3,7 @@ using System.IO;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
+using _Scripts.UI.Hud;
 
 namespace Logic.Farm.Buildings
 {

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Logic.Rooms.World;
 using Lorrevia.Utils;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -17,6 +16,7 @@ namespace Logic.Farm
         private FenceDefinition definition;
 
         private FarmChunk chunk;
+        private Vector3 worldPosition;
 
         private FarmFenceView view;
 

@@ -1,7 +1,6 @@
 using System.IO;
 using Logic.Farm.Contents;
 using Logic.Farm.House;
-using Logic.FarmLogic;
 using Lorrevia.Utils;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,6 +1,5 @@
 using System.IO;
 using Logic.Farm.Contents;
-using Logic.FarmLogic;
 using Lorrevia.Utils;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

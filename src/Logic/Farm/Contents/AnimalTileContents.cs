@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Logic.Farm.Buildings;
-using Logic.FarmLogic;
 using Lorrevia.Utils;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,6 +1,5 @@
 using System.IO;
 using Logic.Farm.Buildings;
-using Logic.FarmLogic;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 

@@ -211,6 +211,24 @@ namespace Logic.Farm.Buildings
 		public uint ExtraStorageLevel { get { return teleportIndex; } }
 		public uint ExtraStorage { get { return GameGlobals.ExtraStorage(ExtraStorageLevel); } }
 
+		/// <summary>
+		/// The price of the next level, drawn from the building's saved seed, so it stays the same
+		/// until that level is paid.
+		/// </summary>
+		private void GetFarmBoostQuest(out FarmMoney money, out FarmResource resource)
+		{
+			MoneySinkRandom.Reinitialise(farmhandRandom);
+			money = new FarmMoney(MoneyTypes.Coins, GameGlobals.FarmBoostQuestAmount(FarmBoostLevel + 1));
+			resource = GameGlobals.FarmBoostQuestResource(FarmBoostLevel + 1, MoneySinkRandom.Next());
+		}
+
+		private void GetExtraStorageQuest(out FarmMoney money, out FarmResource resource)
+		{
+			MoneySinkRandom.Reinitialise(farmhandRandom);
+			money = new FarmMoney(MoneyTypes.Coins, GameGlobals.ExtraStorageQuestAmount(ExtraStorageLevel + 1));
+			resource = GameGlobals.ExtraStorageQuestResource(ExtraStorageLevel + 1, MoneySinkRandom.Next());
+		}
+
 		public void LoadFarmhand()
 		{
 			if (Definition.Interaction == BuildingDefinition.BuildingInteractions.Farmhand)

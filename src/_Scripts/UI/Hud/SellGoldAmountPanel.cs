@@ -7,7 +7,6 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 using TMPro;
 using Logic.Farm.Buildings;
-using DG.Tweening;
 using Logic;
 using Config;
 

@@ -1,4 +1,3 @@
-using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
@@ -12,6 +11,7 @@ using Lorrevia;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using Config;
+using Logic.Mode;
 
 namespace _Scripts.UI.Hud
 {

@@ -46,6 +46,7 @@ namespace Logic.Farm
 		}
 
 		public const string FARM_SAVE_PATH = "Farms/";
+		public const float TILE_OFFSET = GameGlobals.TileSize;
 
 		public const string PROPERTY_VERSION = "Version";
 
@@ -349,7 +350,7 @@ namespace Logic.Farm
 
 			if (experience.Level < definition.MinLevel)
 			{
-				return definition.IsSecret ? UnlockState.Secret_Locked_Level : UnlockState.Locked_Level;
+				return definition.IsSecret ? UnlockState.Locked_Secret : UnlockState.Locked_Level;
 			}
 
 			if (definition.ItemLevelRequirements == null || definition.ItemLevelRequirements.Count <= 0)
@@ -364,7 +365,7 @@ namespace Logic.Farm
 					continue;
 				}
 
-				return definition.IsSecret ? UnlockState.Secret_Locked_Level : UnlockState.Locked_ItemLevel;
+				return definition.IsSecret ? UnlockState.Locked_Secret : UnlockState.Locked_ItemLevel;
 			}
 			return UnlockState.Unlocked;
 		}
@@ -920,7 +921,7 @@ namespace Logic.Farm
 		{
 			for (int i = 0; i < buildings.Count; i++)
 			{
-				if (buildings[i] is InternalBuilding && (buildings[i].Definition as InternalBuildingDefinition).InternalType == InternalBuildingTypes.FarmSpawn)
+				if (buildings[i] is InternalBuilding && (buildings[i].Definition as InternalBuildingDefinition).InternalType == InternalBuildingTypes.SpawnPoint)
 				{
 					return buildings[i] as InternalBuilding;
 				}
@@ -1264,7 +1265,7 @@ namespace Logic.Farm
 
 		public List<TickSeason> TickSeasons => tickSeasons;
 
-		public uint EarnXp(uint xp, PlayerScript player, bool applyBoost)
+		public uint EarnXp(uint xp, PlayerScript player, bool applyBoost = true)
 		{
 			lock (this)
 			{
@@ -2818,7 +2819,7 @@ namespace Logic.Farm
 				{
 					while (nextSeasonChange <= num)
 					{
-						currentSeason = currentSeason.NextSeason();
+						currentSeason = SeasonsHelper.NextSeason(currentSeason);
 						if (weatherRandom.RollDice(0.25f))
 						{
 							currentWeather = GameGlobals.SeasonWeatherEffect(currentSeason, weatherRandom.NextUInt());
@@ -5274,7 +5275,7 @@ namespace Logic.Farm
 
 		public bool ItemMustBeHarvestedByPlayer(HarvestItemDefinition harvestItem)
 		{
-			if ((harvestItem.IsEventItem || harvestItem.IsEventReward) && harvestItem.SeasonalEvent != GameEvents.None)
+			if ((harvestItem.IsEventItem || harvestItem.IsEventReward) && harvestItem.SeasonalEvent != SeasonalEvents.None)
 			{
 				bool flag = false;
 				foreach (Logic.Events.EventProgress activeEvent in FarmManager.Instance.ActiveEvents)

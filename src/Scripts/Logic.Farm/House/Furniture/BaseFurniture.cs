@@ -18,6 +18,7 @@ namespace Logic.Farm.House.Furniture
         protected int rotation;
         protected uint id;
         protected HouseData houseData;
+        protected Vector3 basePosition;
 
         public event Action<BaseFurniture> OnMoved;
         public event Action<BaseFurniture> OnRemoved;

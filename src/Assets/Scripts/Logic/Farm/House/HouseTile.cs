@@ -12,6 +12,7 @@ namespace Logic.Farm.House {
         private Int2 tile;
         private HouseData houseData;
         private HouseTileContents[] contents;
+        private Vector3 basePosition;
 
 
         /// <summary>
@@ -21,7 +22,7 @@ namespace Logic.Farm.House {
         public HouseTile(HouseData houseData, Int2 tile) {
             this.houseData = houseData;
             this.tile = tile;
-            this.contents = new HouseTileContents[Logic.Farm.House.Furniture.HouseFurnitureDefinition.LAYERS];
+            this.contents = new HouseTileContents[(int)HouseTileContentsLayers.Count];
 
             // The base position is the centre of the tile in house space. For example, with a tile
             // size of 2, tile (3,1) gives (7,0,3).
@@ -489,7 +490,7 @@ namespace Logic.Farm.House {
                     case HouseTileContentsType.InternalBuilding:
                         retVal = new HouseInternalBuildingTileContents(tile);
                         break;
-                    case Logic.Farm.House.HouseTileContentsType.Tool:
+                    case HouseTileContentsType.Tool:
                         retVal = new HouseToolTileContents(tile);
                         break;
                 }

@@ -15,6 +15,7 @@ namespace Logic.Farm.Buildings{
           protected int rotation;
           protected uint id;
           protected FarmData farmData;
+          protected Vector3 worldPosition;
           public event Action<BaseBuilding> OnMoved;
           public event Action<BaseBuilding> OnRemoved;
          public BaseBuildingDefinition Definition

@@ -23,6 +23,7 @@ namespace Logic.Farm.House
 		protected int rotation;
 
 		protected uint id;
+		protected Vector3 basePosition;
 
 		public HouseApplianceDefinition Definition => definition;
 

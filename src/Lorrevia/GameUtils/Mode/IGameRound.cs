@@ -1,0 +1,9 @@
+namespace Lorrevia.GameUtils.Mode
+{
+    /// <summary>
+    /// One round of a game; GameManager hands it out through the game data.
+    /// </summary>
+    public interface IGameRound
+    {
+    }
+}

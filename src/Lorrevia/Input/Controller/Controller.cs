@@ -1,0 +1,9 @@
+namespace Lorrevia.Input.Controller
+{
+    public enum Controller
+    {
+        Keyboard,
+        Mouse,
+        Gamepad1,
+    }
+}

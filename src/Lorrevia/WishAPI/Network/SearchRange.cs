@@ -1,0 +1,7 @@
+namespace Lorrevia.WishAPI.Network
+{
+    public enum SearchRange
+    {
+        Online
+    }
+}
