@@ -159,16 +159,10 @@ namespace UnityEngine.Networking
     {
         static readonly Dictionary<NetworkHash128, GameObject> s_Prefabs = new Dictionary<NetworkHash128, GameObject>();
         static readonly Dictionary<NetworkInstanceId, NetworkIdentity> s_Objects = new Dictionary<NetworkInstanceId, NetworkIdentity>();
-        static readonly List<PlayerController> s_LocalPlayers = new List<PlayerController>();
 
         public static Dictionary<NetworkInstanceId, NetworkIdentity> objects
         {
             get { return s_Objects; }
-        }
-
-        public static List<PlayerController> localPlayers
-        {
-            get { return s_LocalPlayers; }
         }
 
         public static bool ready { get; private set; }
@@ -186,12 +180,6 @@ namespace UnityEngine.Networking
                 return;
             }
             s_Prefabs[uv.assetId] = prefab;
-        }
-
-        public static GameObject FindLocalObject(NetworkInstanceId netId)
-        {
-            NetworkIdentity uv;
-            return s_Objects.TryGetValue(netId, out uv) && uv != null ? uv.gameObject : null;
         }
 
         public static bool Ready(NetworkConnection conn)
@@ -234,13 +222,6 @@ namespace UnityEngine.Networking
             return readyConnection.SendWriter(message, Channels.DefaultReliable);
         }
 
-        internal static void AddLocalPlayer(NetworkIdentity uv, short playerControllerId, NetworkConnection conn)
-        {
-            s_LocalPlayers.RemoveAll(pc => pc.playerControllerId == playerControllerId);
-            s_LocalPlayers.Add(new PlayerController(uv.gameObject, playerControllerId));
-            uv.SetLocalPlayer(playerControllerId, conn);
-        }
-
         internal static void HandleClientDisconnect(NetworkConnection conn)
         {
             if (readyConnection == conn)
@@ -265,7 +246,6 @@ namespace UnityEngine.Networking
         internal static void Shutdown()
         {
             s_Objects.Clear();
-            s_LocalPlayers.Clear();
             ready = false;
             readyConnection = null;
             reconnectId = -1;
@@ -303,7 +283,7 @@ namespace UnityEngine.Networking
                 var uv = Find(netMsg);
                 if (uv != null)
                 {
-                    AddLocalPlayer(uv, netMsg.reader.ReadInt16(), netMsg.conn);
+                    uv.SetLocalPlayer(netMsg.reader.ReadInt16(), netMsg.conn);
                 }
             });
             client.RegisterHandler(MsgType.LocalClientAuthority, netMsg =>

@@ -9,16 +9,13 @@ namespace UnityEngine.Networking
 
         public string networkAddress = "localhost";
         public int networkPort = 7777;
-        public int maxConnections = 4;
         public GameObject playerPrefab;
         public List<GameObject> spawnPrefabs = new List<GameObject>();
         public bool autoCreatePlayer = true;
         public bool runInBackground = true;
         public bool dontDestroyOnLoad = true;
-        public bool customConfig;
         [SerializeField] ConnectionConfig m_ConnectionConfig = new ConnectionConfig();
         [System.NonSerialized] public NetworkClient client;
-        [System.NonSerialized] public bool isNetworkActive;
 
         public ConnectionConfig connectionConfig
         {
@@ -82,7 +79,6 @@ namespace UnityEngine.Networking
             NetworkServer.RegisterHandler(MsgType.Disconnect, msg => OnServerDisconnect(msg.conn));
             NetworkServer.RegisterHandler(MsgType.Ready, msg => OnServerReady(msg.conn));
             NetworkServer.RegisterHandler(MsgType.AddPlayer, msg => OnServerAddPlayer(msg.conn, msg.reader.ReadInt16()));
-            isNetworkActive = true;
             OnStartServer();
             return true;
         }
@@ -90,7 +86,6 @@ namespace UnityEngine.Networking
         public NetworkClient StartClient()
         {
             InitializeSingleton();
-            isNetworkActive = true;
             client = new NetworkClient();
             ClientScene.RegisterSystemHandlers(client);
             RegisterClientMessages(client);
@@ -144,7 +139,6 @@ namespace UnityEngine.Networking
             }
             OnStopServer();
             NetworkServer.Shutdown();
-            isNetworkActive = false;
         }
 
         public void StopClient()
@@ -157,7 +151,6 @@ namespace UnityEngine.Networking
                 client = null;
             }
             ClientScene.Shutdown();
-            isNetworkActive = false;
         }
 
         public bool IsClientConnected()

@@ -344,7 +344,7 @@ namespace UnityEngine.Networking
             }
             if (conn is LocalConnection)
             {
-                ClientScene.AddLocalPlayer(uv, playerControllerId, ((LocalConnection)conn).peer);
+                uv.SetLocalPlayer(playerControllerId, ((LocalConnection)conn).peer);
                 return;
             }
             conn.SendWriter(NetworkWriter.Message(MsgType.Owner, writer =>
