@@ -33,7 +33,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
 	public void SendTick(uint ticks)
 	{
 		_RpcTick(ticks);
-		RpcTick(ticks);
+		CallRpcTick(ticks);
 	}
 
 	[ClientRpc]
@@ -95,7 +95,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
 	/// </summary>
 	public void SendSanityCheck(long randSeed)
 	{
-		RpcSanityCheck(randSeed);
+		CallRpcSanityCheck(randSeed);
 	}
 
 	[ClientRpc]
@@ -128,7 +128,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
 
 	public void SendAbandonQuest(PlayerScript player, QuestLengths questLength)
 	{
-		CmdAbandonQuest(player.PlayerSlot, questLength);
+		CallCmdAbandonQuest(player.PlayerSlot, questLength);
 	}
 
 	/// <summary>
@@ -152,7 +152,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
 		// Apply on the host first, then relay. RpcAbandonQuest returns on the host, so the action
 		// is applied once per machine.
 		_RpcAbandonQuest(playerSlot, questLength);
-		RpcAbandonQuest(playerSlot, questLength);
+		CallRpcAbandonQuest(playerSlot, questLength);
 	}
 
 	[ClientRpc]
@@ -207,7 +207,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
 
 	public void SendPinQuest(PlayerScript player, QuestLengths questLength)
 	{
-		CmdPinQuest(player.PlayerSlot, questLength);
+		CallCmdPinQuest(player.PlayerSlot, questLength);
 	}
 
 	[Command]
@@ -224,7 +224,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
 		}
 
 		_RpcPinQuest(playerSlot, questLength);
-		RpcPinQuest(playerSlot, questLength);
+		CallRpcPinQuest(playerSlot, questLength);
 	}
 
 	[ClientRpc]
@@ -272,7 +272,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
 
 	public void SendUnpinQuest(PlayerScript player)
 	{
-		CmdUnpinQuest(player.PlayerSlot);
+		CallCmdUnpinQuest(player.PlayerSlot);
 	}
 
 	[Command]
@@ -289,7 +289,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
 		}
 
 		_RpcUnpinQuest(playerSlot);
-		RpcUnpinQuest(playerSlot);
+		CallRpcUnpinQuest(playerSlot);
 	}
 
 	[ClientRpc]
@@ -347,7 +347,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
 		if (MilkNetworkManager.singleton.IsHost)
 		{
 			_RpcSetPermissions(slot, permissions);
-			RpcSetPermissions(slot, permissions);
+			CallRpcSetPermissions(slot, permissions);
 		}
 	}
 
@@ -383,7 +383,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
 	{
 		if (MilkNetworkManager.singleton.IsHost)
 		{
-			RpcSetCustomPermissions(customPermissions);
+			CallRpcSetCustomPermissions(customPermissions);
 		}
 	}
 
@@ -417,7 +417,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
 		for (int i = 0; i < workTiles.Count; i++)
 			tiles[i] = workTiles[i].TileId;
 
-		CmdStartWork(player.PlayerSlot, workType, (definition != null ? definition.FullIdHash : 0), (short)rotation, tiles);
+		CallCmdStartWork(player.PlayerSlot, workType, (definition != null ? definition.FullIdHash : 0), (short)rotation, tiles);
 	}
 
 	[Command]
@@ -434,7 +434,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
 		}
 
 		_RpcStartWork(playerSlot, workType, itemHash, rotation, tiles);
-		RpcStartWork(playerSlot, workType, itemHash, rotation, tiles);
+		CallRpcStartWork(playerSlot, workType, itemHash, rotation, tiles);
 	}
 
 	[ClientRpc]
@@ -484,7 +484,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
 		for (int i = 0; i < workTiles.Count; i++)
 			tiles[i] = new HouseTileData(workTiles[i]);
 
-		CmdStartWorkHouse(player.PlayerSlot, workType, (definition != null ? definition.FullIdHash : 0), (short)rotation, tiles);
+		CallCmdStartWorkHouse(player.PlayerSlot, workType, (definition != null ? definition.FullIdHash : 0), (short)rotation, tiles);
 	}
 
 	[Command]
@@ -501,7 +501,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
 		}
 
 		_RpcStartWorkHouse(playerSlot, workType, itemHash, rotation, tiles);
-		RpcStartWorkHouse(playerSlot, workType, itemHash, rotation, tiles);
+		CallRpcStartWorkHouse(playerSlot, workType, itemHash, rotation, tiles);
 	}
 
 	[ClientRpc]
@@ -559,7 +559,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
 		for (int i = 0; i < workTiles.Count; i++)
 			tiles[i] = workTiles[i].TileId;
 
-		CmdPerformWork(player.PlayerSlot, workType, (definition != null ? definition.FullIdHash : 0), tiles, rotation, usingVehicle);
+		CallCmdPerformWork(player.PlayerSlot, workType, (definition != null ? definition.FullIdHash : 0), tiles, rotation, usingVehicle);
 	}
 
 	[Command]
@@ -576,7 +576,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
 		}
 
 		_RpcPerformWork(playerSlot, workType, itemHash, tiles, rotation, usingVehicle);
-		RpcPerformWork(playerSlot, workType, itemHash, tiles, rotation, usingVehicle);
+		CallRpcPerformWork(playerSlot, workType, itemHash, tiles, rotation, usingVehicle);
 	}
 
 	[ClientRpc]
@@ -661,7 +661,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
 		for (int i = 0; i < workTiles.Count; i++)
 			tiles[i] = new HouseTileData(workTiles[i]);
 
-		CmdPerformWorkHouse(player.PlayerSlot, workType, (definition != null ? definition.FullIdHash : 0), tiles, rotation);
+		CallCmdPerformWorkHouse(player.PlayerSlot, workType, (definition != null ? definition.FullIdHash : 0), tiles, rotation);
 	}
 
 	[Command]
@@ -678,7 +678,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
 		}
 
 		_RpcPerformWorkHouse(playerSlot, workType, itemHash, tiles, rotation);
-		RpcPerformWorkHouse(playerSlot, workType, itemHash, tiles, rotation);
+		CallRpcPerformWorkHouse(playerSlot, workType, itemHash, tiles, rotation);
 	}
 
 	[ClientRpc]
@@ -760,7 +760,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
 
 	public void SendEndWork(PlayerScript player)
 	{
-		CmdEndWork(player.PlayerSlot);
+		CallCmdEndWork(player.PlayerSlot);
 	}
 
 	[Command]
@@ -777,7 +777,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
 		}
 
 		_RpcEndWork(playerSlot);
-		RpcEndWork(playerSlot);
+		CallRpcEndWork(playerSlot);
 	}
 
 	[ClientRpc]
@@ -813,7 +813,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
 	/// </summary>
 	public void SendJumpFence(PlayerScript player, FarmFence fence, StructureBase.Border direction)
 	{
-		CmdJumpFence(player.PlayerSlot, fence.TileId, fence.Orientation, direction);
+		CallCmdJumpFence(player.PlayerSlot, fence.TileId, fence.Orientation, direction);
 	}
 
 	[Command]
@@ -831,7 +831,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
 
 		// Here the broadcast is sent before the host applies the jump locally, the reverse of the
 		// other Cmds.
-		RpcJumpFence(playerSlot, tileId, orientation, direction);
+		CallRpcJumpFence(playerSlot, tileId, orientation, direction);
 		_RpcJumpFence(playerSlot, tileId, orientation, direction);
 	}
 

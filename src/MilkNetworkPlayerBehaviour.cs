@@ -107,7 +107,7 @@ public class MilkNetworkPlayerBehaviour : NetworkBehaviour
             // both the hook and OnDeserialize.
             if (newValue != this.GamerData)
             {
-                this.GamerData = newValue;
+                this.NetworkGamerData = newValue;
                 gamer = PlatformInterface.Instance.ReadGamer(GameManager.MainPlayerIndex.Value, newValue);
                 MilkNetworkManager.singleton.PlayerGamerInfoReceived(this, gamer);
             }
@@ -167,7 +167,7 @@ public class MilkNetworkPlayerBehaviour : NetworkBehaviour
 	public override void OnStartLocalPlayer()
 	{
 		gamer = localGamer = PlatformInterface.Instance.GetGamer( GameManager.MainPlayerIndex.Value );
-		CmdUpdateGamerData( PlatformInterface.Instance.WriteGamer( localGamer as IGamer ) );
+		CallCmdUpdateGamerData( PlatformInterface.Instance.WriteGamer( localGamer as IGamer ) );
 
         MilkNetworkManager.singleton.SetLocalPlayer(this);
 
@@ -187,7 +187,7 @@ public class MilkNetworkPlayerBehaviour : NetworkBehaviour
 		{
 			OnSetGamerData( data );
 		}
-		GamerData = data;
+		NetworkGamerData = data;
 	}
 
 	public override void OnStartServer()
@@ -493,7 +493,7 @@ public class MilkNetworkPlayerBehaviour : NetworkBehaviour
 
 		var ping = MilkNetworkManager.singleton.GetRTT(conn);
 
-		RpcUpdatePing(ping);
+		CallRpcUpdatePing(ping);
 	}
 
 	/// <summary>
@@ -523,14 +523,36 @@ public class MilkNetworkPlayerBehaviour : NetworkBehaviour
 		}
 	}
 
-	// What UNET's weaver generates for CmdLeave and TargetKicked: ids, registration, sending and receiving.
+	// What UNET's weaver generates for the Cmds, Rpcs and the SyncVar: ids, registration, sending and receiving.
 	private static int kCmdCmdLeave = -1222709548;
 	private static int kTargetRpcTargetKicked = 1225778189;
+	private static int kCmdCmdUpdateGamerData = 1392380436;
+	private static int kRpcRpcUpdatePing = -1787413718;
+
+	public string NetworkGamerData
+	{
+		get
+		{
+			return GamerData;
+		}
+		set
+		{
+			if (NetworkServer.localClientActive && !syncVarHookGuard)
+			{
+				syncVarHookGuard = true;
+				OnSetGamerData(value);
+				syncVarHookGuard = false;
+			}
+			SetSyncVar(value, ref GamerData, 1u);
+		}
+	}
 
 	static MilkNetworkPlayerBehaviour()
 	{
 		NetworkBehaviour.RegisterCommandDelegate(typeof(MilkNetworkPlayerBehaviour), kCmdCmdLeave, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdLeave));
 		NetworkBehaviour.RegisterRpcDelegate(typeof(MilkNetworkPlayerBehaviour), kTargetRpcTargetKicked, new NetworkBehaviour.CmdDelegate(InvokeRpcTargetKicked));
+		NetworkBehaviour.RegisterCommandDelegate(typeof(MilkNetworkPlayerBehaviour), kCmdCmdUpdateGamerData, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdUpdateGamerData));
+		NetworkBehaviour.RegisterRpcDelegate(typeof(MilkNetworkPlayerBehaviour), kRpcRpcUpdatePing, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcUpdatePing));
 	}
 
 	protected static void InvokeCmdCmdLeave(NetworkBehaviour obj, NetworkReader reader)
@@ -541,6 +563,16 @@ public class MilkNetworkPlayerBehaviour : NetworkBehaviour
 	protected static void InvokeRpcTargetKicked(NetworkBehaviour obj, NetworkReader reader)
 	{
 		((MilkNetworkPlayerBehaviour)obj).TargetKicked(ClientScene.readyConnection);
+	}
+
+	protected static void InvokeCmdCmdUpdateGamerData(NetworkBehaviour obj, NetworkReader reader)
+	{
+		((MilkNetworkPlayerBehaviour)obj).CmdUpdateGamerData(reader.ReadString());
+	}
+
+	protected static void InvokeRpcRpcUpdatePing(NetworkBehaviour obj, NetworkReader reader)
+	{
+		((MilkNetworkPlayerBehaviour)obj).RpcUpdatePing(reader.ReadSingle());
 	}
 
 	public void CallCmdLeave()
@@ -566,6 +598,33 @@ public class MilkNetworkPlayerBehaviour : NetworkBehaviour
 		writer.WritePackedUInt32((uint)kTargetRpcTargetKicked);
 		writer.Write(GetComponent<NetworkIdentity>().netId);
 		SendTargetRPCInternal(nc, writer, 0, "TargetKicked");
+	}
+
+	public void CallCmdUpdateGamerData(string data)
+	{
+		if (isServer)
+		{
+			CmdUpdateGamerData(data);
+			return;
+		}
+		NetworkWriter writer = new NetworkWriter();
+		writer.Write((short)0);
+		writer.Write((short)5);
+		writer.WritePackedUInt32((uint)kCmdCmdUpdateGamerData);
+		writer.Write(GetComponent<NetworkIdentity>().netId);
+		writer.Write(data);
+		SendCommandInternal(writer, 0, "CmdUpdateGamerData");
+	}
+
+	public void CallRpcUpdatePing(float ping)
+	{
+		NetworkWriter writer = new NetworkWriter();
+		writer.Write((short)0);
+		writer.Write((short)2);
+		writer.WritePackedUInt32((uint)kRpcRpcUpdatePing);
+		writer.Write(GetComponent<NetworkIdentity>().netId);
+		writer.Write(ping);
+		SendRPCInternal(writer, Channels.DefaultUnreliable, "RpcUpdatePing");
 	}
 
 	#endregion

@@ -29,7 +29,44 @@ public class MilkNetworkServerBehaviour : NetworkBehaviour
 		// Only the hosting peer may set the host slot; the SyncVar then carries it to clients.
 		if ( MilkNetworkManager.singleton.IsHost )
 		{
-			hostSlot = slot;
+			NetworkhostSlot = slot;
+		}
+	}
+
+	// What UNET's weaver generates for the SyncVar: the setter that marks it dirty and its serialization.
+	public byte NetworkhostSlot
+	{
+		get
+		{
+			return hostSlot;
+		}
+		set
+		{
+			SetSyncVar(value, ref hostSlot, 1u);
+		}
+	}
+
+	public override bool OnSerialize(NetworkWriter writer, bool forceAll)
+	{
+		if (forceAll)
+		{
+			writer.WritePackedUInt32((uint)hostSlot);
+			return true;
+		}
+		writer.WritePackedUInt32(syncVarDirtyBits);
+		if ((syncVarDirtyBits & 1u) == 0u)
+		{
+			return false;
+		}
+		writer.WritePackedUInt32((uint)hostSlot);
+		return true;
+	}
+
+	public override void OnDeserialize(NetworkReader reader, bool initialState)
+	{
+		if (initialState || (reader.ReadPackedUInt32() & 1u) != 0u)
+		{
+			hostSlot = (byte)reader.ReadPackedUInt32();
 		}
 	}
 }

@@ -64,6 +64,18 @@ public class NetworkingTests : IDisposable
             get { return manager.LocalSlot; }
         }
 
+        public bool HasGamer(byte slot)
+        {
+            var player = manager.GetPlayerFromSlot(slot);
+            return player != null && player.HasGamer;
+        }
+
+        public byte HostSlot
+        {
+            get { return manager.ServerBehaviour.HostSlot; }
+            set { manager.ServerBehaviour.SetHostSlot(value); }
+        }
+
         public void Chat(string text)
         {
             logic.SendChat(text);
@@ -141,6 +153,8 @@ public class NetworkingTests : IDisposable
         RunUntil(() => host.LocalSlot == 0);
         remote.Start(false, port);
         RunUntil(() => remote.LocalSlot == 1);
+        // Each player's gamer reaches the other side: the joining player's by its Cmd, the host's in its spawn state.
+        RunUntil(() => host.HasGamer(1) && remote.HasGamer(0));
 
         // The joining player's chat goes to the host, which checks the sender's slot and relays it to every player.
         remote.Chat("hello from the remote farm");
@@ -149,5 +163,9 @@ public class NetworkingTests : IDisposable
         host.Chat("welcome");
         RunUntil(() => remote.Chats().Contains("welcome"));
         Assert.Contains("welcome", host.Chats());
+
+        // A SyncVar changed on the host (as a host migration does) reaches the client in the next state update.
+        host.HostSlot = 3;
+        RunUntil(() => remote.HostSlot == 3);
     }
 }

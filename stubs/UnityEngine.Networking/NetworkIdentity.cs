@@ -374,6 +374,20 @@ namespace UnityEngine.Networking
             conn.SendWriter(writer, channelId);
         }
 
+        // A bit per SyncVar changed since the server last sent this object's state.
+        protected internal uint syncVarDirtyBits { get; internal set; }
+
+        protected bool syncVarHookGuard { get; set; }
+
+        protected void SetSyncVar<T>(T value, ref T fieldValue, uint dirtyBit)
+        {
+            if (!Equals(value, fieldValue))
+            {
+                syncVarDirtyBits |= dirtyBit;
+                fieldValue = value;
+            }
+        }
+
         public virtual bool OnSerialize(NetworkWriter writer, bool initialState)
         {
             if (!initialState)

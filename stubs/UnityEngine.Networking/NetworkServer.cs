@@ -82,7 +82,7 @@ namespace UnityEngine.Networking
             conn.InvokeHandlerNoData(MsgType.Connect);
         }
 
-        // Called each frame by the pump: accepts new connections, hands over what arrived, notices drops.
+        // Called each frame by the pump: accepts new connections, hands over what arrived, notices drops, sends changed state.
         internal static void Update()
         {
             while (s_Listener != null && s_Listener.Pending())
@@ -114,6 +114,30 @@ namespace UnityEngine.Networking
                         {
                             uv.observers.Remove(conn);
                         }
+                    }
+                }
+            }
+            // The state of the objects whose SyncVars changed goes to the remote observers (the host's client shares the object).
+            foreach (var uv in s_Objects.Values.ToArray())
+            {
+                if (uv == null || !uv.Behaviours.Any(comp => comp.syncVarDirtyBits != 0))
+                {
+                    continue;
+                }
+                var update = NetworkWriter.Message(MsgType.UpdateVars, writer =>
+                {
+                    writer.Write(uv.netId);
+                    uv.Serialize(writer, false);
+                });
+                foreach (var comp in uv.Behaviours)
+                {
+                    comp.syncVarDirtyBits = 0;
+                }
+                foreach (var conn in uv.observers)
+                {
+                    if (!(conn is LocalConnection) && conn.isReady)
+                    {
+                        conn.SendWriter(update, Channels.DefaultReliable);
                     }
                 }
             }
