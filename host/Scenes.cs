@@ -1,0 +1,79 @@
+// The scenes that the game loads by name, as the engine would build them: for each, the root
+// objects that the game's code looks up.
+using System;
+using System.IO;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.EventSystems;
+
+internal static class Scenes
+{
+    /// <summary>
+    /// The Windows player has AppData set and its LocalLow folder for the company and product
+    /// made, where the game writes its log; here they lie under the persistent data folder.
+    /// </summary>
+    internal static void PrepareWindowsFolders()
+    {
+        if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("AppData")))
+            Environment.SetEnvironmentVariable("AppData", Path.Combine(Application.persistentDataPath, "Roaming"));
+        Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("AppData"), "..", "LocalLow", Application.companyName, Application.productName));
+    }
+
+    internal static void Register()
+    {
+        Engine.RegisterScene("GameInit", () =>
+        {
+            new GameObject("GameInit", typeof(GameInit));
+            var script = new GameObject("GameInitScript").AddComponent<GameInitScript>();
+            script.NextScene = "MainMenu";
+            script.ErrorObject = new GameObject("Error");
+            script.ErrorObject.transform.SetParent(script.transform, false);
+            script.ErrorObject.SetActive(false);
+            script.Text = script.ErrorObject.AddComponent<TextMeshProUGUI>();
+            AddCameraAndJukebox();
+        });
+        Engine.RegisterScene("MainMenu", () =>
+        {
+            var menu = new GameObject("Menu");
+            new GameObject("Canvas", typeof(Canvas)).transform.SetParent(menu.transform, false);
+            menu.AddComponent<PanelManager>();
+            menu.AddComponent<MenuScreenScript>();
+            new GameObject("EventSystem", typeof(EventSystem), typeof(MilkInputModule));
+            AddCameraAndJukebox();
+        });
+        Engine.RegisterScene("Stage", () =>
+        {
+            var stage = new GameObject("Stage");
+            stage.SetActive(false);
+            new GameObject("Canvas", typeof(Canvas)).transform.SetParent(stage.transform, false);
+            stage.AddComponent<PanelManager>();
+            stage.AddComponent<StageScript>().Mixer = mixer;
+            stage.SetActive(true);
+            AddCameraAndJukebox();
+            new GameObject("EventSystem", typeof(EventSystem), typeof(MilkInputModule));
+        });
+    }
+
+    private static AudioMixer mixer;
+
+    /// <summary>
+    /// The scenes' camera with the listener, and their music player over the game's mixer and its
+    /// groups (silent here).
+    /// </summary>
+    private static void AddCameraAndJukebox()
+    {
+        if (mixer == null)
+        {
+            mixer = new AudioMixer { name = "MainMixer" };
+            mixer.groups = Array.ConvertAll(new[] { "Master", "Music", "Menu", "Effects", "Chat" }, n => new AudioMixerGroup { name = n, audioMixer = mixer });
+            mixer.snapshots = new[] { new AudioMixerSnapshot { name = "Fade" } };
+        }
+        var camera = new GameObject("Main Camera", typeof(Camera), typeof(AudioListener));
+        camera.tag = "MainCamera";
+        var jukebox = new GameObject("Jukebox");
+        jukebox.SetActive(false);
+        jukebox.AddComponent<JukeboxScript>().MixerGroup = mixer.groups[1];
+        jukebox.SetActive(true);
+    }
+}
