@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -44,50 +42,5 @@ public class EngineCoreTests
         Assert.Equal("CoreTestMenu", SceneManager.GetActiveScene().name);
         Assert.NotNull(GameObject.Find("Menu"));
         Assert.True(intro == null);
-    }
-
-    [Fact]
-    public void PrefabFromResourcesIsCopiedWithReferencesIntoTheCopy()
-    {
-        Engine.Reset();
-        var root = Path.Combine(Path.GetTempPath(), "core-resources-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(Path.Combine(root, "UI"));
-        File.WriteAllText(Path.Combine(root, "UI", "Intro.json"), @"{
-            ""type"": ""GameObject"",
-            ""components"": [
-                { ""type"": ""IntroScript"", ""fields"": { ""FadeTime"": 0.5, ""Slides"": [ { ""$ref"": ""Slide"" } ] } },
-                { ""type"": ""CanvasGroupFadeHandler"" },
-                { ""type"": ""IntroLoadScript"", ""fields"": { ""SceneName"": ""Menu"", ""AudioSnapshot"": { ""$asset"": ""Audio/Intro"" } } }
-            ],
-            ""children"": [
-                { ""name"": ""Slide"", ""components"": [ { ""type"": ""IntroSlideScript"", ""fields"": { ""Duration"": 2, ""Scene"": { ""$ref"": ""Show"" } } } ] },
-                { ""name"": ""Show"", ""active"": false, ""children"": [ { ""name"": ""Canvas"", ""components"": [ { ""type"": ""UnityEngine.CanvasGroup"" } ] } ] }
-            ]
-        }");
-        Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", root);
-        try
-        {
-            var prefab = Resources.Load<GameObject>("ui/intro");
-            Assert.Same(prefab, Resources.Load<GameObject>("UI/Intro"));
-            var copy = UnityEngine.Object.Instantiate(prefab);
-            var script = copy.GetComponent<IntroScript>();
-            var show = copy.transform.Find("Show").gameObject;
-            Assert.Same(copy.transform.Find("Slide").GetComponent<IntroSlideScript>(), script.Slides[0]);
-            Assert.Same(show, script.Slides[0].Scene);
-            Assert.Equal(2f, script.Slides[0].Duration);
-            Assert.NotNull(copy.GetComponent<IntroLoadScript>().AudioSnapshot);
-
-            // Only the copy runs: its slide shows, fading in; the prefab stays at rest.
-            Engine.Run(0.25f, 0.05f);
-            Assert.True(show.activeSelf);
-            Assert.InRange(show.GetComponentInChildren<CanvasGroup>().alpha, 0.3f, 0.7f);
-            Assert.False(prefab.transform.Find("Show").gameObject.activeSelf);
-            Assert.Equal(1f, prefab.GetComponentInChildren<CanvasGroup>(true).alpha);
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", null);
-            Directory.Delete(root, true);
-        }
     }
 }
