@@ -37,7 +37,7 @@ internal static class Scenes
         {
             var menu = new GameObject("Menu");
             new GameObject("Canvas", typeof(Canvas)).transform.SetParent(menu.transform, false);
-            menu.AddComponent<PanelManager>();
+            menu.AddComponent<PanelManager>().OnPanelChange += LogPanel;
             menu.AddComponent<MenuScreenScript>();
             new GameObject("EventSystem", typeof(EventSystem), typeof(MilkInputModule));
             AddCameraAndJukebox();
@@ -47,7 +47,7 @@ internal static class Scenes
             var stage = new GameObject("Stage");
             stage.SetActive(false);
             new GameObject("Canvas", typeof(Canvas)).transform.SetParent(stage.transform, false);
-            stage.AddComponent<PanelManager>();
+            stage.AddComponent<PanelManager>().OnPanelChange += LogPanel;
             stage.AddComponent<StageScript>().Mixer = mixer;
             stage.SetActive(true);
             AddCameraAndJukebox();
@@ -75,5 +75,11 @@ internal static class Scenes
         jukebox.SetActive(false);
         jukebox.AddComponent<JukeboxScript>().MixerGroup = mixer.groups[1];
         jukebox.SetActive(true);
+    }
+
+    /// <summary>Nothing is drawn here, so the log says which panel is on screen.</summary>
+    private static void LogPanel(MilkPanel panel)
+    {
+        Debug.Log("Panel on screen: " + (panel != null ? panel.name : "none"));
     }
 }
