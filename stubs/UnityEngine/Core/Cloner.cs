@@ -57,6 +57,32 @@ namespace UnityEngine
             }
         }
 
+        // As Unity's serializer leaves them: a serialized field of a game class that holds a string, an array, a
+        // List or a [Serializable] class is never null (down to Unity's depth of 7).
+        internal static void FillDefaults(object o, int depth = 0)
+        {
+            foreach (var f in SerializedFields(o.GetType()))
+            {
+                var t = f.FieldType;
+                if (depth > 7 || f.DeclaringType.Assembly == stubs || f.GetValue(o) != null)
+                {
+                    continue;
+                }
+                object v = t == typeof(string) ? "" : t.IsArray ? Array.CreateInstance(t.GetElementType(), 0)
+                    : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? Activator.CreateInstance(t)
+                    : t.IsClass && !t.IsAbstract && !t.IsGenericType && t.Assembly != typeof(object).Assembly && !typeof(Object).IsAssignableFrom(t)
+                        && t.IsDefined(typeof(SerializableAttribute), false) ? CreateBlank(t) : null;
+                if (v != null)
+                {
+                    f.SetValue(o, v);
+                    if (!(v is string) && !(v is IList))
+                    {
+                        FillDefaults(v, depth + 1);
+                    }
+                }
+            }
+        }
+
         internal static object CreateBlank(Type type)
         {
             try

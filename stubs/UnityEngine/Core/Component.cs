@@ -160,6 +160,7 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            Cloner.FillDefaults(so);
             so.name = "";
             Engine.Call(so, "Awake");
             Engine.Call(so, "OnEnable");

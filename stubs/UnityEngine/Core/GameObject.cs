@@ -109,6 +109,7 @@ namespace UnityEngine
                 return transform;
             }
             var c = (Component)Activator.CreateInstance(componentType, true);
+            Cloner.FillDefaults(c);
             Attach(c);
             if (c is MonoBehaviour mb)
             {
