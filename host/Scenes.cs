@@ -44,13 +44,14 @@ internal static class Scenes
         });
         Engine.RegisterScene("Stage", () =>
         {
+            // StageScript brings its own panel manager (UI/PanelManager) and each local player
+            // its camera; the scene's camera follows the stage itself, as a dedicated server has
+            // no local camera.
             var stage = new GameObject("Stage");
             stage.SetActive(false);
-            new GameObject("Canvas", typeof(Canvas)).transform.SetParent(stage.transform, false);
-            stage.AddComponent<PanelManager>().OnPanelChange += LogPanel;
             stage.AddComponent<StageScript>().Mixer = mixer;
             stage.SetActive(true);
-            AddCameraAndJukebox();
+            AddCameraAndJukebox().AddComponent<MilkThirdPersonCamera>().Target = stage;
             new GameObject("EventSystem", typeof(EventSystem), typeof(MilkInputModule));
         });
     }
@@ -61,7 +62,7 @@ internal static class Scenes
     /// The scenes' camera with the listener, and their music player over the game's mixer and its
     /// groups (silent here).
     /// </summary>
-    private static void AddCameraAndJukebox()
+    private static GameObject AddCameraAndJukebox()
     {
         if (mixer == null)
         {
@@ -75,6 +76,7 @@ internal static class Scenes
         jukebox.SetActive(false);
         jukebox.AddComponent<JukeboxScript>().MixerGroup = mixer.groups[1];
         jukebox.SetActive(true);
+        return camera;
     }
 
     /// <summary>Nothing is drawn here, so the log says which panel is on screen.</summary>

@@ -34,7 +34,8 @@ namespace Logic.Farm
             this.farmData = farmData;
             this.chunkPosition = chunkPosition;
             tiles = new FarmTile[GameGlobals.ChunkSize.x, GameGlobals.ChunkSize.y];
-            fences = new FarmFence[GameGlobals.ChunkSize.x, GameGlobals.ChunkSize.y, 2];
+            // Fences sit on tile edges: one slot more than the tiles along each axis.
+            fences = new FarmFence[GameGlobals.ChunkSize.x + 1, GameGlobals.ChunkSize.y + 1, 2];
             for (int x = 0; x < GameGlobals.ChunkSize.x; x++)
             {
                 for (int y = 0; y < GameGlobals.ChunkSize.y; y++)
@@ -83,7 +84,7 @@ namespace Logic.Farm
 
         public FarmFence GetFence(Int2 tile, FenceOrientation orientation)
         {
-            return InChunk(tile) ? fences[tile.x, tile.y, (int)orientation] : null;
+            return tile.x >= 0 && tile.y >= 0 && tile.x <= GameGlobals.ChunkSize.x && tile.y <= GameGlobals.ChunkSize.y ? fences[tile.x, tile.y, (int)orientation] : null;
         }
 
         private static bool InChunk(Int2 tile)

@@ -107,7 +107,7 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        private Material[] sharedList = new Material[0];
+        [SerializeField] private Material[] m_Materials = new Material[0];
         private bool instanced;
 
         public bool enabled { get; set; } = true;
@@ -116,16 +116,16 @@ namespace UnityEngine
 
         public Material sharedMaterial
         {
-            get { return sharedList.Length > 0 ? sharedList[0] : null; }
+            get { return m_Materials.Length > 0 ? m_Materials[0] : null; }
             set { sharedMaterials = new[] { value }; }
         }
 
         public Material[] sharedMaterials
         {
-            get { return (Material[])sharedList.Clone(); }
+            get { return (Material[])m_Materials.Clone(); }
             set
             {
-                sharedList = value != null ? (Material[])value.Clone() : new Material[0];
+                m_Materials = value != null ? (Material[])value.Clone() : new Material[0];
                 instanced = false;
             }
         }
@@ -137,13 +137,13 @@ namespace UnityEngine
             {
                 if (!instanced)
                 {
-                    for (int i = 0; i < sharedList.Length; i++)
+                    for (int i = 0; i < m_Materials.Length; i++)
                     {
-                        sharedList[i] = sharedList[i] != null ? new Material(sharedList[i]) : null;
+                        m_Materials[i] = m_Materials[i] != null ? new Material(m_Materials[i]) : null;
                     }
                     instanced = true;
                 }
-                return (Material[])sharedList.Clone();
+                return (Material[])m_Materials.Clone();
             }
             set
             {
