@@ -262,6 +262,10 @@ namespace UnityEngine
         private readonly Dictionary<int, object> values = new Dictionary<int, object>();
         private readonly HashSet<string> keywords = new HashSet<string>();
 
+        private Material()
+        {
+        }
+
         public Material(Shader shader)
         {
             this.shader = shader;
