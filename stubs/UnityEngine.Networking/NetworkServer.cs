@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Networking (UNET): the server (listening on TCP, the host's local client, spawning, players).
+// Stand-in for UnityEngine.Networking (UNET): the server (listening on TCP on this machine's loopback, the host's local client, spawning, players).
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -52,7 +52,7 @@ namespace UnityEngine.Networking
             {
                 try
                 {
-                    s_Listener = new TcpListener(IPAddress.Any, serverPort);
+                    s_Listener = new TcpListener(IPAddress.Loopback, serverPort);
                     s_Listener.Start();
                 }
                 catch (SocketException e)
