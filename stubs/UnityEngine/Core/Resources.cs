@@ -233,6 +233,7 @@ namespace UnityEngine
             asset.name = name;
             cache[key] = asset;
             reading.Populate(json["fields"], asset);
+            Cloner.FillDefaults(asset);
             if (asset is ScriptableObject)
             {
                 Engine.Call(asset, "Awake");
