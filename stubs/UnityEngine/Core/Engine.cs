@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine.SceneManagement;
 
@@ -51,7 +52,9 @@ namespace UnityEngine
             Input.NewFrame();
             SceneManager.ProcessPending();
             Time.Advance(deltaTime);
-            foreach (var mb in behaviours.ToArray())
+            // Unity leaves the order of one frame's Start calls open; here a child's scripts start before
+            // their parents', so that a Start using the widgets below it finds them started.
+            foreach (var mb in behaviours.FindAll(b => !b.started).OrderByDescending(b => Depth(b.owner.transform)))
             {
                 if (!mb.started && mb.awoken && !mb.destroyed && mb.isActiveAndEnabled)
                 {
@@ -124,6 +127,16 @@ namespace UnityEngine
                     Call(mb, name);
                 }
             }
+        }
+
+        static int Depth(Transform t)
+        {
+            int depth = 0;
+            for (; t.parent != null; t = t.parent)
+            {
+                depth++;
+            }
+            return depth;
         }
 
         static MethodInfo Method(Type type, string name)
