@@ -72,6 +72,8 @@ public class NetworkMenuScript : MilkPanel
         {
             properties[(int)SessionProperty.WISH_KEY] = NetworkVersion;
         }
+        // The farm's level, permissions and money go with it, as searches filter and list them.
+        ((LocalFarmHeader)GameData.Farm).FillSessionProperties(properties);
 
         var created = new Future<ISession>();
         yield return NetworkInterface.Instance.Create(SessionType.Remotely, Gamers, GameGlobals.MaxPlayerCount, properties, created);
