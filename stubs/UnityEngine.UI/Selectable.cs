@@ -117,11 +117,16 @@ namespace UnityEngine.UI
             EventSystem.current.SetSelectedGameObject(gameObject);
         }
 
-        /// <summary>The nearest active, interactable, navigable Selectable in that direction, as Unity scores it.</summary>
+        /// <summary>
+        /// As Unity scores it: from the edge of its rect in that direction, the active, interactable,
+        /// navigable Selectable whose rect centre lies ahead, by distance along the direction over the
+        /// squared distance.
+        /// </summary>
         public Selectable FindSelectable(Vector3 dir)
         {
             dir = dir.normalized;
-            Vector3 pos = transform.position;
+            Vector3 localDir = Quaternion.Inverse(transform.rotation) * dir;
+            Vector3 pos = transform.TransformPoint(GetPointOnRectEdge(transform as RectTransform, localDir));
             float maxScore = float.NegativeInfinity;
             Selectable best = null;
             foreach (Selectable sel in s_Selectables)
@@ -130,7 +135,9 @@ namespace UnityEngine.UI
                 {
                     continue;
                 }
-                Vector3 v = sel.transform.position - pos;
+                var selRect = sel.transform as RectTransform;
+                Vector3 selCenter = selRect != null ? (Vector3)selRect.rect.center : Vector3.zero;
+                Vector3 v = sel.transform.TransformPoint(selCenter) - pos;
                 float dot = Vector3.Dot(dir, v);
                 if (dot <= 0)
                 {
@@ -144,6 +151,20 @@ namespace UnityEngine.UI
                 }
             }
             return best;
+        }
+
+        private static Vector3 GetPointOnRectEdge(RectTransform rect, Vector2 dir)
+        {
+            if (rect == null)
+            {
+                return Vector3.zero;
+            }
+            if (dir != Vector2.zero)
+            {
+                dir /= Mathf.Max(Mathf.Abs(dir.x), Mathf.Abs(dir.y));
+            }
+            Rect r = rect.rect;
+            return r.center + Vector2.Scale(r.size, dir * 0.5f);
         }
 
         private Selectable FindSelectableOn(Selectable explicitTarget, Navigation.Mode axis, Vector3 dir)

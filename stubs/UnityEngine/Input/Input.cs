@@ -95,16 +95,29 @@ namespace UnityEngine
 
         // The caller's side: what it sets shows from the next frame on. A press and release
         // between two frames still reads as one press.
+        // Keys that type go to inputString as Unity gives them: letters, digits and space as
+        // themselves, Backspace as '\b', Return and Enter as '\n'. While a text field has the
+        // keyboard focus, the keys that edit its text go to it alone (so Backspace is not the
+        // menus' Cancel); Return, which ends the editing, still reads as a key.
         public static void Press(KeyCode key)
         {
             lock (sync)
             {
+                char c = key >= KeyCode.A && key <= KeyCode.Z || key >= KeyCode.Alpha0 && key <= KeyCode.Alpha9 || key == KeyCode.Space ? (char)key
+                    : key == KeyCode.Backspace ? '\b'
+                    : key == KeyCode.Return || key == KeyCode.KeypadEnter ? '\n'
+                    : '\0';
+                if (c != '\0')
+                    typed += c;
+                if (c != '\0' && c != '\n' && textFocus != null)
+                    return;
                 held.Add(key);
                 tapped.Add(key);
-                if (key >= KeyCode.A && key <= KeyCode.Z || key >= KeyCode.Alpha0 && key <= KeyCode.Alpha9 || key == KeyCode.Space)
-                    typed += (char)key;
             }
         }
+
+        /// <summary>The text field that has the keyboard focus (set by the UI's text fields).</summary>
+        internal static Object textFocus;
 
         public static void Release(KeyCode key)
         {
