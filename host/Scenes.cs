@@ -53,6 +53,7 @@ internal static class Scenes
             stage.SetActive(true);
             AddCameraAndJukebox().AddComponent<MilkThirdPersonCamera>().Target = stage;
             new GameObject("EventSystem", typeof(EventSystem), typeof(MilkInputModule));
+            new GameObject("PanelLog", typeof(PanelLog));
         });
     }
 
@@ -77,6 +78,23 @@ internal static class Scenes
         jukebox.AddComponent<JukeboxScript>().MixerGroup = mixer.groups[1];
         jukebox.SetActive(true);
         return camera;
+    }
+
+    /// <summary>Logs the panels of the panel manager that the stage brings later (UI/PanelManager).</summary>
+    private class PanelLog : MonoBehaviour
+    {
+        private PanelManager watched;
+
+        private void LateUpdate()
+        {
+            if (PanelManager.Instance == watched)
+                return;
+            watched = PanelManager.Instance;
+            if (watched == null)
+                return;
+            watched.OnPanelChange += LogPanel;
+            LogPanel(watched.CurrentPanel);
+        }
     }
 
     /// <summary>Nothing is drawn here, so the log says which panel is on screen.</summary>
