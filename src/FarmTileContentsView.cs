@@ -66,10 +66,16 @@ public class FarmTileContentsView : MonoBehaviour
 
     /// <summary>
     /// Instantiates the item's prefab under the tile view and initialises its view; a prefab
-    /// without a view gets a plain one. Null when the item has no prefab.
+    /// without a view gets a plain one. Null when the item has no prefab, and for a building's
+    /// tiles: the farm's view makes one view for the whole building (BaseBuildingView.Create).
     /// </summary>
     public static FarmTileContentsView Create(FarmTileView tileView, FarmTileContents contents)
     {
+        if (contents is Logic.Farm.Contents.BaseBuildingTileContents)
+        {
+            return null;
+        }
+
         GameObject prefab = ShopManager.GetPrefab(contents.ShopItemDefinition);
         if (prefab == null)
         {

@@ -87,6 +87,11 @@ namespace Logic.Farm
             return tile.x >= 0 && tile.y >= 0 && tile.x <= GameGlobals.ChunkSize.x && tile.y <= GameGlobals.ChunkSize.y ? fences[tile.x, tile.y, (int)orientation] : null;
         }
 
+        private static bool OnFarm(Int2 chunk)
+        {
+            return chunk.x >= 0 && chunk.y >= 0 && chunk.x < GameGlobals.FarmChunkSize.x && chunk.y < GameGlobals.FarmChunkSize.y;
+        }
+
         private static bool InChunk(Int2 tile)
         {
             return tile.x >= 0 && tile.y >= 0 && tile.x < GameGlobals.ChunkSize.x && tile.y < GameGlobals.ChunkSize.y;
@@ -175,6 +180,11 @@ namespace Logic.Farm
                     break;
                 case ShopItemType.Fence:
                     PlaceFence((FenceDefinition)item, tile.ChunkTile, (FenceOrientation)(rotation & 1), false);
+                    break;
+                case ShopItemType.InternalBuilding when ((InternalBuildingDefinition)item).InternalType == InternalBuildingTypes.UnlockChunk
+                    && !OnFarm(chunkPosition + InternalBuildingDefinition.InferChunkOffset(tile.ChunkTile)):
+                    // An unlock marker sits on the edge towards the chunk it unlocks; on the farm's
+                    // own edge there is none.
                     break;
                 default:
                     farmData.PlaceBuilding((BaseBuildingDefinition)item, tile.TileId, rotation, farmData.GetNextBuildingId(), out _);

@@ -18,6 +18,10 @@ namespace UnityEngine
         public Vector3 center { get; set; }
     }
 
+    public sealed class BoxCollider : Collider
+    {
+    }
+
     // Moving the body moves its transform at once, as a kinematic body would on the next step.
     public sealed class Rigidbody : Component
     {
