@@ -26,6 +26,15 @@ public abstract class NetworkSnapshotTransform : MilkNetworkBehaviour
         RegisterRpcDelegate(typeof(NetworkSnapshotTransform), kRpcSnapshot, InvokeRpcSnapshot);
     }
 
+    /// <summary>
+    /// A joining machine gets the copies before it leaves the menu for the stage, so they outlive
+    /// scene loads as the network players do.
+    /// </summary>
+    protected virtual void Awake()
+    {
+        DontDestroyOnLoad(gameObject);
+    }
+
     public override void OnSetOwner(byte slot)
     {
         ownerSlot = slot;
