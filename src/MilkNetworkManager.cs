@@ -274,8 +274,10 @@ public class MilkNetworkManager : NetworkManager
 
     public void PlayerDisconnected(MilkNetworkPlayerBehaviour player)
     {
-        // Disconnects arriving before this manager has started are ignored.
-        if (!isStarted)
+        // Disconnects arriving before this manager has started are ignored. The local player's own
+        // object goes only when its client stops (the host left or kicked it), after the shutdown,
+        // and is always told.
+        if (!isStarted && player != localPlayer)
         {
             return;
         }
