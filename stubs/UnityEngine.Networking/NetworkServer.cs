@@ -53,6 +53,8 @@ namespace UnityEngine.Networking
                 try
                 {
                     s_Listener = new TcpListener(IPAddress.Loopback, serverPort);
+                    // As Unity's transport, the port is taken again while the last session's connections still linger.
+                    s_Listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                     s_Listener.Start();
                 }
                 catch (SocketException e)
