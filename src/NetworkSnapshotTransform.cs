@@ -90,7 +90,8 @@ public abstract class NetworkSnapshotTransform : MilkNetworkBehaviour
 
         if (hasAuthority)
         {
-            if (Time.time >= nextSend)
+            // A client that has stopped (kicked, or its host gone) sends nothing more.
+            if (Time.time >= nextSend && (isServer || ClientScene.ready))
             {
                 nextSend = Time.time + SendInterval;
                 Capture();
