@@ -1,0 +1,202 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using Lorrevia.GameUtils.Mode;
+using Logic.Mode;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// Online play as two programs play it: a dedicated host and a player who finds its farm and joins it by keys,
+// each in its own AppDomain (its own engine and statics, as another process has).
+// Each side's save folder and player name are set while it runs its frames (both read them as they go).
+public class OnlineTests : IDisposable
+{
+    readonly string root = Path.Combine(Path.GetTempPath(), "OnlineTests_" + Guid.NewGuid().ToString("N"));
+    readonly AppDomain hostDomain = AppDomain.CreateDomain("Host", null, AppDomain.CurrentDomain.SetupInformation);
+    readonly AppDomain joinerDomain = AppDomain.CreateDomain("Joiner", null, AppDomain.CurrentDomain.SetupInformation);
+    readonly Peer host, joiner;
+
+    public class Peer : MarshalByRefObject
+    {
+        string data, user;
+        readonly List<string> errors = new List<string>();
+
+        void Use()
+        {
+            Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", data);
+            Environment.SetEnvironmentVariable("STEAM_USER_NAME", user);
+        }
+
+        public void Start(string data, string user, bool dedicated)
+        {
+            this.data = data;
+            this.user = user;
+            Use();
+            Engine.Reset();
+            Application.logMessageReceived += (text, stack, type) =>
+            {
+                if (type == LogType.Exception || type == LogType.Error || text.StartsWith("Did not find target"))
+                {
+                    errors.Add(text + "\n" + stack);
+                }
+            };
+            Scenes.PrepareWindowsFolders();
+            Scenes.Register();
+            SceneManager.LoadScene("GameInit");
+            Engine.Step();
+            if (dedicated)
+            {
+                GameInit.Instance.StartDedicated();
+            }
+        }
+
+        public void Step()
+        {
+            Use();
+            Engine.Step(0.05f);
+        }
+
+        public void Press(KeyCode key)
+        {
+            Input.Press(key);
+            Step();
+            Input.Release(key);
+        }
+
+        public string Panel
+        {
+            get { return PanelManager.Instance != null && PanelManager.Instance.CurrentPanel != null ? PanelManager.Instance.CurrentPanel.name : ""; }
+        }
+
+        public bool StageLoaded
+        {
+            get { return BaseStageScript.HasInstance && StageScript.Instance.Loaded; }
+        }
+
+        public bool OnRemoteFarm
+        {
+            get { return StageLoaded && !StageScript.Instance.FarmData.IsLocal; }
+        }
+
+        public bool ToldDisconnected
+        {
+            get { return SceneManager.GetActiveScene().name == "MainMenu" && MenuScreenScript.PreviousStartPanel == MenuScreenScript.MainMenuStartPanels.Disconnected && Panel == "UI/Menu/Dialog"; }
+        }
+
+        public string[] Errors
+        {
+            get { return errors.ToArray(); }
+        }
+
+        public void Kick(byte slot)
+        {
+            Use();
+            MilkNetworkManager.singleton.KickPlayer(slot);
+        }
+
+        public void Quit()
+        {
+            Application.Quit();
+            Step();
+        }
+
+        public void Stop()
+        {
+            if (!Engine.QuitRequested)
+            {
+                Quit();
+            }
+            Engine.Reset();
+        }
+    }
+
+    public OnlineTests()
+    {
+        Environment.SetEnvironmentVariable("STEAM_LOBBY_PATH", Path.Combine(root, "lobbies"));
+        host = (Peer)hostDomain.CreateInstanceAndUnwrap(typeof(Peer).Assembly.FullName, typeof(Peer).FullName);
+        joiner = (Peer)joinerDomain.CreateInstanceAndUnwrap(typeof(Peer).Assembly.FullName, typeof(Peer).FullName);
+    }
+
+    public void Dispose()
+    {
+        joiner.Stop();
+        host.Stop();
+        AppDomain.Unload(hostDomain);
+        AppDomain.Unload(joinerDomain);
+        foreach (var name in new[] { "STEAM_LOBBY_PATH", "UNITY_PERSISTENT_DATA_PATH", "STEAM_USER_NAME" })
+        {
+            Environment.SetEnvironmentVariable(name, null);
+        }
+        Directory.Delete(root, true);
+    }
+
+    // Frames on both sides (the TCP reader threads need a moment) until the condition holds.
+    void RunUntil(Func<bool> done, int frames = 400)
+    {
+        for (int frame = 0; frame < frames && !done(); frame++)
+        {
+            host.Step();
+            joiner.Step();
+            Thread.Sleep(2);
+        }
+        Assert.True(done());
+    }
+
+    // Each key, then ten frames on both sides (none: just the frames).
+    void Keys(params KeyCode[] keys)
+    {
+        for (int i = 0; i <= keys.Length; i++)
+        {
+            for (int frame = 0; frame < 10; frame++)
+            {
+                host.Step();
+                joiner.Step();
+            }
+            if (i < keys.Length)
+            {
+                joiner.Press(keys[i]);
+            }
+        }
+    }
+
+    // The joiner signs in, opens Find farms from the main menu and joins the first listed farm with one Return.
+    void HostAndJoin()
+    {
+        host.Start(Path.Combine(root, "host"), "Host", true);
+        RunUntil(() => host.StageLoaded);
+        joiner.Start(Path.Combine(root, "joiner"), "Joiner", false);
+        RunUntil(() => joiner.Panel == "UI/Menu/Title");
+        Keys(KeyCode.Return);
+        RunUntil(() => joiner.Panel == "UI/Menu/MainMenu");
+        Keys(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return);
+        RunUntil(() => joiner.Panel == "UI/Menu/FindGames");
+        Keys(KeyCode.Return);
+        RunUntil(() => joiner.OnRemoteFarm && joiner.Panel == "UI/Game/GameHud");
+        Keys();
+    }
+
+    [Fact]
+    public void JoinerFindsTheHostedFarmJoinsWithOneReturnAndIsToldWhenTheHostQuits()
+    {
+        HostAndJoin();
+        // The map shows the other players too.
+        Keys(KeyCode.M);
+        Assert.Equal("UI/Game/Teleport", joiner.Panel);
+        Keys(KeyCode.Escape);
+
+        host.Quit();
+        RunUntil(() => joiner.ToldDisconnected);
+        Assert.Empty(joiner.Errors);
+    }
+
+    [Fact]
+    public void KickedJoinerLandsOnTheMenuWithTheMessage()
+    {
+        HostAndJoin();
+        host.Kick(1);
+        RunUntil(() => joiner.ToldDisconnected);
+        Assert.Empty(joiner.Errors);
+    }
+}
