@@ -268,21 +268,21 @@ namespace Lorrevia.Game.Steam.Network
 
         public override IEnumerator Find(SessionType type, SearchRange range, List<ISignedInGamer> gamers, SessionFindProperties properties, Future<IAvailableSessionCollection> result)
         {
+            yield return null;
             result.Value = List(properties, lobby => true);
-            yield break;
         }
 
         public override IEnumerator FindFriends(List<ISignedInGamer> gamers, SessionFindProperties properties, Future<IAvailableSessionCollection> result)
         {
+            yield return null;
             result.Value = List(properties, lobby => SteamFriends.HasFriend(lobby.OwnerId));
-            yield break;
         }
 
         public override IEnumerator FindUsers(List<ISignedInGamer> gamers, SessionFindProperties properties, IEnumerable<string> uniqueIds, Future<IAvailableSessionCollection> result)
         {
             HashSet<string> ids = new HashSet<string>(uniqueIds);
+            yield return null;
             result.Value = List(properties, lobby => ids.Contains(lobby.OwnerId.ToString()));
-            yield break;
         }
 
         /// <summary>
@@ -290,10 +290,14 @@ namespace Lorrevia.Game.Steam.Network
         /// </summary>
         public IEnumerator FindByName(SessionType type, SearchRange range, List<ISignedInGamer> gamers, SessionFindProperties properties, string name, Future<IAvailableSessionCollection> result)
         {
+            yield return null;
             result.Value = List(properties, lobby => lobby.OwnerName.IndexOf(name, StringComparison.OrdinalIgnoreCase) >= 0);
-            yield break;
         }
 
+        /// <summary>
+        /// What Steam answers a lobby list request with; the answer comes on a later frame, so the
+        /// searches wait one first.
+        /// </summary>
         private static IAvailableSessionCollection List(SessionFindProperties properties, Predicate<SteamLobby> filter)
         {
             List<IAvailableSession> sessions = new List<IAvailableSession>();
