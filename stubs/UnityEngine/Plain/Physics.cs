@@ -22,6 +22,10 @@ namespace UnityEngine
     {
     }
 
+    public sealed class CapsuleCollider : Collider
+    {
+    }
+
     // Moving the body moves its transform at once, as a kinematic body would on the next step.
     public sealed class Rigidbody : Component
     {
