@@ -41,6 +41,12 @@ internal static class Scenes
             menu.AddComponent<MenuScreenScript>();
             new GameObject("EventSystem", typeof(EventSystem), typeof(MilkInputModule));
             AddCameraAndJukebox();
+            // The stages that the customisation and split-screen panels put their previews on.
+            foreach (var preview in new[] { "AvatarPreview", "VehiclePreview", "PetPreview", "AvatarPresetPreview", "VehiclePresetPreview", "PetPresetPreview" })
+                new GameObject(preview);
+            var slots = new GameObject("SplitScreenPreview").transform;
+            for (int i = 0; i < 4; i++)
+                new GameObject("Slot" + i).transform.SetParent(slots, false);
         });
         Engine.RegisterScene("Stage", () =>
         {

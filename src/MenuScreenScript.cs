@@ -21,6 +21,7 @@ public class MenuScreenScript : MonoBehaviour
     public const string TitlePanel = "UI/Menu/Title";
     public const string MainMenuPanel = "UI/Menu/MainMenu";
     public const string DedicatedPanel = "UI/Menu/Dedicated";
+    public const string AutoConfigPanel = "UI/Menu/AutoConfig";
 
     /// <summary>The panel the next load of the menu opens; the intro leads to the title.</summary>
     public static MainMenuStartPanels StartPanel = MainMenuStartPanels.Title;
@@ -41,7 +42,8 @@ public class MenuScreenScript : MonoBehaviour
                 break;
             case MainMenuStartPanels.Default:
             case MainMenuStartPanels.Title:
-                panelManager.Switch(TitlePanel);
+                // Until the graphics were tuned once, AutoConfig tunes them and then shows the title.
+                panelManager.Switch(Config.GlobalConfig.Instance.DoInitialConfig ? AutoConfigPanel : TitlePanel);
                 break;
             default:
                 // Without a signed-in player there is no menu to return to.

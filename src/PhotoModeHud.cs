@@ -50,6 +50,7 @@ class PhotoModeHud : MilkPanel
 		}
 		photoMode.Init(player);
 		photoMode.OnPictureTaken += OnPictureTaken;
+		Lorrevia.Game.Awards.AwardManager.Instance.UnlockAward(Lorrevia.GameUtils.Mode.GameManager.MainPlayerIndex.Value, GameAwardIds.EnterPhotoMode);
 
 		ControlsLabel.GetComponent<UILocalizeLabel>().SetLabel(GameInit.Instance.GamepadInput ? GamepadText : KeyboardText);
 	}

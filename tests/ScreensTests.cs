@@ -11,6 +11,8 @@ public class ScreensTests
         // menu's root with its canvas, panel manager and menu script.
         new GameObject("GameInit").AddComponent<GameInit>();
         MenuScreenScript.StartPanel = MenuScreenScript.MainMenuStartPanels.Title;
+        // On a machine whose graphics were tuned once (AutoConfig comes first otherwise).
+        Config.GlobalConfig.Instance.DoInitialConfig = false;
 
         var menu = new GameObject("Menu");
         new GameObject("Canvas").AddComponent<Canvas>().transform.SetParent(menu.transform, false);

@@ -98,9 +98,15 @@ namespace Steamworks
             return false;
         }
 
+        /// <summary>The client tells the player of a new achievement; here the log does.</summary>
         public static bool SetAchievement(string name)
         {
-            return achievements.Add(name);
+            bool added = achievements.Add(name);
+            if (added)
+            {
+                UnityEngine.Debug.Log("Steam: achievement unlocked: " + name);
+            }
+            return added;
         }
     }
 

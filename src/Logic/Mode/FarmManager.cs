@@ -166,9 +166,10 @@ namespace Logic.Mode
         public void SetMainPreset(PlayerPreset preset)
         {
             int index = presetList.IndexOf(preset);
-            if (index >= 0)
+            if (index >= 0 && index != mainPresetIndex)
             {
                 mainPresetIndex = index;
+                Save();
             }
         }
 

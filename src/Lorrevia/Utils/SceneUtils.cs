@@ -126,15 +126,22 @@ namespace Lorrevia.Utils
         }
 
         /// <summary>
-        /// Calls the method of that name, with no arguments, on every active behaviour.
+        /// Calls the method of that name, with no arguments, on every active behaviour; as Unity's
+        /// messages, a private one of a base class counts too.
         /// </summary>
         public static void BroadcastAll(string methodName)
         {
             foreach (MonoBehaviour behaviour in Object.FindObjectsOfType<MonoBehaviour>())
             {
-                MethodInfo method = behaviour.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, System.Type.EmptyTypes, null);
-                if (method != null)
-                    method.Invoke(behaviour, null);
+                for (System.Type type = behaviour.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+                {
+                    MethodInfo method = type.GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, System.Type.EmptyTypes, null);
+                    if (method != null)
+                    {
+                        method.Invoke(behaviour, null);
+                        break;
+                    }
+                }
             }
         }
 
