@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using Logic.Mode;
+using Lorrevia;
+using Lorrevia.Input;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -87,6 +89,14 @@ public class ExtraScreensTests : IDisposable
         Engine.Step();
         Input.Release(key);
         Engine.Run(wait, 0.1f);
+    }
+
+    static void Pad(GamepadDevice pad, Buttons button)
+    {
+        pad.Press((int)button);
+        Engine.Step();
+        pad.Release((int)button);
+        Engine.Run(0.5f, 0.1f);
     }
 
     // Down (then up) to the widget of that name, as a player looks for it.
@@ -245,5 +255,48 @@ public class ExtraScreensTests : IDisposable
         Assert.DoesNotContain("Panel on screen: " + MenuScreenScript.AutoConfigPanel, log);
         Assert.Equal(MenuScreenScript.TitlePanel, Panel);
         Assert.Equal(195, Application.targetFrameRate);
+    }
+
+    [Fact]
+    public void ASecondPadOpensSplitScreenAndBothPlayOneFarm() => Start(SplitScreen);
+
+    static void SplitScreen()
+    {
+        SignIn();
+        var pad = InputDevices.ConnectGamepad();
+        Pad(pad, Buttons.X);
+        Assert.Equal("UI/Menu/SplitScreen", Panel);
+        Key(KeyCode.Space);
+        Assert.Equal("UI/Menu/FarmList", Panel);
+        Press("Create");
+        Key(KeyCode.Return);
+        Key(KeyCode.Return);
+        Assert.Equal("UI/Menu/FarmList", Panel);
+        Key(KeyCode.Return);
+        RunUntil("UI/Game/GameHudSplitscreen");
+        var players = StageScript.Instance.LocalPlayers;
+        Assert.Equal(2, players.Count);
+        Assert.Equal(GamepadIndex.Invalid, players[0].PlayerSelection.GamepadIndex);
+        Assert.Equal((GamepadIndex)0, players[1].PlayerSelection.GamepadIndex);
+    }
+
+    [Fact]
+    public void ThePadsDisconnectedPanelShowsOnceAndLeavesWhenThePadIsBack() => Start(PadDisconnected);
+
+    static void PadDisconnected()
+    {
+        var pad = InputDevices.ConnectGamepad();
+        Pad(pad, Buttons.A);
+        Engine.Run(2f, 0.1f);
+        Assert.Equal(MenuScreenScript.MainMenuPanel, Panel);
+
+        InputDevices.Disconnect(pad);
+        Engine.Run(3f, 0.1f);
+        Assert.Equal("UI/Menu/GamepadDisconnected", Panel);
+        Assert.Single(log, m => m.StartsWith("Loading Gamepad disconnected panel"));
+
+        pad = InputDevices.ConnectGamepad();
+        Pad(pad, Buttons.A);
+        Assert.Equal(MenuScreenScript.MainMenuPanel, Panel);
     }
 }
