@@ -3102,9 +3102,8 @@ public class LocalPlayerScript : PlayerScript
                             HouseTool.ToolStates toolState = toolContents.Tool.State;
                             switch (toolState)
                             {
-                                case HouseTool.ToolStates.InProgress:
-                                    // While a tool is busy, the tool itself decides whether a
-                                    // press or release moves its job on.
+                                case HouseTool.ToolStates.Idle:
+                                    // An idle tool opens its recipe choice on release.
                                     if (toolContents.Tool.Interact(this, performWork, released, out failReason))
                                     {
                                         availableAction = PlayerAvailableAction.AdvanceJob;

@@ -35,6 +35,19 @@ public class RecipeSelectPanel : MilkPanel
         }
     }
 
+    /// <summary>
+    /// The first recipe has the focus, as in the other pickers.
+    /// </summary>
+    public override void Start()
+    {
+        base.Start();
+        var first = ButtonRoot != null ? ButtonRoot.GetComponentInChildren<Button>() : null;
+        if (first != null)
+        {
+            first.Select();
+        }
+    }
+
     private void Select(RecipeDefinition recipe)
     {
         if (!tool.CanStartRecipe(player, recipe, out FailedActionReason failReason))
