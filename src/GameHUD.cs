@@ -189,6 +189,9 @@ public class GameHud : MilkPanel {
 				if (StageScript.Instance.IsOnline) {
 					MilkNetworkManager.singleton.EnablePushToTalkVoiceInput = true;
 				}
+				// The field closes on the key's press; its release is forgotten, so the Escape
+				// that cancelled the chat does not also pause.
+				player.Input.InputGroup.Reset();
 				StageScript.Instance.Resume();
 			}));
 		}
