@@ -103,9 +103,11 @@ internal static class Scenes
         }
     }
 
-    /// <summary>Nothing is drawn here, so the log says which panel is on screen.</summary>
+    /// <summary>Nothing is drawn here, so the log says which panel is on screen, with a dialog's title and text.</summary>
     private static void LogPanel(MilkPanel panel)
     {
-        Debug.Log("Panel on screen: " + (panel != null ? panel.name : "none"));
+        TextMeshProUGUI title = (panel as UIMessageBoxContainer)?.Title ?? (panel as UITextInputContainer)?.Title;
+        TextMeshProUGUI body = (panel as UIMessageBoxContainer)?.Body ?? (panel as UITextInputContainer)?.Body;
+        Debug.Log("Panel on screen: " + (panel != null ? panel.name : "none") + (title != null && body != null ? " (" + title.text + ": " + body.text + ")" : ""));
     }
 }
