@@ -18,6 +18,12 @@ public class LoadingPlayerScript : MilkPanel
             // Latched so Continue runs once even though Update keeps firing.
             switched = true;
 
+            if (Logic.Mode.FarmManager.Instance.DataCorrupted)
+            {
+                PanelManager.Instance.ShowMessageBox(GameInit.Instance.DataCorruptedPanel, Localization.Get("DataCorruptedTitle"), Localization.Get("DataCorruptedText"), ok => Continue());
+                return;
+            }
+
             Continue();
         }
     }

@@ -43,6 +43,7 @@ namespace Logic.Mode
         private Effort playerEffort;
         private int versionBeingLoaded = Version;
         private volatile bool initialized;
+        private bool dataCorrupted;
 
         private FarmManager(PlayerIndex playerIndex)
         {
@@ -60,6 +61,12 @@ namespace Logic.Mode
         public PlayerIndex PlayerIndex => playerIndex;
 
         public bool Initialized => initialized;
+
+        /// <summary>
+        /// The player's file and its backup were there but neither could be read; the player
+        /// goes on with new data.
+        /// </summary>
+        public bool DataCorrupted => dataCorrupted;
 
         public int VersionBeingLoaded => versionBeingLoaded;
 
@@ -438,10 +445,12 @@ namespace Logic.Mode
                 catch (Exception exception)
                 {
                     Debug.LogException(exception);
+                    dataCorrupted = true;
                 }
             }
             lock (this)
             {
+                dataCorrupted &= json == null;
                 FinishLoad(json);
             }
         }
@@ -485,13 +494,10 @@ namespace Logic.Mode
         /// </summary>
         private void FinishLoad(JObject json)
         {
+            RefreshActiveEvents(json?.GetValue("events") as JArray);
             if (json != null)
             {
                 versionBeingLoaded = json.ParseIntAttribute("version", Version);
-                foreach (JObject preset in ArrayOf(json, "presets"))
-                {
-                    presetList.Add(PlayerPreset.ParseJson(preset));
-                }
                 foreach (JObject farm in ArrayOf(json, "farms"))
                 {
                     farms.Add(LocalFarmHeader.ParseJson(farm, this));
@@ -509,13 +515,17 @@ namespace Logic.Mode
                     playerExperience = Experience.FromJson(experience, GameGlobals.PlayerExperienceFunction, GameGlobals.PlayerLevelCap);
                 }
                 playerEffort = json.GetValue("effort") is JObject effort ? Effort.FromJson(effort, playerExperience) : new Effort(playerExperience);
+                // Read last: a preset's parts are checked against the level, unlocks and events above.
+                foreach (JObject preset in ArrayOf(json, "presets"))
+                {
+                    presetList.Add(PlayerPreset.ParseJson(preset));
+                }
             }
             if (presetList.Count == 0)
             {
                 presetList.Add(new PlayerPreset());
             }
             mainPresetIndex = Mathf.Clamp(json?.ParseIntAttribute("mainPreset", 0) ?? 0, 0, presetList.Count - 1);
-            RefreshActiveEvents(json?.GetValue("events") as JArray);
             versionBeingLoaded = Version;
             SortFarms();
             initialized = true;

@@ -35,9 +35,14 @@ namespace Lorrevia.Input.Controller
             return binds.TryGetValue(controller, out list) ? list : null;
         }
 
+        /// <summary>
+        /// Empties the binds of a controller; the action keeps its (empty) list for it.
+        /// </summary>
         public void ClearBinds(Controller controller)
         {
-            binds.Remove(controller);
+            List<GameControllerBind> list;
+            if (binds.TryGetValue(controller, out list))
+                list.Clear();
         }
 
         /// <summary>
