@@ -1,6 +1,7 @@
 // The scenes that the game loads by name, as the engine would build them: for each, the root
 // objects that the game's code looks up.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using TMPro;
 using UnityEngine;
@@ -31,7 +32,7 @@ internal static class Scenes
             script.ErrorObject.transform.SetParent(script.transform, false);
             script.ErrorObject.SetActive(false);
             script.Text = script.ErrorObject.AddComponent<TextMeshProUGUI>();
-            AddCameraAndJukebox();
+            AddCameraAndJukebox(out _);
         });
         Engine.RegisterScene("MainMenu", () =>
         {
@@ -40,7 +41,8 @@ internal static class Scenes
             menu.AddComponent<PanelManager>().OnPanelChange += LogPanel;
             menu.AddComponent<MenuScreenScript>();
             new GameObject("EventSystem", typeof(EventSystem), typeof(MilkInputModule));
-            AddCameraAndJukebox();
+            AddCameraAndJukebox(out JukeboxScript jukebox);
+            jukebox.StartingSong = Resources.Load<AudioClip>("Audio/Music/Menu");
             // The stages that the customisation and split-screen panels put their previews on.
             foreach (var preview in new[] { "AvatarPreview", "VehiclePreview", "PetPreview", "AvatarPresetPreview", "VehiclePresetPreview", "PetPresetPreview" })
                 new GameObject(preview);
@@ -57,7 +59,14 @@ internal static class Scenes
             stage.SetActive(false);
             stage.AddComponent<StageScript>().Mixer = mixer;
             stage.SetActive(true);
-            AddCameraAndJukebox().AddComponent<MilkThirdPersonCamera>().Target = stage;
+            AddCameraAndJukebox(out JukeboxScript jukebox).AddComponent<MilkThirdPersonCamera>().Target = stage;
+            // The farm's music plays on the jukebox's object; the ambience (StageItems) plays the
+            // jukebox itself.
+            var music = jukebox.gameObject;
+            music.AddComponent<AudioSource>().outputAudioMixerGroup = mixer.groups[1];
+            var radio = music.AddComponent<MusicScript>();
+            radio.HappyMood = new[] { Resources.Load<AudioClip>("Audio/Music/Farm") };
+            radio.SadMood = new[] { Resources.Load<AudioClip>("Audio/Music/FarmWinter") };
             new GameObject("EventSystem", typeof(EventSystem), typeof(MilkInputModule));
             new GameObject("PanelLog", typeof(PanelLog));
         });
@@ -66,24 +75,48 @@ internal static class Scenes
     private static AudioMixer mixer;
 
     /// <summary>
-    /// The scenes' camera with the listener, and their music player over the game's mixer and its
-    /// groups (silent here).
+    /// The scenes' camera with the listener, and their music player over the game's mixer, its
+    /// groups and snapshots (silent here).
     /// </summary>
-    private static GameObject AddCameraAndJukebox()
+    private static GameObject AddCameraAndJukebox(out JukeboxScript script)
     {
         if (mixer == null)
         {
             mixer = new AudioMixer { name = "MainMixer" };
             mixer.groups = Array.ConvertAll(new[] { "Master", "Music", "Menu", "Effects", "Chat" }, n => new AudioMixerGroup { name = n, audioMixer = mixer });
-            mixer.snapshots = new[] { new AudioMixerSnapshot { name = "Fade" } };
+            mixer.snapshots = new[] { new AudioMixerSnapshot { name = "Snapshot" }, new AudioMixerSnapshot { name = "Fade" } };
         }
         var camera = new GameObject("Main Camera", typeof(Camera), typeof(AudioListener));
         camera.tag = "MainCamera";
         var jukebox = new GameObject("Jukebox");
         jukebox.SetActive(false);
-        jukebox.AddComponent<JukeboxScript>().MixerGroup = mixer.groups[1];
+        script = jukebox.AddComponent<JukeboxScript>();
+        script.MixerGroup = mixer.groups[1];
+        script.Snapshot = mixer.snapshots[0];
+        jukebox.AddComponent<JukeboxLog>();
         jukebox.SetActive(true);
         return camera;
+    }
+
+    /// <summary>Nothing is heard here, so the log says which clip the jukebox starts to play.</summary>
+    private class JukeboxLog : MonoBehaviour
+    {
+        private readonly Dictionary<AudioSource, AudioClip> heard = new Dictionary<AudioSource, AudioClip>();
+
+        private void LateUpdate()
+        {
+            foreach (AudioSource source in GetComponentsInChildren<AudioSource>())
+            {
+                AudioClip clip = source.isPlaying ? source.clip : null;
+                heard.TryGetValue(source, out AudioClip last);
+                heard[source] = clip;
+                if (clip != null && clip != last)
+                {
+                    mixer.GetFloat("MusicVolume", out float music);
+                    Debug.Log("Jukebox plays: " + clip.name + " (music volume " + music.ToString("0.0") + " dB)");
+                }
+            }
+        }
     }
 
     /// <summary>Logs the panels of the panel manager that the stage brings later (UI/PanelManager).</summary>
