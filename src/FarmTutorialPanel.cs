@@ -102,6 +102,10 @@ internal class FarmTutorialPanel : MonoBehaviour {
 
 
 	private void Update() {
+		// Destroy in Start only takes effect at the end of the frame, whose Update still comes.
+		if (tutorial == null) {
+			return;
+		}
 		tutorial.Update();
 		// Hides the whole panel while the current step has no text, instead of showing an empty
 		// box.

@@ -1,16 +1,21 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Logic.Farm;
 using Logic.Mode;
 using Lorrevia.GameUtils.Mode;
+using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
 // The farm HUD's tutorial and chat, the music, the pet, the permission, ban and bind panels and the
-// corrupted-data panel, run from the host's scenes with the keys a player presses.
+// corrupted-data panel, run from the host's scenes with the keys a player presses. Each start of the
+// game runs in an AppDomain of its own, which has the statics of a new process.
 public class HudTests : IDisposable
 {
     private readonly string data = Path.Combine(Path.GetTempPath(), "hud-" + Guid.NewGuid().ToString("N"));
@@ -18,18 +23,29 @@ public class HudTests : IDisposable
     public HudTests()
     {
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", data);
-        Engine.Reset();
-        Scenes.PrepareWindowsFolders();
-        Scenes.Register();
     }
 
     public void Dispose()
     {
-        Engine.Reset();
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", null);
     }
 
-    private string PlayerFolder => Path.Combine(data, Steamworks.SteamUser.GetSteamID().ToString());
+    private static void Start(CrossAppDomainDelegate scenario)
+    {
+        AppDomain domain = AppDomain.CreateDomain("HudTests", null, AppDomain.CurrentDomain.SetupInformation);
+        try
+        {
+            domain.DoCallBack(scenario);
+        }
+        finally
+        {
+            AppDomain.Unload(domain);
+        }
+    }
+
+    private static string PlayerFile => Path.Combine(Application.persistentDataPath, Steamworks.SteamUser.GetSteamID().ToString(), FarmManager.PLAYER_SAVE_PATH);
+
+    private static string Panel => PanelManager.Instance.CurrentPanel.name;
 
     private static void Press(params KeyCode[] keys)
     {
@@ -42,31 +58,56 @@ public class HudTests : IDisposable
         }
     }
 
-    private static string Panel => PanelManager.Instance.CurrentPanel.name;
+    // Down, then up, to the widget of that name, and Return on it.
+    private static void Choose(string name)
+    {
+        foreach (KeyCode key in new[] { KeyCode.DownArrow, KeyCode.UpArrow })
+        {
+            for (int i = 0; i < 12 && EventSystem.current.currentSelectedGameObject.name != name; i++)
+            {
+                Press(key);
+            }
+        }
+        Press(KeyCode.Return);
+    }
 
     // The boot scene to the title, and Return signs in to the main menu.
     private static void SignIn()
     {
+        Scenes.PrepareWindowsFolders();
+        Scenes.Register();
         SceneManager.LoadScene("GameInit");
-        Engine.Run(3f, 0.1f);
+        for (int i = 0; i < 60 && PanelManager.Instance?.CurrentPanel?.name != MenuScreenScript.TitlePanel; i++)
+        {
+            Engine.Run(0.5f, 0.1f);
+        }
         Press(KeyCode.Return);
     }
 
-    // From the main menu: Farms, Create, the first template, OK on the name, then play it.
+    // From the main menu: a new farm on the first template with the proposed name.
     private static void PlayNewFarm()
     {
-        Press(KeyCode.DownArrow, KeyCode.Return, KeyCode.Return, KeyCode.Return, KeyCode.DownArrow, KeyCode.Return, KeyCode.Return);
+        Choose("NewFarm");
+        Press(KeyCode.Return, KeyCode.DownArrow, KeyCode.Return);
         Engine.Run(3f, 0.1f);
         Assert.True(StageScript.Instance.Loaded);
     }
 
+    // A player file with one preset and its pet, the level and the banned players.
+    private static void WritePlayer(string pet, int level, string banned = "")
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(PlayerFile));
+        File.WriteAllText(PlayerFile, "{\"presets\":[{\"name\":\"Farmer\",\"Avatar\":{\"Pet\":{\"body\":\"" + pet + "\"}}}],\"banned\":[" + banned
+            + "],\"experience\":{\"Level\":" + level + ",\"Progress\":0}}");
+    }
+
     [Fact]
-    public void NewFarmsTutorialAdvancesAsThePlayerWalksAndSavesItsStep()
+    public void NewFarmsTutorialAdvancesAsThePlayerWalksAndSavesItsStep() => Start(() =>
     {
         SignIn();
         PlayNewFarm();
         LocalFarmHeader header = StageScript.Instance.FarmData.LocalFarmHeader;
-        var label = Object.FindObjectOfType<FarmTutorialPanel>().TutorialLabel;
+        TextMeshProUGUI label = Object.FindObjectOfType<FarmTutorialPanel>().TutorialLabel;
         Assert.Equal(Localization.Get("Tutorial_MoveAround"), label.text);
 
         // Walking about 10 m completes the first step and shows the next.
@@ -82,11 +123,11 @@ public class HudTests : IDisposable
 
         Application.Quit();
         Engine.Step();
-        Assert.Contains("\"tutorialStep\":1,", File.ReadAllText(Path.Combine(PlayerFolder, FarmManager.PLAYER_SAVE_PATH)));
-    }
+        Assert.Contains("\"tutorialStep\":1,", File.ReadAllText(PlayerFile));
+    });
 
     [Fact]
-    public void ChatLineTypedOnTheFarmGoesOverTheNetworkIntoTheChat()
+    public void ChatLineTypedOnTheFarmGoesOverTheNetworkIntoTheChat() => Start(() =>
     {
         SignIn();
         PlayNewFarm();
@@ -94,22 +135,23 @@ public class HudTests : IDisposable
         // back from the network.
         Press(KeyCode.Return, KeyCode.H, KeyCode.I, KeyCode.Return);
         Engine.Run(1f, 0.1f);
-        var entry = GameManager.GetGameData<FarmWithFriendsGameData>().NetworkLogic.ChatEntries.Single();
-        Assert.Equal("hi", entry.Text);
+        Assert.Equal("hi", GameManager.GetGameData<FarmWithFriendsGameData>().NetworkLogic.ChatEntries.Single().Text);
         Assert.Contains("Player</color>: hi", Object.FindObjectOfType<MilkUIChat>().Text.text);
-    }
+        Application.Quit();
+        Engine.Step();
+    });
 
-    // What the jukebox's object plays, its channels and the farm's music.
+    // What the jukebox's object plays: its channels and the farm's music.
     private static string[] Playing()
     {
         return JukeboxScript.Instance.GetComponentsInChildren<AudioSource>().Where(a => a.isPlaying).Select(a => a.clip.name).OrderBy(n => n).ToArray();
     }
 
     [Fact]
-    public void JukeboxPlaysTheMenuMusicThenTheFarmsAmbienceAndMusicAtTheConfiguredVolume()
+    public void JukeboxPlaysTheMenuMusicThenTheFarmsAmbienceAndMusicAtTheConfiguredVolume() => Start(() =>
     {
-        Directory.CreateDirectory(data);
-        File.WriteAllText(Path.Combine(data, "global_config.xml"), "<Config><Sound><Music>0.1</Music></Sound></Config>");
+        Directory.CreateDirectory(Application.persistentDataPath);
+        File.WriteAllText(Path.Combine(Application.persistentDataPath, "global_config.xml"), "<Config><Sound><Music>0.1</Music></Sound></Config>");
         SignIn();
         Assert.Equal(new[] { "Menu" }, Playing());
         Assert.True(JukeboxScript.MainMixer.GetFloat("MusicVolume", out float music));
@@ -119,137 +161,138 @@ public class HudTests : IDisposable
         PlayNewFarm();
         Engine.Run(16f, 0.5f);
         Assert.Equal(new[] { "Day", "Farm" }, Playing());
-    }
-
-    // A player file with one preset whose pet is the given one, at the given level.
-    private void WritePlayer(string pet, int level, string banned = "")
-    {
-        Directory.CreateDirectory(PlayerFolder);
-        File.WriteAllText(Path.Combine(PlayerFolder, FarmManager.PLAYER_SAVE_PATH),
-            "{\"presets\":[{\"name\":\"Farmer\",\"Avatar\":{\"Pet\":{\"body\":\"" + pet + "\"}}}],\"banned\":[" + banned + "],\"experience\":{\"Level\":" + level + ",\"Progress\":0}}");
-    }
+        Application.Quit();
+        Engine.Step();
+    });
 
     [Fact]
-    public void DogPresetBringsItsPetToTheFarm()
+    public void DogPresetBringsItsPetToTheFarm() => Start(() =>
     {
         WritePlayer("PetDog", 1);
         SignIn();
         PlayNewFarm();
         Assert.Equal("PetDog", FarmManager.Instance.MainPreset.Avatar.PetSelection.Body.FullId);
         Assert.NotNull(StageScript.Instance.LocalPlayer.Pet);
-    }
+        Application.Quit();
+        Engine.Step();
+    });
 
     [Fact]
-    public void PetUnlockedAtTheSavedLevelStaysInThePresetOnLoad()
+    public void PetUnlockedAtTheSavedLevelStaysInThePresetOnLoad() => Start(() =>
     {
         // The cat needs level 3: the preset keeps it only if the level is read before it.
         WritePlayer("PetCat", 3);
         SignIn();
         Assert.Equal("PetCat", FarmManager.Instance.MainPreset.Avatar.PetSelection.Body.FullId);
-    }
+    });
 
     [Fact]
-    public void CustomPermissionsOpenTheTogglesAndAToggleChangesTheFarm()
+    public void CustomPermissionsOpenTheTogglesAndAToggleChangesTheFarm() => Start(() =>
     {
         SignIn();
         PlayNewFarm();
         FarmData farm = StageScript.Instance.FarmData;
         Assert.True(farm.IsSpecificActionAllowed(SpecificPermissionActions.PlowGravel));
         // Pause, Farm settings; guests set to Custom bring up its button, which opens the toggles.
-        Press(KeyCode.Escape, KeyCode.DownArrow, KeyCode.Return, KeyCode.RightArrow);
-        Assert.Equal(PlayerPermissions.Custom, (PlayerPermissions)Object.FindObjectOfType<FarmSettingsScreen>().GetComponentInChildren<MilkUISelector>().Value);
-        Press(KeyCode.DownArrow, KeyCode.Return);
+        Press(KeyCode.Escape);
+        Choose("FarmSettings");
+        Assert.Equal("GuestPermissions", EventSystem.current.currentSelectedGameObject.name);
+        Press(KeyCode.RightArrow);
+        Assert.Equal(PlayerPermissions.Custom, (PlayerPermissions)EventSystem.current.currentSelectedGameObject.GetComponent<MilkUISelector>().Value);
+        Choose("CustomPermissions");
         Assert.Equal("UI/Game/CustomPermissions", Panel);
-        Assert.NotNull(Object.FindObjectOfType<CustomPermissionSettingsScreen>());
+        Assert.Equal(Localization.Get("SpecificPermission_PlowGravel"), Object.FindObjectOfType<CustomPermissionSettingsScreen>().GetComponentInChildren<TextMeshProUGUI>().text);
         // The first toggle (plowing) turned off, and Escape leaves with it.
         Press(KeyCode.RightArrow, KeyCode.Escape);
         Assert.Equal("UI/Game/FarmSettings", Panel);
         Assert.False(farm.IsSpecificActionAllowed(SpecificPermissionActions.PlowGravel));
         Assert.True(farm.IsSpecificActionAllowed(SpecificPermissionActions.Water));
-    }
+        Application.Quit();
+        Engine.Step();
+    });
 
     [Fact]
-    public void ClearBansEmptiesTheBannedList()
+    public void ClearBansEmptiesTheBannedList() => Start(() =>
     {
         WritePlayer("PetNone", 1, "\"42\"");
         SignIn();
         Assert.Single(FarmManager.Instance.BannedPlayers);
-        // Settings, Game: the button shows the count and its click clears and saves the list.
-        Press(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return, KeyCode.Return);
-        var clear = PanelManager.Instance.CurrentPanel.GetComponentsInChildren<UnityEngine.UI.Button>().Single(b => b.name == "ClearBans");
+        // Settings, Game: the button shows for a ban, and its click clears and saves the list.
+        Choose("Settings");
+        Choose("Game");
+        Button clear = PanelManager.Instance.CurrentPanel.GetComponentsInChildren<Button>().Single(b => b.name == "ClearBans");
         Assert.True(clear.gameObject.activeInHierarchy);
         clear.onClick.Invoke();
         Engine.Run(1f, 0.1f);
         Assert.Empty(FarmManager.Instance.BannedPlayers);
-        Assert.Contains("\"banned\":[]", File.ReadAllText(Path.Combine(PlayerFolder, FarmManager.PLAYER_SAVE_PATH)));
-    }
+        Assert.Contains("\"banned\":[]", File.ReadAllText(PlayerFile));
+    });
 
     [Fact]
-    public void ClearedBindKeepsItsRowOnTheNextStart()
+    public void ClearedBindKeepsItsRowOnTheNextStart() => Start(() =>
     {
         SignIn();
         // Settings, Controls: the first row is Move; Escape in its input-map dialog clears it,
         // and the controls are saved on the way out.
-        Press(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return);
-        int rows = Object.FindObjectOfType<InputMappings>().GetComponentsInChildren<UnityEngine.UI.Button>().Length;
+        Choose("Settings");
+        Choose("Controls");
+        int rows = Object.FindObjectOfType<InputMappings>().GetComponentsInChildren<Button>().Length;
         Press(KeyCode.Return);
         Assert.Equal("UI/Menu/InputMapDialog", Panel);
         Press(KeyCode.Escape);
-        while (Panel != "UI/Menu/Settings")
+        for (int i = 0; i < 3 && Panel != "UI/Menu/Settings"; i++)
         {
             Press(KeyCode.Escape);
         }
 
         // As on the next start: the binds read back from the player's file.
         Lorrevia.Input.Controller.GameControllerManager.Init();
-        Press(KeyCode.Return);
-        var mappings = Object.FindObjectOfType<InputMappings>();
-        Assert.Equal(rows, mappings.GetComponentsInChildren<UnityEngine.UI.Button>().Length);
-        var move = mappings.GetComponentsInChildren<UnityEngine.UI.Button>().Select(b => b.GetComponentsInChildren<TMPro.TextMeshProUGUI>())
+        Choose("Controls");
+        InputMappings mappings = Object.FindObjectOfType<InputMappings>();
+        Assert.Equal(rows, mappings.GetComponentsInChildren<Button>().Length);
+        TextMeshProUGUI[] move = mappings.GetComponentsInChildren<Button>().Select(b => b.GetComponentsInChildren<TextMeshProUGUI>())
             .Single(t => t[0].text == Localization.Get("BIND_MOVE"));
         Assert.Equal(string.Empty, move[1].text);
-    }
+    });
 
     [Fact]
-    public void UnreadablePlayerFileAndBackupShowDataCorruptedThenTheMenu()
+    public void UnreadablePlayerFileAndBackupShowDataCorruptedThenTheMenu() => Start(() =>
     {
-        Directory.CreateDirectory(PlayerFolder);
-        File.WriteAllText(Path.Combine(PlayerFolder, FarmManager.PLAYER_SAVE_PATH), "{\"presets\":[");
-        File.WriteAllText(Path.Combine(PlayerFolder, FarmManager.PLAYER_BACKUP_PATH), "{\"presets\":[");
+        Directory.CreateDirectory(Path.GetDirectoryName(PlayerFile));
+        File.WriteAllText(PlayerFile, "{\"presets\":[");
+        File.WriteAllText(Path.ChangeExtension(PlayerFile, ".bak"), "{\"presets\":[");
         SignIn();
         Assert.Equal("UI/Menu/DataCorrupted", Panel);
         Press(KeyCode.Return);
         Engine.Run(1f, 0.1f);
         Assert.Equal(MenuScreenScript.MainMenuPanel, Panel);
-    }
+    });
 
     [Fact]
-    public void PanelsFindEveryTextTheyAskFor()
+    public void PanelsFindEveryTextTheyAskFor() => Start(() =>
     {
-        var missing = new System.Collections.Generic.List<string>();
-        Application.LogCallback log = (text, stack, type) => { if (text.StartsWith("Localization key not found")) missing.Add(text); };
-        Application.logMessageReceived += log;
-        try
+        var missing = new List<string>();
+        Application.logMessageReceived += (text, stack, type) =>
         {
-            SignIn();
-            // Find farms, its filter (searches and sorts), back to the menu.
-            Press(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return);
-            Assert.Equal("UI/Menu/FindFarmsFilter", Panel);
-            Press(KeyCode.Escape, KeyCode.Escape);
-            // The farm's shop, through its categories: none shows a key for its name.
-            Press(KeyCode.UpArrow, KeyCode.UpArrow);
-            PlayNewFarm();
-            Press(KeyCode.Tab);
-            for (int i = 0; i < 9; i++)
-            {
-                Assert.DoesNotContain(PanelManager.Instance.CurrentPanel.GetComponentsInChildren<TMPro.TextMeshProUGUI>(), t => t.text.StartsWith("Category"));
-                Press(KeyCode.PageDown);
-            }
-        }
-        finally
+            if (text.StartsWith("Localization key not found"))
+                missing.Add(text);
+        };
+        SignIn();
+        // Find farms and its filter (searches and sorts), back to the menu.
+        Choose("FindFarms");
+        Choose("Filter");
+        Assert.Equal("UI/Menu/FindFarmsFilter", Panel);
+        Press(KeyCode.Escape, KeyCode.Escape);
+        // The farm's shop, through its categories: none shows a key for its name.
+        PlayNewFarm();
+        Press(KeyCode.Tab);
+        for (int i = 0; i < 9; i++)
         {
-            Application.logMessageReceived -= log;
+            Assert.DoesNotContain(PanelManager.Instance.CurrentPanel.GetComponentsInChildren<TextMeshProUGUI>(), t => t.text.StartsWith("Category"));
+            Press(KeyCode.PageDown);
         }
         Assert.Empty(missing);
-    }
+        Application.Quit();
+        Engine.Step();
+    });
 }
