@@ -189,14 +189,22 @@ public class OnlineTests : IDisposable
         host.Quit();
         RunUntil(() => joiner.ToldDisconnected);
         Assert.Empty(joiner.Errors);
+        Assert.Empty(host.Errors);
     }
 
     [Fact]
     public void KickedJoinerLandsOnTheMenuWithTheMessage()
     {
         HostAndJoin();
+        // The joiner's moves wait at the host as it kicks: a dropped connection's messages go with it.
+        for (int frame = 0; frame < 4; frame++)
+        {
+            joiner.Step();
+        }
+        Thread.Sleep(50);
         host.Kick(1);
         RunUntil(() => joiner.ToldDisconnected);
         Assert.Empty(joiner.Errors);
+        Assert.Empty(host.Errors);
     }
 }
