@@ -69,6 +69,9 @@ internal static class Scenes
             radio.SadMood = new[] { Resources.Load<AudioClip>("Audio/Music/FarmWinter") };
             new GameObject("EventSystem", typeof(EventSystem), typeof(MilkInputModule));
             new GameObject("PanelLog", typeof(PanelLog));
+            // Nor is the chat: on an online farm the log says each line that comes to it.
+            if (Lorrevia.GameUtils.Mode.GameManager.TryGetGameData(out Logic.Mode.FarmWithFriendsGameData data) && data.IsOnline)
+                data.NetworkLogic.OnChatEntryAdded += entry => Debug.Log("Chat: " + entry.msgType + " " + entry.Gamertag + (string.IsNullOrEmpty(entry.Text) ? "" : ": " + entry.Text));
         });
     }
 
