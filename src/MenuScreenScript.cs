@@ -1,3 +1,4 @@
+using System.Collections;
 using Lorrevia.GameUtils.Mode;
 using UnityEngine;
 
@@ -29,7 +30,7 @@ public class MenuScreenScript : MonoBehaviour
     /// <summary>The panel this menu was opened with.</summary>
     public static MainMenuStartPanels PreviousStartPanel { get; private set; } = MainMenuStartPanels.Default;
 
-    private void Start()
+    private IEnumerator Start()
     {
         PreviousStartPanel = StartPanel;
         StartPanel = MainMenuStartPanels.Default;
@@ -48,6 +49,9 @@ public class MenuScreenScript : MonoBehaviour
             default:
                 // Without a signed-in player there is no menu to return to.
                 panelManager.Switch(GameManager.MainPlayerIndex.HasValue ? MainMenuPanel : TitlePanel);
+                // A message waits a frame for the menu's Start to select its first widget, which the menu
+                // keeps while the message covers it and gets back when the message closes.
+                yield return null;
                 if (PreviousStartPanel == MainMenuStartPanels.Disconnected)
                 {
                     panelManager.ShowMessageBox(Localization.Get("DisconnectedTitle"), Localization.Get("DisconnectedText"));

@@ -204,6 +204,9 @@ public class OnlineTests : IDisposable
         Thread.Sleep(50);
         host.Kick(1);
         RunUntil(() => joiner.ToldDisconnected);
+        // Once the message is closed, the menu answers the arrows again.
+        Keys(KeyCode.Return, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return);
+        Assert.Equal("UI/Menu/FindGames", joiner.Panel);
         Assert.Empty(joiner.Errors);
         Assert.Empty(host.Errors);
     }
