@@ -10,7 +10,7 @@
 // - {"type": "GameObject", ...node} is a prefab. A node: "name" (default: the file name), "active" (default true),
 //   "layer", "tag", "position", "rotation" (Euler degrees), "scale" (local values), "components": [{"type": ...,
 //   "enabled": bool, "fields": {...}}] (type "UnityEngine.RectTransform" makes the transform a RectTransform; its
-//   anchorMin/anchorMax/anchoredPosition/sizeDelta/pivot are fields), "children": [nodes].
+//   anchorMin/anchorMax/sizeDelta/pivot are fields), "children": [nodes].
 // - A field (or list element) of an engine object type is a reference: null; {"$ref": "Child/Path"} the GameObject
 //   at that path below the prefab's root ("" is the root), or its component of the field's type;
 //   {"$ref": "Child/Path", "$component": "TypeName"} that component; {"$asset": "Resources/path"} another resource

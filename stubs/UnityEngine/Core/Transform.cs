@@ -245,9 +245,41 @@ namespace UnityEngine
 
         public Vector2 anchorMin = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax = new Vector2(0.5f, 0.5f);
-        public Vector2 anchoredPosition;
         public Vector2 sizeDelta = new Vector2(100f, 100f);
         public Vector2 pivot = new Vector2(0.5f, 0.5f);
+
+        /// <summary>
+        /// As Unity: the pivot's position from the anchors' reference point in the parent's rect, so
+        /// setting it moves the transform.
+        /// </summary>
+        public Vector2 anchoredPosition
+        {
+            get
+            {
+                Vector2 reference = AnchorReference;
+                return new Vector2(localPosition.x - reference.x, localPosition.y - reference.y);
+            }
+            set
+            {
+                Vector2 reference = AnchorReference;
+                localPosition = new Vector3(reference.x + value.x, reference.y + value.y, localPosition.z);
+            }
+        }
+
+        Vector2 AnchorReference
+        {
+            get
+            {
+                var p = parent as RectTransform;
+                if (p == null)
+                {
+                    return Vector2.zero;
+                }
+                Rect r = p.rect;
+                Vector2 anchor = anchorMin + Vector2.Scale(anchorMax - anchorMin, pivot);
+                return new Vector2(r.x + anchor.x * r.width, r.y + anchor.y * r.height);
+            }
+        }
 
         public Vector2 offsetMin
         {
