@@ -232,18 +232,16 @@ public class HudTests : IDisposable
     public void ClearedBindKeepsItsRowOnTheNextStart() => Start(() =>
     {
         SignIn();
-        // Settings, Controls: the first row is Move; Escape in its input-map dialog clears it,
-        // and the controls are saved on the way out.
+        // Settings, Controls: the first row is Move; Escape in its input-map dialog clears it and
+        // only closes the dialog, and the controls are saved on the way out.
         Choose("Settings");
         Choose("Controls");
         int rows = Object.FindObjectOfType<InputMappings>().GetComponentsInChildren<Button>().Length;
         Press(KeyCode.Return);
         Assert.Equal("UI/Menu/InputMapDialog", Panel);
         Press(KeyCode.Escape);
-        for (int i = 0; i < 3 && Panel != "UI/Menu/Settings"; i++)
-        {
-            Press(KeyCode.Escape);
-        }
+        Assert.Equal("UI/Menu/SettingsControls", Panel);
+        Press(KeyCode.Escape);
 
         // As on the next start: the binds read back from the player's file.
         Lorrevia.Input.Controller.GameControllerManager.Init();

@@ -8,7 +8,9 @@ namespace Lorrevia.Input
     /// <summary>
     /// Waits for the controls of one bind on one controller: one for a binary or state bind, two
     /// for an axis, four (up, down, left, right) for a quad state; a stick counts whole. Escape,
-    /// or B on a pad, ends it as not valid. Closes itself once it has reported.
+    /// or B on a pad, ends it as not valid on its release, as the panels' quick actions fire, so
+    /// the panel below doesn't take the same release as its own Cancel. Closes itself once it has
+    /// reported.
     /// </summary>
     public class InputMapDialog : MilkPanel
     {
@@ -56,14 +58,14 @@ namespace Lorrevia.Input
 
         private void UpdateKeyboard()
         {
-            if (UnityEngine.Input.GetKeyDown(KeyCode.Escape))
+            if (UnityEngine.Input.GetKeyUp(KeyCode.Escape))
             {
                 Finish(() => OnKeyboardInteraction?.Invoke(this, false, keys));
                 return;
             }
             foreach (KeyCode key in Enum.GetValues(typeof(KeyCode)))
             {
-                if (key != KeyCode.None && key < KeyCode.Mouse0 && UnityEngine.Input.GetKeyDown(key) && !keys.Contains(key))
+                if (key != KeyCode.None && key != KeyCode.Escape && key < KeyCode.Mouse0 && UnityEngine.Input.GetKeyDown(key) && !keys.Contains(key))
                     keys.Add(key);
             }
             if (keys.Count >= Needed)
@@ -72,7 +74,7 @@ namespace Lorrevia.Input
 
         private void UpdateMouse()
         {
-            if (UnityEngine.Input.GetKeyDown(KeyCode.Escape))
+            if (UnityEngine.Input.GetKeyUp(KeyCode.Escape))
             {
                 Finish(() => OnMouseInteraction?.Invoke(this, false, mouseButtons, 0));
                 return;
@@ -89,11 +91,13 @@ namespace Lorrevia.Input
 
         private void UpdateGamepad()
         {
-            if (Gamepad.ButtonStatus(InputManager.PlayerIndices, Buttons.B))
+            if (Gamepad.ButtonReleased(InputManager.PlayerIndices, Buttons.B))
             {
                 Finish(() => OnGamepadInteraction?.Invoke(this, false, buttons, triggers, sticks, directions));
                 return;
             }
+            if (Gamepad.ButtonStatus(InputManager.PlayerIndices, Buttons.B))
+                return;
             foreach (GamepadIndex index in InputManager.PlayerIndices)
             {
                 Gamepad pad = Gamepad.Instance(index);
