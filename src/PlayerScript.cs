@@ -480,9 +480,12 @@ public abstract class PlayerScript : MonoBehaviour
         tool.SetRecipe(recipe);
     }
 
+    /// <summary>
+    /// Buys the material (the shop only asked the player) and puts it on the room.
+    /// </summary>
     public virtual bool SetHouseRoomMaterial(HouseBuilding house, int roomIndex, HouseRoomMaterialDefinition definition, out FailedActionReason failReason)
     {
-        if (!CheckPermissions(PlayerPermissions.Full, out failReason))
+        if (!house.FarmData.CanBuy(this, definition, out FarmMoney price, out failReason))
         {
             return false;
         }
@@ -498,6 +501,8 @@ public abstract class PlayerScript : MonoBehaviour
             return false;
         }
 
+        house.FarmData.TryBuy(price, this);
+        house.FarmData.EarnXp(definition.BuyXp, this, false);
         room.SetMaterial(definition);
         return true;
     }

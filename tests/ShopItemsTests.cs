@@ -451,11 +451,13 @@ public class ShopItemsTests
             var table = house.HouseData.Furniture.OfType<HouseDecoration>().Single(f => f.Definition.IsSurface);
             Assert.Contains(table.ApplianceSlots, a => a != null && a.Definition.FullId == "Lamp");
 
-            // The room's walls in brick, after the purchase dialog's Yes.
+            // The room's walls in brick, paid after the purchase dialog's Yes.
+            FarmMoney money = g.farm.Money;
             g.Buy("Walls", "WallBrick");
             Assert.Equal("UI/Menu/Dialog", g.Panel);
             g.Press(KeyCode.Return);
             Assert.Equal("WallBrick", house.HouseData.GetRoom(0).Wall.FullId);
+            Assert.Equal(money - g.farm.GetPrice(ShopManager.GetHouseMaterial<HouseRoomMaterialDefinition>("WallBrick")), g.farm.Money);
 
             // A stove to the right; Space on it picks a recipe, which cooks in its interval.
             g.Walk(KeyCode.D, 90);
@@ -469,7 +471,7 @@ public class ShopItemsTests
             Assert.Equal("Salad", stove.CurrentRecipe.FullId);
             Assert.Equal(8, g.Amount(FarmResourceType.Vegetable));
             g.farm.Tick(stove.CurrentRecipe.InteractionInterval);
-            FarmMoney money = g.farm.Money;
+            money = g.farm.Money;
             g.Press(KeyCode.Space, 3f);
             Assert.Null(stove.CurrentRecipe);
             Assert.True(g.farm.Money.Coins > money.Coins);
