@@ -453,11 +453,13 @@ public class ShopItemsTests
 
             // The room's walls in brick, paid after the purchase dialog's Yes.
             FarmMoney money = g.farm.Money;
+            FarmMoney price = g.farm.GetPrice(ShopManager.GetHouseMaterial<HouseRoomMaterialDefinition>("WallBrick"));
             g.Buy("Walls", "WallBrick");
             Assert.Equal("UI/Menu/Dialog", g.Panel);
+            Assert.EndsWith(" for " + price + "?", g.Text("Body"));
             g.Press(KeyCode.Return);
             Assert.Equal("WallBrick", house.HouseData.GetRoom(0).Wall.FullId);
-            Assert.Equal(money - g.farm.GetPrice(ShopManager.GetHouseMaterial<HouseRoomMaterialDefinition>("WallBrick")), g.farm.Money);
+            Assert.Equal(money - price, g.farm.Money);
 
             // A stove to the right; Space on it picks a recipe, which cooks in its interval.
             g.Walk(KeyCode.D, 90);
