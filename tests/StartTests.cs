@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Logic.Mode;
@@ -49,5 +51,28 @@ public class StartTests
             Engine.Reset();
             Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", null);
         }
+    }
+
+    [Fact]
+    public void FirstStartMeasuresTheRealFrameRate()
+    {
+        var data = Path.Combine(Path.GetTempPath(), "autoconfig-" + Guid.NewGuid().ToString("N"));
+        var start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Host.exe") + "\"") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
+        start.EnvironmentVariables["UNITY_PERSISTENT_DATA_PATH"] = data;
+        start.EnvironmentVariables.Remove("AppData");
+        var rates = new List<float>();
+        using (var host = Process.Start(start))
+        {
+            string line;
+            while ((line = host.StandardOutput.ReadLine()) != null && !line.Contains("UI/Menu/Title"))
+                if (line.StartsWith("Measured FPS: "))
+                    rates.Add(float.Parse(line.Substring(14, line.IndexOf('(') - 14)));
+            host.StandardInput.WriteLine("quit");
+            host.WaitForExit(10000);
+        }
+        Directory.Delete(data, true);
+        // The loop keeps to the target frame rate that the game sets while VSync is off, not the display's 60 Hz.
+        Assert.NotEmpty(rates);
+        Assert.Contains(rates, r => Math.Abs(r - 60f) > 1f);
     }
 }
