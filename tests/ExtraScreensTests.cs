@@ -263,6 +263,11 @@ public class ExtraScreensTests : IDisposable
     static void SplitScreen()
     {
         SignIn();
+        PlaySplitScreen();
+    }
+
+    static void PlaySplitScreen()
+    {
         var pad = InputDevices.ConnectGamepad();
         Pad(pad, Buttons.X);
         Assert.Equal("UI/Menu/SplitScreen", Panel);
@@ -278,6 +283,18 @@ public class ExtraScreensTests : IDisposable
         Assert.Equal(2, players.Count);
         Assert.Equal(GamepadIndex.Invalid, players[0].PlayerSelection.GamepadIndex);
         Assert.Equal((GamepadIndex)0, players[1].PlayerSelection.GamepadIndex);
+    }
+
+    [Fact]
+    public void WithTheSmallSplitScreenUiPlayerTwosPadOpensTheShop() => Start(SmallUiShop);
+
+    static void SmallUiShop()
+    {
+        SignIn();
+        Config.GameConfig.GameConfigSection.SplitScreenBigUI = false;
+        PlaySplitScreen();
+        Pad(InputDevices.Gamepads[0], Buttons.Y);
+        Assert.Equal("UI/Game/Shop", Panel);
     }
 
     [Fact]
