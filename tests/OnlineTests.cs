@@ -192,6 +192,18 @@ public class OnlineTests : IDisposable
         Assert.Empty(host.Errors);
     }
 
+    // A second host on the port that the first one hosts gets the error dialog, and its farm is not listed.
+    [Fact]
+    public void ASecondHostOnTheHostedPortIsRefusedAndListsNoFarm()
+    {
+        host.Start(Path.Combine(root, "host"), "Host", true);
+        RunUntil(() => host.StageLoaded);
+        joiner.Start(Path.Combine(root, "dave"), "Dave", true);
+        RunUntil(() => joiner.Panel == "UI/Menu/Dialog");
+        Assert.Single(Directory.GetFiles(Path.Combine(root, "lobbies")));
+        Assert.Empty(host.Errors);
+    }
+
     [Fact]
     public void KickedJoinerLandsOnTheMenuWithTheMessage()
     {

@@ -52,9 +52,9 @@ namespace UnityEngine.Networking
             {
                 try
                 {
+                    // Mono's socket takes the port again while the last session's connections linger, but not one that
+                    // another program listens on; ReuseAddress would add SO_REUSEPORT on Linux and let two listen at once.
                     s_Listener = new TcpListener(IPAddress.Loopback, serverPort);
-                    // As Unity's transport, the port is taken again while the last session's connections still linger.
-                    s_Listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                     s_Listener.Start();
                 }
                 catch (SocketException e)
