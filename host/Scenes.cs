@@ -69,9 +69,7 @@ internal static class Scenes
             radio.SadMood = new[] { Resources.Load<AudioClip>("Audio/Music/FarmWinter") };
             new GameObject("EventSystem", typeof(EventSystem), typeof(MilkInputModule));
             new GameObject("PanelLog", typeof(PanelLog));
-            // Nor is the chat: on an online farm the log says each line that comes to it.
-            if (Lorrevia.GameUtils.Mode.GameManager.TryGetGameData(out Logic.Mode.FarmWithFriendsGameData data) && data.IsOnline)
-                data.NetworkLogic.OnChatEntryAdded += entry => Debug.Log("Chat: " + entry.msgType + " " + entry.Gamertag + (string.IsNullOrEmpty(entry.Text) ? "" : ": " + entry.Text));
+            new GameObject("ChatLog", typeof(ChatLog));
         });
     }
 
@@ -119,6 +117,35 @@ internal static class Scenes
                     Debug.Log("Jukebox plays: " + clip.name + " (music volume " + music.ToString("0.0") + " dB)");
                 }
             }
+        }
+    }
+
+    /// <summary>
+    /// Nor is the chat: on an online farm the log says each line that comes to it, while the stage
+    /// lasts (an earlier farm's network logic still hears the players come and go).
+    /// </summary>
+    private class ChatLog : MonoBehaviour
+    {
+        private FWFNetworkLogic logic;
+
+        private void Awake()
+        {
+            if (Lorrevia.GameUtils.Mode.GameManager.TryGetGameData(out Logic.Mode.FarmWithFriendsGameData data) && data.IsOnline)
+            {
+                logic = data.NetworkLogic;
+                logic.OnChatEntryAdded += Log;
+            }
+        }
+
+        private void OnDestroy()
+        {
+            if (logic != null)
+                logic.OnChatEntryAdded -= Log;
+        }
+
+        private static void Log(FWFNetworkLogic.ChatEntry entry)
+        {
+            Debug.Log("Chat: " + entry.msgType + " " + entry.Gamertag + (string.IsNullOrEmpty(entry.Text) ? "" : ": " + entry.Text));
         }
     }
 

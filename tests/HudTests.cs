@@ -141,6 +141,29 @@ public class HudTests : IDisposable
         Engine.Step();
     });
 
+    [Fact]
+    public void HostLogsEachChatLineOnceOnTheSecondOnlineFarmOfARun() => Start(() =>
+    {
+        var lines = new List<string>();
+        Application.logMessageReceived += (text, stack, type) => { if (text.StartsWith("Chat: ")) lines.Add(text); };
+        SignIn();
+        PlayNewFarm();
+        for (int farm = 0; farm < 2; farm++)
+        {
+            // Exit to the main menu, whose Return plays the farm again.
+            Press(KeyCode.Escape);
+            Choose("ExitFarm");
+            Press(KeyCode.Return);
+            Engine.Run(3f, 0.1f);
+            Assert.Equal(farm + 1, lines.Count);
+            Press(KeyCode.Return);
+            Engine.Run(3f, 0.1f);
+        }
+        Assert.Equal("Chat: Disconnected Player", lines.Distinct().Single());
+        Application.Quit();
+        Engine.Step();
+    });
+
     // What the jukebox's object plays: its channels and the farm's music.
     private static string[] Playing()
     {
