@@ -54,10 +54,11 @@ internal static class Scenes
         {
             // StageScript brings its own panel manager (UI/PanelManager) and each local player
             // its camera; the scene's camera follows the stage itself, as a dedicated server has
-            // no local camera.
+            // no local camera. The cheats' script is the stage's too (it removes itself as it wakes).
             var stage = new GameObject("Stage");
             stage.SetActive(false);
             stage.AddComponent<StageScript>().Mixer = mixer;
+            stage.AddComponent<CheatsScript>();
             stage.SetActive(true);
             AddCameraAndJukebox(out JukeboxScript jukebox).AddComponent<MilkThirdPersonCamera>().Target = stage;
             // The farm's music plays on the jukebox's object; the ambience (StageItems) plays the
