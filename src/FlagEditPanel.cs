@@ -12,6 +12,7 @@ internal class FlagEditPanel : MilkPanel {
 
 	private Decoration decoration;
 	private LocalPlayerScript player;
+	private Button gridSelection;
 
 	public void SetDecoration(Decoration decoration, LocalPlayerScript player) {
 		this.decoration = decoration;
@@ -62,14 +63,22 @@ internal class FlagEditPanel : MilkPanel {
 		ActionBack();
 	}
 
+	public override void Update() {
+		base.Update();
+
+		// OK takes the focus when the arrows reach it, so the grid's last focused button is kept
+		// for it.
+		GameObject selected = EventSystem.current != null ? EventSystem.current.currentSelectedGameObject : null;
+		if (selected != null && selected.transform.parent != null && selected.transform.parent.GetComponent<GridLayoutGroup>() != null) {
+			gridSelection = selected.GetComponent<Button>();
+		}
+	}
+
 	public void ActionOK() {
-		// Confirming triggers the selected button's own click, so it follows the same path as
-		// clicking it.
-		if (EventSystem.current != null && EventSystem.current.currentSelectedGameObject != null) {
-			Button button = EventSystem.current.currentSelectedGameObject.GetComponent<Button>();
-			if (button != null) {
-				button.onClick.Invoke();
-			}
+		// Confirming triggers the grid's selected button's own click, so it follows the same path
+		// as clicking it.
+		if (gridSelection != null) {
+			gridSelection.onClick.Invoke();
 		} else {
 			// Failsafe. There is always a selected option.
 			StartCoroutine(Coroutines.DelayUntilEndOfFrame(() => {

@@ -14,6 +14,7 @@ class PlanterEditPanel : MilkPanel
 	public GameObject ButtonPrefab;
 	private Decoration decoration;
 	private LocalPlayerScript player;
+	private Button gridSelection;
 
 
 	public override void Start()
@@ -80,13 +81,25 @@ class PlanterEditPanel : MilkPanel
 		this.player = player;
 	}
 
+	public override void Update()
+	{
+		base.Update();
+
+		// OK takes the focus when the arrows reach it, so the grid's last focused button is kept
+		// for it.
+		var selected = EventSystem.current != null ? EventSystem.current.currentSelectedGameObject : null;
+		if (selected != null && selected.transform.parent != null && selected.transform.parent.GetComponent<GridLayoutGroup>() != null)
+		{
+			gridSelection = selected.GetComponent<Button>();
+		}
+	}
+
 	public void ActionOK()
 	{
-		// With nothing selected, OK behaves like back: it resumes without changing the planter.
-		if (EventSystem.current.currentSelectedGameObject != null)
+		// With nothing selected in the grid, OK behaves like back: it resumes without changing the planter.
+		if (gridSelection != null)
 		{
-			var button = EventSystem.current.currentSelectedGameObject.GetComponent<Button>();
-			button.onClick.Invoke();
+			gridSelection.onClick.Invoke();
 		}
 		else
 		{

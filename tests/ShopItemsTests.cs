@@ -368,7 +368,15 @@ public class ShopItemsTests
             g.Use(4, 14);
             Assert.Equal("UI/Game/SignEdit", g.Panel);
             g.Press(KeyCode.Return);
-            Assert.NotNull(g.Building<Decoration>("DecorationSign").SignContents.Item);
+            var first = g.Building<Decoration>("DecorationSign").SignContents.Item;
+            Assert.NotNull(first);
+            // OK (right of the grid, above Back) confirms the grid's selection.
+            g.Use(4, 14);
+            g.Press(KeyCode.DownArrow);
+            g.Press(KeyCode.RightArrow);
+            g.Press(KeyCode.UpArrow);
+            g.Press(KeyCode.Return);
+            Assert.NotEqual(first, g.Building<Decoration>("DecorationSign").SignContents.Item);
             g.Use(6, 14);
             Assert.Equal("UI/Game/FlagEdit", g.Panel);
             g.Press(KeyCode.Return);
@@ -385,7 +393,7 @@ public class ShopItemsTests
             g.Use(10, 14);
             Assert.Equal(ball.InitialPosition, ball.transform.localPosition);
             g.Use(12, 14);
-            Assert.Equal(new[] { "SignData", "FlagData", "PlanterData", "BallData", "TriggerData" }, changes);
+            Assert.Equal(new[] { "SignData", "SignData", "FlagData", "PlanterData", "BallData", "TriggerData" }, changes);
 
             // The farm's own guest book opens to read: only visitors sign.
             g.Use(14, 14);

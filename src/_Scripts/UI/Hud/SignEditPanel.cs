@@ -24,6 +24,7 @@ namespace _Scripts.UI.Hud
 
         private Decoration decoration;
         private LocalPlayerScript player;
+        private Button gridSelection;
 
         public void SetDecoration(Decoration decoration, LocalPlayerScript player)
         {
@@ -80,15 +81,24 @@ namespace _Scripts.UI.Hud
             base.ActionBack();
         }
 
+        public override void Update()
+        {
+            base.Update();
+
+            // OK takes the focus when the arrows reach it, so the grid's last focused button is
+            // kept for it.
+            GameObject selected = EventSystem.current != null ? EventSystem.current.currentSelectedGameObject : null;
+            if (selected != null && selected.transform.parent != null && selected.transform.parent.GetComponent<GridLayoutGroup>() != null)
+                gridSelection = selected.GetComponent<Button>();
+        }
+
         public void ActionOK()
         {
-            // Confirm clicks the focused button; with no focus it only resumes the stage and
+            // Confirm clicks the grid's selected button; with none it only resumes the stage and
             // leaves the panel open.
-            if (EventSystem.current != null && EventSystem.current.currentSelectedGameObject != null)
+            if (gridSelection != null)
             {
-                Button b = EventSystem.current.currentSelectedGameObject.GetComponent<Button>();
-                if (b != null)
-                    b.onClick.Invoke();
+                gridSelection.onClick.Invoke();
             }
             else
             {
