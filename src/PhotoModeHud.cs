@@ -70,7 +70,7 @@ class PhotoModeHud : MilkPanel
 
 	System.Collections.IEnumerator PictureTaken(string filename)
 	{
-		PictureTakenLabel.text = Localization.Get("PictureTaken") + filename;
+		PictureTakenLabel.text = Localization.Get("PictureTaken") + " " + filename;
 		PictureTakenLabel.alpha = 1;
 
 		yield return new WaitForSecondsRealtime(4.0f);

@@ -183,6 +183,13 @@ public class ExtraScreensTests : IDisposable
         Assert.Equal("UI/Game/PhotoMode", Panel);
         Assert.True(StageScript.Instance.PhotoMode);
         Assert.Contains("Steam: achievement unlocked: " + GameAwardIds.EnterPhotoMode, log);
+        // Return writes a blank picture where the notice says.
+        Key(KeyCode.Return);
+        string notice = PanelManager.Instance.CurrentPanel.transform.Find("PictureTaken").GetComponent<TMP_Text>().text;
+        Assert.StartsWith(Localization.Get("PictureTaken") + " /", notice);
+        string path = notice.Substring(Localization.Get("PictureTaken").Length + 1);
+        Assert.Equal(0x89, File.ReadAllBytes(path)[0]);
+        File.Delete(path);
 
         Key(KeyCode.Escape);
         Assert.False(StageScript.Instance.PhotoMode);

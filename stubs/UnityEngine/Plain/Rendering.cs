@@ -1,5 +1,8 @@
 // Stand-in for UnityEngine (Unity engine): cameras, renderers, materials, shaders, textures, sprites, meshes and lights; nothing is drawn.
 using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Text;
 using UnityEngine.Rendering;
 
 namespace UnityEngine
@@ -497,8 +500,62 @@ namespace UnityEngine
 
     public static class ScreenCapture
     {
+        /// <summary>
+        /// Nothing is rendered, so the picture is a blank (black) PNG of the screen's size times
+        /// superSize, written at once; the console names it, as nothing is shown.
+        /// </summary>
         public static void CaptureScreenshot(string filename, int superSize)
         {
+            int scale = Mathf.Max(1, superSize);
+            int width = Screen.width * scale, height = Screen.height * scale;
+            // Rows of filter byte 0 and RGB pixels, in a zlib stream: header, deflate, Adler-32.
+            var raw = new byte[height * (1 + width * 3)];
+            var idat = new MemoryStream();
+            idat.WriteByte(0x78);
+            idat.WriteByte(0x01);
+            using (var deflate = new DeflateStream(idat, CompressionMode.Compress, true))
+                deflate.Write(raw, 0, raw.Length);
+            uint a = 1, b = 0;
+            foreach (byte x in raw)
+            {
+                a = (a + x) % 65521;
+                b = (b + a) % 65521;
+            }
+            WriteBigEndian(idat, b << 16 | a);
+            var ihdr = new MemoryStream();
+            WriteBigEndian(ihdr, (uint)width);
+            WriteBigEndian(ihdr, (uint)height);
+            ihdr.Write(new byte[] { 8, 2, 0, 0, 0 }, 0, 5);
+            using (var file = File.Create(filename))
+            {
+                file.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }, 0, 8);
+                WriteChunk(file, "IHDR", ihdr.ToArray());
+                WriteChunk(file, "IDAT", idat.ToArray());
+                WriteChunk(file, "IEND", new byte[0]);
+            }
+            Debug.Log("Screen capture: " + filename);
+        }
+
+        private static void WriteChunk(Stream stream, string type, byte[] data)
+        {
+            var chunk = new byte[4 + data.Length];
+            Encoding.ASCII.GetBytes(type, 0, 4, chunk, 0);
+            data.CopyTo(chunk, 4);
+            uint crc = 0xFFFFFFFF;
+            foreach (byte x in chunk)
+            {
+                crc ^= x;
+                for (int k = 0; k < 8; k++)
+                    crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
+            }
+            WriteBigEndian(stream, (uint)data.Length);
+            stream.Write(chunk, 0, chunk.Length);
+            WriteBigEndian(stream, ~crc);
+        }
+
+        private static void WriteBigEndian(Stream stream, uint value)
+        {
+            stream.Write(new[] { (byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value }, 0, 4);
         }
     }
 }
