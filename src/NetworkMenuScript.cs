@@ -63,7 +63,8 @@ public class NetworkMenuScript : MilkPanel
 
     private IEnumerator Host()
     {
-        GoOnline();
+        // The farm's banned players are refused as they join; the list is the farm's own, so a ban made while hosting holds too.
+        GoOnline().SetBannedPlayers(FarmManager.Instance.BannedPlayers);
 
         var properties = NetworkInterface.Instance.CreateSessionProperties();
         // Searches list only sessions with the game's version key, so a private farm leaves it out

@@ -21,7 +21,7 @@ public class OnlineTests : IDisposable
     public class Peer : MarshalByRefObject
     {
         string data, user;
-        readonly List<string> errors = new List<string>();
+        readonly List<string> errors = new List<string>(), log = new List<string>();
 
         void Use()
         {
@@ -37,6 +37,7 @@ public class OnlineTests : IDisposable
             Engine.Reset();
             Application.logMessageReceived += (text, stack, type) =>
             {
+                log.Add(text);
                 if (type == LogType.Exception || type == LogType.Error || text.StartsWith("Did not find target"))
                 {
                     errors.Add(text + "\n" + stack);
@@ -90,10 +91,24 @@ public class OnlineTests : IDisposable
             get { return errors.ToArray(); }
         }
 
+        public bool Logged(string start)
+        {
+            return log.Exists(line => line.StartsWith(start));
+        }
+
         public void Kick(byte slot)
         {
             Use();
             MilkNetworkManager.singleton.KickPlayer(slot);
+        }
+
+        // As the host's player details ban a connected player: kicked, then banned on the farm.
+        public void Ban(byte slot)
+        {
+            Use();
+            var player = MilkNetworkManager.singleton.GetPlayerFromSlot(slot);
+            MilkNetworkManager.singleton.KickPlayer(slot);
+            FarmManager.Instance.BanPlayer(player.Gamer);
         }
 
         public void Quit()
@@ -189,6 +204,19 @@ public class OnlineTests : IDisposable
         host.Quit();
         RunUntil(() => joiner.ToldDisconnected);
         Assert.Empty(joiner.Errors);
+        Assert.Empty(host.Errors);
+    }
+
+    // A joiner banned during the session is sent off and its next join is refused.
+    [Fact]
+    public void ABannedJoinerIsRefusedOnTheNextJoin()
+    {
+        HostAndJoin();
+        host.Ban(1);
+        RunUntil(() => joiner.ToldDisconnected);
+        Keys(KeyCode.Return, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return, KeyCode.Return);
+        RunUntil(() => host.Logged("Kicking banned player"));
+        Assert.False(joiner.OnRemoteFarm);
         Assert.Empty(host.Errors);
     }
 
