@@ -64,9 +64,10 @@ public class NavigationTests
     [Fact]
     public void ReturnSendsAChatLineAndEscapeOnlyClosesTheChat() => Run(nameof(Game.ReturnSendsAChatLineAndEscapeOnlyClosesTheChat));
 
-    // A host who had a visitor: its farm settings open the recent players, and a player's details.
+    // A host who had a visitor: its farm settings open the recent players, and the details of the player who
+    // has left, where the permissions are reached and set.
     [Fact]
-    public void FarmSettingsOpensTheRecentPlayersAndAPlayersDetails()
+    public void FarmSettingsOpensTheRecentPlayersAndADepartedPlayersDetailsToSetPermissions()
     {
         string root = Path.Combine(Path.GetTempPath(), "nav-" + Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("STEAM_LOBBY_PATH", Path.Combine(root, "lobbies"));
@@ -83,6 +84,7 @@ public class NavigationTests
                     Both(host, joiner, () => joiner.ListedFarms > 0);
                     joiner.Press(KeyCode.Return);
                     Both(host, joiner, () => joiner.OnRemoteFarm);
+                    joiner.Stop();
                     host.Keys(KeyCode.Escape);
                     host.Open("UI/Game/FarmSettings");
                     // The permission selectors, then Recent players; its first row.
@@ -90,6 +92,9 @@ public class NavigationTests
                     Assert.Equal("UI/Game/RecentPlayers", host.Panel);
                     host.Keys(KeyCode.Return);
                     Assert.Equal("UI/Game/PlayerDetails", host.Panel);
+                    // The panel starts on Profile: Favorite, then Permissions, one to the right; Escape sets it.
+                    host.Keys(KeyCode.UpArrow, KeyCode.UpArrow, KeyCode.RightArrow, KeyCode.Escape);
+                    Assert.Equal(1, host.UserPermissions);
                 }
                 finally
                 {
@@ -186,6 +191,11 @@ public class NavigationTests
         public int ListedFarms
         {
             get { return Panel == "UI/Menu/FindGames" ? PanelManager.Instance.CurrentPanel.transform.Find("List/Viewport/Content").childCount : 0; }
+        }
+
+        public int UserPermissions
+        {
+            get { return StageScript.Instance.FarmData.LocalFarmHeader.UserPermissions.Count; }
         }
 
         public bool OnRemoteFarm
