@@ -504,7 +504,13 @@ public class StageScript : BaseStageScript {
 
 			//Push HUD
 			if(localPlayers.Count > 1) {
-				PanelManager.Instance.Push("UI/Game/GameHudSplitscreen");
+				GameObject hud = PanelManager.Instance.Push("UI/Game/GameHudSplitscreen");
+				// Each local player's pad has its own disconnected panel.
+				var disconnected = hud.GetComponentInChildren<SplitScreenGamepadDisconnectedPanel>();
+				for(int i = 1; i < localPlayers.Count; i++) {
+					Instantiate(disconnected, disconnected.transform.parent).SetPlayer(localPlayers[i]);
+				}
+				disconnected.SetPlayer(localPlayers[0]);
 			} else {
 				PanelManager.Instance.Push("UI/Game/GameHud");
 			}

@@ -305,6 +305,21 @@ public class ExtraScreensTests : IDisposable
     }
 
     [Fact]
+    public void PlayerTwosPadShowsAndHidesItsOwnDisconnectedPanel() => Start(SplitScreenPadDisconnected);
+
+    static void SplitScreenPadDisconnected()
+    {
+        SplitScreen();
+        var panels = PanelManager.Instance.CurrentPanel.GetComponentsInChildren<SplitScreenGamepadDisconnectedPanel>();
+        InputDevices.Disconnect(InputDevices.Gamepads[0]);
+        Engine.Run(1f, 0.1f);
+        Assert.Equal(new[] { 0f, 1f }, Array.ConvertAll(panels, p => p.GetComponent<CanvasGroup>().alpha));
+        InputDevices.ConnectGamepad();
+        Engine.Run(1f, 0.1f);
+        Assert.Equal(new[] { 0f, 0f }, Array.ConvertAll(panels, p => p.GetComponent<CanvasGroup>().alpha));
+    }
+
+    [Fact]
     public void ThePadsDisconnectedPanelShowsOnceAndLeavesWhenThePadIsBack() => Start(PadDisconnected);
 
     static void PadDisconnected()
