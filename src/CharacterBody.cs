@@ -49,7 +49,18 @@ public class CharacterBody : MonoBehaviour
 
         if (selection.Features != null)
         {
-            bodyInstance.transform.localScale = Vector3.one * Mathf.Lerp(0.9f, 1.1f, selection.Features.Scale);
+            // The character's own transform carries the height, as the pet's does: the body is
+            // reset whenever it changes seat.
+            transform.localScale = Vector3.one * Mathf.Lerp(0.9f, 1.1f, selection.Features.Scale);
+            foreach (var meshRenderer in bodyInstance.GetComponentsInChildren<Renderer>(true))
+            {
+                switch (meshRenderer.name)
+                {
+                    case "Skin": CharacterManager.SkinColorList[selection.Features.SkinColor].Apply(meshRenderer.material); break;
+                    case "Hair": CharacterManager.HairColorList[selection.Features.HairColor].Apply(meshRenderer.material); break;
+                    case "Eyes": CharacterManager.EyesColorList[selection.Features.EyeColor].Apply(meshRenderer.material); break;
+                }
+            }
         }
 
         var animator = bodyInstance.GetComponentInChildren<Animator>();

@@ -155,6 +155,10 @@ public class ExtraScreensTests : IDisposable
         var was = FarmManager.Instance.MainPreset.Avatar.Selection.Features.BodyType;
         Assert.Equal("Gender", Selected.name);
         Key(KeyCode.RightArrow);
+        Select("Height");
+        Key(KeyCode.RightArrow);
+        Select("HairColor");
+        Key(KeyCode.LeftArrow);
         Press("Apply");
         Engine.Run(1f);
 
@@ -167,7 +171,11 @@ public class ExtraScreensTests : IDisposable
 
         Key(KeyCode.Escape);
         PlayNewFarm();
-        Assert.Equal(body, StageScript.Instance.LocalPlayer.PlayerSelection.Avatar.Selection.Features.BodyType);
+        var farmer = StageScript.Instance.LocalPlayer;
+        Assert.Equal(body, farmer.PlayerSelection.Avatar.Selection.Features.BodyType);
+        // Height 0.6 of the range; the hair colour before the default (7) in the list's order.
+        Assert.Equal(1.02f, farmer.transform.localScale.y, 4);
+        Assert.Equal(CharacterManager.HairColorList[6].ColorA, Array.Find(farmer.GetComponentsInChildren<Renderer>(), r => r.name == "Hair").material.color);
     }
 
     [Fact]
