@@ -103,6 +103,9 @@ public class SettingsGameScreen : MilkPanel
         if (GameMath.Between(0, Localization.knownLanguages.Length - 1, languageSelector.Value))
             Localization.language = Localization.knownLanguages[languageSelector.Value];
         GameConfig.GameConfigSection.ShowTutorial = tutorialToggle.AsToggle;
+        // Turned off on the farm, the tutorial in progress is skipped.
+        if (!tutorialToggle.AsToggle && StageScript.Instance != null)
+            StageScript.Instance.SkipTutorial();
         GameConfig.GameConfigSection.ResetCameraOnTeleport = resetCameraToggle.AsToggle;
         GameConfig.GameConfigSection.TextChatSettings = (GameConfigSection.TextChatSettingsValues)chatModeSelector.Value;
         GameConfig.GameConfigSection.EnableStats = gameplayStatsSelector.AsToggle;

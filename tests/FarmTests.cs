@@ -43,11 +43,15 @@ public class FarmTests : IDisposable
         SteamPlatformInterface.Init(null, 0);
         ShopManager.RefreshCollection();
         init.AddComponent<TestGameInit>();
+        // The signed-in player's config (new farms read the Tutorial setting).
+        Config.GameConfig.InitInstance(PlayerIndex.One);
+        RunStorage();
     }
 
     public void Dispose()
     {
         TestGameInit.Clear();
+        Config.GameConfig.ClearInstance();
         UnityEngine.Object.DestroyImmediate(init);
         TaskManager.Instance.EndAllTasks(null);
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", null);

@@ -127,6 +127,33 @@ public class HudTests : IDisposable
     });
 
     [Fact]
+    public void TutorialTurnedOffOnTheFarmIsSkippedAndOnAgainANewFarmPlaysIt() => Start(() =>
+    {
+        SignIn();
+        PlayNewFarm();
+        LocalFarmHeader first = StageScript.Instance.FarmData.LocalFarmHeader;
+        Press(KeyCode.Escape);
+        Choose("Settings");
+        Choose("Game");
+        Press(KeyCode.DownArrow, KeyCode.RightArrow, KeyCode.Escape, KeyCode.Escape, KeyCode.Escape);
+        Assert.Null(Object.FindObjectOfType<FarmTutorialPanel>());
+        Assert.Equal(FarmTutorial.TutorialSteps.TutorialComplete, first.TutorialStep);
+
+        Press(KeyCode.Escape);
+        Choose("ExitFarm");
+        Press(KeyCode.Return);
+        Engine.Run(3f, 0.1f);
+        // Turned on again in the menu, the player's second farm plays it.
+        Choose("Settings");
+        Choose("Game");
+        Press(KeyCode.DownArrow, KeyCode.RightArrow, KeyCode.Escape, KeyCode.Escape);
+        Choose("Farms");
+        Choose("Create");
+        Press(KeyCode.Return, KeyCode.DownArrow, KeyCode.Return);
+        Assert.True(FarmManager.Instance.Farms.Single(f => f != first).TutorialInProgress);
+    });
+
+    [Fact]
     public void ChatLineTypedOnTheFarmGoesOverTheNetworkIntoTheChat() => Start(() =>
     {
         SignIn();

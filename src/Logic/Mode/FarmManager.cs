@@ -113,7 +113,7 @@ namespace Logic.Mode
         #region Farms
 
         /// <summary>
-        /// Takes the lowest free slot. The first farm of a player plays the tutorial.
+        /// Takes the lowest free slot. The farm plays the tutorial when the Tutorial setting is on.
         /// </summary>
         public bool CreateFarm(string name, FarmStyleDefinition farmStyle, out LocalFarmHeader farm)
         {
@@ -122,7 +122,7 @@ namespace Logic.Mode
             {
                 return false;
             }
-            farm = AddFarm(FreeSlot(), name, farmStyle, farms.Count == 0);
+            farm = AddFarm(FreeSlot(), name, farmStyle, Config.GameConfig.GameConfigSection.ShowTutorial);
             return true;
         }
 
