@@ -135,4 +135,35 @@ public class FarmTests : IDisposable
         Assert.Equal(farm.Money, copy.Money);
         Assert.Equal(Tiles(farm), Tiles(copy));
     }
+
+    // A farm of the style, loaded from its save: what one harvest of the default crop pays and its
+    // share of the level's experience.
+    private static FarmData Harvested(FarmStyleDefinition style, out FarmMoney pay)
+    {
+        Assert.True(FarmManager.Instance.CreateFarm(style.Id, style, out LocalFarmHeader header));
+        RunStorage();
+        FarmData farm = LoadFarm(header);
+        CropDefinition crop = ShopManager.GetDefaultCrop();
+        FarmTile tile = farm.DefaultChunk.GetTile(new Int2(2, 2));
+        farm.Work(null, true, tile, WorkType.Place, out _, crop);
+        farm.Tick(crop.GrowTime * 2);
+        FarmMoney before = farm.Money;
+        Assert.True(farm.Work(null, true, tile, WorkType.Harvest, out _));
+        pay = farm.Money - before;
+        return farm;
+    }
+
+    [Fact]
+    public void HardStyleIsTheSecondTemplateAndItsHarvestPaysLessAndCountsLessOfALevel()
+    {
+        FarmManager.Initialize(PlayerIndex.One);
+        RunStorage();
+        FarmData normal = Harvested(ShopManager.FarmStyleList[0], out FarmMoney normalPay);
+        FarmData hard = Harvested(ShopManager.FarmStyleList[1], out FarmMoney hardPay);
+        Assert.True(hard.FarmStyle.HardMode);
+        // The factor is on the harvest's gain over the seed and plowing.
+        FarmMoney cost = ShopManager.GetDefaultCrop().Price + GameGlobals.PlowPrice;
+        Assert.Equal((normalPay - cost) * GameGlobals.HardModeMoneyMultiplier, hardPay - cost);
+        Assert.Equal(normal.Experience.Progress / GameGlobals.HardModeExperienceFactor, hard.Experience.Progress, 3);
+    }
 }
