@@ -421,6 +421,7 @@ public class ShopItemsTests
             long bills = g.farm.Money.Bills;
             g.Use(20, 19);
             Assert.Equal("UI/Menu/DialogStage", g.Panel);
+            Assert.EndsWith(" for " + GameGlobals.ChunkPrice(1) + "?", g.Text("Body"));
             g.Press(KeyCode.Return, 3f);
             Assert.True(next.IsUnlocked);
             Assert.Equal(bills - GameGlobals.ChunkPrice(1).Bills, g.farm.Money.Bills);
