@@ -154,6 +154,49 @@ public class HudTests : IDisposable
     });
 
     [Fact]
+    public void QuestLogListsTheQuestsPinsUnpinsAndAbandonsOneADay() => Start(() =>
+    {
+        SignIn();
+        PlayNewFarm();
+        FarmData farm = StageScript.Instance.FarmData;
+        // Level 6 brings a second quest, of the next length.
+        while (farm.Experience.Level < 6)
+        {
+            farm.EarnXp(100, null);
+        }
+        Press(KeyCode.J);
+        Assert.Equal("UI/Game/QuestLog", Panel);
+        // A row a quest by length: its title, its items with progress.
+        Transform rows = PanelManager.Instance.CurrentPanel.transform.Find("List/Viewport/Content");
+        Quest[] quests = farm.ActiveQuests.OrderBy(q => q.Length).ToArray();
+        Assert.Equal(quests.Select(q => q.Lore.Title), rows.Cast<Transform>().Select(r => r.Find("Title").GetComponent<TextMeshProUGUI>().text));
+        Quest.QuestItem item = quests[1].QuestItems[0];
+        Assert.Contains(Localization.Get(item.ShopItem.FullId) + ": 00/" + item.RequiredAmount, rows.GetChild(1).Find("Items").GetComponent<TextMeshProUGUI>().text);
+
+        // Return pins the selected quest (the HUD keeps it shown), LeftControl unpins it.
+        Press(KeyCode.DownArrow, KeyCode.Return);
+        Assert.Same(quests[1], farm.PinnedQuest);
+        Assert.Equal(quests[1].Lore.Title, Object.FindObjectOfType<QuestProgress>().Title.text);
+        Press(KeyCode.LeftControl);
+        Assert.Null(farm.PinnedQuest);
+
+        // LeftAlt asks, Return abandons: a new quest of that length; the second the same day is refused.
+        Press(KeyCode.LeftAlt);
+        Assert.Equal("UI/Menu/DialogStage", Panel);
+        Engine.Run(0.5f, 0.1f);
+        Press(KeyCode.Return);
+        Assert.DoesNotContain(quests[1], farm.ActiveQuests);
+        Assert.Equal(quests.Select(q => q.Length), farm.ActiveQuests.Select(q => q.Length).OrderBy(l => l));
+        Quest[] left = farm.ActiveQuests.ToArray();
+        Press(KeyCode.LeftAlt);
+        Assert.Equal("UI/Menu/Dialog", Panel);
+        Press(KeyCode.Return);
+        Assert.Equal(left, farm.ActiveQuests);
+        Application.Quit();
+        Engine.Step();
+    });
+
+    [Fact]
     public void ChatLineTypedOnTheFarmGoesOverTheNetworkIntoTheChat() => Start(() =>
     {
         SignIn();

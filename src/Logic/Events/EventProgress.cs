@@ -33,6 +33,8 @@ namespace Logic.Events
 
         public EventDefinition Event => definition;
 
+        public List<EventTierProgress> Tiers => tiers;
+
         /// <summary>
         /// Adds the amount to every unfinished tier of this item, up to its requirement, and
         /// returns the tiers that changed.
