@@ -197,6 +197,21 @@ public class HudTests : IDisposable
     });
 
     [Fact]
+    public void InterfaceSizeAndSafeAreaBigOnTheFarmScaleTheCanvasAndInsetTheHud() => Start(() =>
+    {
+        SignIn();
+        PlayNewFarm();
+        Press(KeyCode.Escape);
+        Choose("Settings");
+        Choose("UI");
+        Press(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.RightArrow, KeyCode.DownArrow, KeyCode.RightArrow, KeyCode.Escape, KeyCode.Escape);
+        // Big: the canvas' reference is 0.95 of 1920x1080, and the HUD's 5% inset a quarter of it
+        // across and three quarters up and down.
+        Assert.Equal(1920f / 1824f, PanelManager.Instance.Canvas.scaleFactor, 4);
+        Assert.Equal("(11.4, 19.2)", Object.FindObjectOfType<GameHud>().GetComponent<RectTransform>().offsetMin.ToString());
+    });
+
+    [Fact]
     public void ChatLineTypedOnTheFarmGoesOverTheNetworkIntoTheChat() => Start(() =>
     {
         SignIn();

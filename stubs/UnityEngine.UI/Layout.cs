@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI (Unity UI package): layout components. The grid places its active RectTransform children as Unity does (nothing is drawn); the others keep their settings.
+// Stand-in for UnityEngine.UI (Unity UI package): layout components. The grid places its active RectTransform children as Unity does (nothing is drawn); the canvas scaler scales its canvas to the screen; the others keep their settings.
 using System.Collections.Generic;
 
 namespace UnityEngine.UI
@@ -172,6 +172,22 @@ namespace UnityEngine.UI
         {
             get { return m_ReferenceResolution; }
             set { m_ReferenceResolution = value; }
+        }
+
+        /// <summary>
+        /// As Unity's Scale With Screen Size mode matching the width (its default): the canvas is
+        /// scaled by the screen's width over the reference width, and a screen-space canvas spans
+        /// the screen in its own units.
+        /// </summary>
+        protected virtual void Update()
+        {
+            var canvas = GetComponent<Canvas>();
+            if (canvas == null)
+                return;
+            canvas.scaleFactor = Screen.width / m_ReferenceResolution.x;
+            var rect = transform as RectTransform;
+            if (rect != null && canvas.renderMode != RenderMode.WorldSpace)
+                rect.sizeDelta = new Vector2(Screen.width, Screen.height) / canvas.scaleFactor;
         }
     }
 
