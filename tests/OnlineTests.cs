@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Lorrevia.GameUtils.Mode;
 using Logic.Mode;
@@ -69,6 +70,16 @@ public class OnlineTests : IDisposable
         public string Panel
         {
             get { return PanelManager.Instance != null && PanelManager.Instance.CurrentPanel != null ? PanelManager.Instance.CurrentPanel.name : ""; }
+        }
+
+        // The names on the rows of the pause menu's player list.
+        public string[] PlayerRows
+        {
+            get
+            {
+                var list = UnityEngine.Object.FindObjectOfType<PlayerListUI>();
+                return list == null ? new string[0] : list.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Where(text => text.name == "Gamertag").Select(text => text.text).ToArray();
+            }
         }
 
         public bool StageLoaded
@@ -181,6 +192,11 @@ public class OnlineTests : IDisposable
     {
         host.Start(Path.Combine(root, "host"), "Host", true);
         RunUntil(() => host.StageLoaded);
+        Join();
+    }
+
+    void Join()
+    {
         joiner.Start(Path.Combine(root, "joiner"), "Joiner", false);
         RunUntil(() => joiner.Panel == "UI/Menu/Title");
         Keys(KeyCode.Return);
@@ -205,6 +221,29 @@ public class OnlineTests : IDisposable
         RunUntil(() => joiner.ToldDisconnected);
         Assert.Empty(joiner.Errors);
         Assert.Empty(host.Errors);
+    }
+
+    // A host playing its new farm keeps its pause menu open: the player list shows the joiner as they join and drops them as they leave.
+    [Fact]
+    public void ThePauseMenusPlayerListShowsAJoinerAndDropsThemWhenTheyLeave()
+    {
+        host.Start(Path.Combine(root, "host"), "Host", false);
+        foreach (var panel in new[] { "UI/Menu/Title", "UI/Menu/MainMenu", "UI/Menu/FarmTemplate", "UI/Menu/DialogTextInput" })
+        {
+            RunUntil(() => host.Panel == panel);
+            Keys();
+            host.Press(KeyCode.Return);
+        }
+        RunUntil(() => host.StageLoaded && host.Panel == "UI/Game/GameHud");
+        Keys();
+        host.Press(KeyCode.Escape);
+        RunUntil(() => host.PlayerRows.Length == 1);
+        Join();
+        RunUntil(() => host.PlayerRows.Length == 2);
+        Assert.Equal(new[] { "Host", "Joiner" }, host.PlayerRows);
+        joiner.Quit();
+        RunUntil(() => host.PlayerRows.Length == 1);
+        Assert.Equal(new[] { "Host" }, host.PlayerRows);
     }
 
     // A joiner banned during the session is sent off and its next join is refused.
