@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Config;
 using Logic.Farm;
 using Logic.Mode;
 using Lorrevia.GameUtils.Mode;
@@ -71,8 +72,8 @@ public class HudTests : IDisposable
         Press(KeyCode.Return);
     }
 
-    // The boot scene to the title, and Return signs in to the main menu.
-    private static void SignIn()
+    // The boot scene to the title, and Return (or the pad's A) signs in to the main menu.
+    private static void SignIn(GamepadDevice pad = null)
     {
         Scenes.PrepareWindowsFolders();
         Scenes.Register();
@@ -81,7 +82,15 @@ public class HudTests : IDisposable
         {
             Engine.Run(0.5f, 0.1f);
         }
-        Press(KeyCode.Return);
+        if (pad == null)
+        {
+            Press(KeyCode.Return);
+            return;
+        }
+        pad.Press((int)Lorrevia.Input.Buttons.A);
+        Engine.Step();
+        pad.Release((int)Lorrevia.Input.Buttons.A);
+        Engine.Run(0.5f, 0.1f);
     }
 
     // From the main menu: a new farm on the first template with the proposed name.
@@ -398,6 +407,54 @@ public class HudTests : IDisposable
             Press(KeyCode.PageDown);
         }
         Assert.Empty(missing);
+        Application.Quit();
+        Engine.Step();
+    });
+
+    [Fact]
+    public void Show3DIconsOffInInterfaceSettingsTurnsOffTheTileIcons() => Start(() =>
+    {
+        SignIn();
+        PlayNewFarm();
+        // The icons' camera draws only the layer of the player's tile icons.
+        FarmTileIconDisplayer icons = Object.FindObjectOfType<FarmTileIconDisplayer>();
+        Camera camera = Camera.allCameras.Single(c => c.cullingMask == 1 << icons.gameObject.layer);
+        Assert.True(camera.enabled);
+        Press(KeyCode.Escape);
+        Choose("Settings");
+        Choose("UI");
+        Press(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.LeftArrow, KeyCode.LeftArrow, KeyCode.Escape, KeyCode.Escape, KeyCode.Escape);
+        Assert.False(camera.enabled);
+        Application.Quit();
+        Engine.Step();
+    });
+
+    // The device library's pads, keeping each vibration asked of them.
+    private class VibrationPads : Lorrevia.Input.SDL2.SDL2GamepadManager
+    {
+        public readonly List<float> Left = new List<float>();
+
+        public override void Vibrate(int slot, float left, float right, float time) => Left.Add(left);
+    }
+
+    [Fact]
+    public void TakingTheVehicleVibratesThePadWhileVibrationIsOn() => Start(() =>
+    {
+        SignIn(InputDevices.ConnectGamepad());
+        var pads = new VibrationPads();
+        PlayNewFarm();
+        // Fuel as the fuel depot gives it (tests/ShopItemsTests takes it there by keys).
+        StageScript.Instance.LocalPlayer.FillFuel(10);
+        Press(KeyCode.V);
+        Assert.Contains(pads.Left, left => left > 0f);
+
+        // The setting off (as config.xml's Vibration False applies it) keeps the pad still.
+        Press(KeyCode.V);
+        GameConfig.GameConfigSection.VibrationEnabled = false;
+        GameConfig.GameConfigSection.Apply();
+        pads.Left.Clear();
+        Press(KeyCode.V);
+        Assert.Empty(pads.Left);
         Application.Quit();
         Engine.Step();
     });
