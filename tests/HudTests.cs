@@ -329,6 +329,31 @@ public class HudTests : IDisposable
     });
 
     [Fact]
+    public void ClearContentsAsksTwiceToClearTheFarmNamingWhatItPaysBack() => Start(() =>
+    {
+        SignIn();
+        PlayNewFarm();
+        FarmData farm = StageScript.Instance.FarmData;
+        farm.EmptyFarm(StageScript.Instance.LocalPlayer, false, out FarmMoney back, out _);
+        long coins = farm.Money.Coins;
+        // Pause, Farm settings, Clear contents; Yes to both questions clears the farm and pays back.
+        Press(KeyCode.Escape);
+        Choose("FarmSettings");
+        Choose("ClearContents");
+        Func<string> body = () => PanelManager.Instance.CurrentPanel.transform.Find("Body").GetComponent<TextMeshProUGUI>().text;
+        Assert.Equal("Clear the farm's contents? You get " + back + " back.", body());
+        // Each question takes no answer in its first half second.
+        Engine.Run(0.5f, 0.1f);
+        Press(KeyCode.Return);
+        Assert.StartsWith("Are you sure you want to clear the farm?", body());
+        Engine.Run(0.5f, 0.1f);
+        Press(KeyCode.Return);
+        Assert.Equal(coins + back.Coins, farm.Money.Coins);
+        Application.Quit();
+        Engine.Step();
+    });
+
+    [Fact]
     public void ClearBansEmptiesTheBannedList() => Start(() =>
     {
         WritePlayer("PetNone", 1, "\"42\"");
