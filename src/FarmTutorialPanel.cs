@@ -25,8 +25,8 @@ internal class FarmTutorialPanel : MonoBehaviour {
 			return;
 		}
 
-		// If not tutorial don't show tutorial.
-		if (!StageScript.Instance.FarmData.LocalFarmHeader.TutorialInProgress) {
+		// If not tutorial, or the Tutorial setting is off, don't show tutorial.
+		if (!StageScript.Instance.FarmData.LocalFarmHeader.TutorialInProgress || !Config.GameConfig.GameConfigSection.ShowTutorial) {
 			Destroy(gameObject);
 			return;
 		}

@@ -221,6 +221,26 @@ public class HudTests : IDisposable
     });
 
     [Fact]
+    public void TutorialTurnedOffInTheMenuIsNotPlayedOnAFarmWhoseTutorialIsUnderWay() => Start(() =>
+    {
+        SignIn();
+        PlayNewFarm();
+        Press(KeyCode.Escape);
+        Choose("ExitFarm");
+        Press(KeyCode.Return);
+        Engine.Run(3f, 0.1f);
+        Choose("Settings");
+        Choose("Game");
+        Press(KeyCode.DownArrow, KeyCode.RightArrow, KeyCode.Escape, KeyCode.Escape);
+        Choose("Resume");
+        Engine.Run(3f, 0.1f);
+        Assert.True(StageScript.Instance.FarmData.LocalFarmHeader.TutorialInProgress);
+        Assert.Null(Object.FindObjectOfType<FarmTutorialPanel>());
+        Application.Quit();
+        Engine.Step();
+    });
+
+    [Fact]
     public void ChatLineTypedOnTheFarmGoesOverTheNetworkIntoTheChat() => Start(() =>
     {
         SignIn();
