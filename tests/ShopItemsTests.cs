@@ -425,7 +425,7 @@ public class ShopItemsTests
             g.Press(KeyCode.Return, 3f);
             Assert.True(next.IsUnlocked);
             Assert.Equal(bills - GameGlobals.ChunkPrice(1).Bills, g.farm.Money.Bills);
-            Assert.DoesNotContain(g.farm.Buildings.OfType<InternalBuilding>(), b => b.TargetChunk == next.ChunkPosition);
+            Assert.DoesNotContain(g.farm.Buildings.OfType<InternalBuilding>(), b => g.farm.GetChunk(b.TargetChunk).IsUnlocked);
             Assert.Empty(g.errors);
         }
     }

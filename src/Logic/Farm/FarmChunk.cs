@@ -182,9 +182,10 @@ namespace Logic.Farm
                     PlaceFence((FenceDefinition)item, tile.ChunkTile, (FenceOrientation)(rotation & 1), false);
                     break;
                 case ShopItemType.InternalBuilding when ((InternalBuildingDefinition)item).InternalType == InternalBuildingTypes.UnlockChunk
-                    && !OnFarm(chunkPosition + InternalBuildingDefinition.InferChunkOffset(tile.ChunkTile)):
+                    && (!OnFarm(chunkPosition + InternalBuildingDefinition.InferChunkOffset(tile.ChunkTile))
+                        || farmData.GetChunk(chunkPosition + InternalBuildingDefinition.InferChunkOffset(tile.ChunkTile))?.IsUnlocked == true):
                     // An unlock marker sits on the edge towards the chunk it unlocks; on the farm's
-                    // own edge there is none.
+                    // own edge, or towards a chunk already unlocked, there is none.
                     break;
                 default:
                     farmData.PlaceBuilding((BaseBuildingDefinition)item, tile.TileId, rotation, farmData.GetNextBuildingId(), out _);

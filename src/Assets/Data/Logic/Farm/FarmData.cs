@@ -1591,11 +1591,15 @@ namespace Logic.Farm
 					}
 					FarmChunk farmChunk = new FarmChunk(definition, this, new Int2(i, j));
 					chunks[i, j] = farmChunk;
-					farmChunk.SetDefaultContent();
 				}
 			}
-			bypassChunkUnlock = false;
+			// Unlocked before the chunks get their start items, so none puts an unlock marker towards it.
 			chunks[@int.x, @int.y].Unlock();
+			foreach (FarmChunk farmChunk in chunks)
+			{
+				farmChunk.SetDefaultContent();
+			}
+			bypassChunkUnlock = false;
 			currentSeason = Season.Spring;
 			currentWeather = WeatherEffects.None;
 			nextSeasonChange = 510u;
