@@ -219,6 +219,8 @@ public class OnlineTests : IDisposable
 
         host.Quit();
         RunUntil(() => joiner.ToldDisconnected);
+        // A farm whose host left is no longer listed.
+        Assert.Empty(Directory.GetFiles(Path.Combine(root, "lobbies")));
         Assert.Empty(joiner.Errors);
         Assert.Empty(host.Errors);
     }

@@ -160,8 +160,15 @@ namespace Steamworks
             return lobby;
         }
 
+        /// <summary>
+        /// Only the owner of a lobby not yet left sets its data.
+        /// </summary>
         public static void SetLobbyData(SteamLobby lobby, Dictionary<string, string> data)
         {
+            if (!Owned.Contains(lobby))
+            {
+                return;
+            }
             lobby.Data = data;
             Write(lobby);
         }
