@@ -100,10 +100,11 @@ public class NetworkMenuScript : MilkPanel
         }
 
         // The host sends its farm and players; the network logic then sets them as the game's farm.
+        // A client that stopped (refused by the host, or the connection lost) gets no farm.
         float deadline = Time.realtimeSinceStartup + JoinTimeout;
         while (!(GameData.Farm is RemoteFarmHeader farm && farm.Success))
         {
-            if (Time.realtimeSinceStartup > deadline)
+            if (!MilkNetworkManager.singleton.IsStarted || Time.realtimeSinceStartup > deadline)
             {
                 Fail();
                 yield break;

@@ -257,6 +257,8 @@ public class OnlineTests : IDisposable
         RunUntil(() => joiner.ToldDisconnected);
         Keys(KeyCode.Return, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return, KeyCode.Return);
         RunUntil(() => host.Logged("Kicking banned player"));
+        // The refused joiner is told at once, not after the join timeout.
+        RunUntil(() => joiner.Panel == "UI/Menu/Dialog", 100);
         Assert.False(joiner.OnRemoteFarm);
         Assert.Empty(host.Errors);
     }
