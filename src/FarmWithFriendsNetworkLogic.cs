@@ -81,6 +81,19 @@ public class FWFNetworkLogic
         ClientScene.RegisterPrefab(Resources.Load<GameObject>(NETWORK_FARMHAND_TRANSFORM_PREFAB));
     }
 
+    /// <summary>
+    /// The manager is kept from one online session to the next; the session's logic leaves its events as the game goes offline.
+    /// </summary>
+    public void Dispose()
+    {
+        networkManager.OnPlayerConnected -= OnPlayerConnected;
+        networkManager.OnPlayerDisconnected -= OnPlayerDisconnected;
+        networkManager.OnPlayerGamerInfoReceived -= OnPlayerGamerInfoReceived;
+        networkManager.Client_OnStartClient -= Client_OnStartClient;
+        networkManager.Server_OnServerReady -= Server_OnServerReady;
+        networkManager.OnEndGame -= networkManager_OnEndGame;
+    }
+
     public bool IsHost { get { return networkManager.IsHost; } }
 
     private void OnPlayerGamerInfoReceived(MilkNetworkPlayerBehaviour player, Lorrevia.Game.IGamer arg2)

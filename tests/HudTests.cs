@@ -264,16 +264,18 @@ public class HudTests : IDisposable
         PlayNewFarm();
         for (int farm = 0; farm < 2; farm++)
         {
+            Press(KeyCode.Return, KeyCode.H, KeyCode.I, KeyCode.Return);
+            Engine.Run(1f, 0.1f);
+            Assert.Equal(farm + 1, lines.Count);
             // Exit to the main menu, whose Return plays the farm again.
             Press(KeyCode.Escape);
             Choose("ExitFarm");
             Press(KeyCode.Return);
             Engine.Run(3f, 0.1f);
-            Assert.Equal(farm + 1, lines.Count);
             Press(KeyCode.Return);
             Engine.Run(3f, 0.1f);
         }
-        Assert.Equal("Chat: Disconnected Player", lines.Distinct().Single());
+        Assert.Equal("Chat: Text Player: hi", lines.Distinct().Single());
         Application.Quit();
         Engine.Step();
     });

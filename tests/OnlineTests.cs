@@ -107,6 +107,11 @@ public class OnlineTests : IDisposable
             return log.Exists(line => line.StartsWith(start));
         }
 
+        public int Count(string start)
+        {
+            return log.FindAll(line => line.StartsWith(start)).Count;
+        }
+
         public void Kick(byte slot)
         {
             Use();
@@ -170,8 +175,13 @@ public class OnlineTests : IDisposable
         Assert.True(done());
     }
 
-    // Each key, then ten frames on both sides (none: just the frames).
     void Keys(params KeyCode[] keys)
+    {
+        Keys(joiner, keys);
+    }
+
+    // Each key to the one side, then ten frames on both sides (none: just the frames).
+    void Keys(Peer peer, params KeyCode[] keys)
     {
         for (int i = 0; i <= keys.Length; i++)
         {
@@ -182,7 +192,7 @@ public class OnlineTests : IDisposable
             }
             if (i < keys.Length)
             {
-                joiner.Press(keys[i]);
+                peer.Press(keys[i]);
             }
         }
     }
@@ -260,6 +270,29 @@ public class OnlineTests : IDisposable
         // The refused joiner is told at once, not after the join timeout.
         RunUntil(() => joiner.Panel == "UI/Menu/Dialog", 100);
         Assert.False(joiner.OnRemoteFarm);
+        Assert.Empty(host.Errors);
+    }
+
+    // A program's second online farm: only the running session's logic answers, so the farm goes out once and a departure is handled once.
+    [Fact]
+    public void ASecondOnlineFarmInOneRunSendsTheFarmOnceAndHandlesADepartureOnce()
+    {
+        host.Start(Path.Combine(root, "host"), "Host", false);
+        RunUntil(() => host.Panel == "UI/Menu/Title");
+        Keys(host, KeyCode.Return);
+        RunUntil(() => host.Panel == "UI/Menu/MainMenu");
+        // A new farm is hosted; Exit Farm, Yes, and Resume hosts it again.
+        Keys(host, KeyCode.Return, KeyCode.Return, KeyCode.Return);
+        RunUntil(() => host.StageLoaded && host.Panel == "UI/Game/GameHud");
+        Keys(host, KeyCode.Escape, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return, KeyCode.Return);
+        RunUntil(() => host.Panel == "UI/Menu/MainMenu");
+        Keys(host, KeyCode.Return);
+        RunUntil(() => host.StageLoaded && host.Panel == "UI/Game/GameHud");
+        Join();
+        host.Kick(1);
+        RunUntil(() => joiner.ToldDisconnected);
+        Assert.Equal(1, host.Count("Sending data"));
+        Assert.Equal(1, host.Count("Removing player with slot: 1"));
         Assert.Empty(host.Errors);
     }
 

@@ -47,6 +47,7 @@ namespace Logic.Mode
 
         public void StopOnline()
         {
+            networkLogic?.Dispose();
             networkLogic = null;
             if (MilkNetworkManager.singleton != null)
             {
