@@ -30,7 +30,10 @@ public static class FarmHelper
 
     public static void SetLabelText(TextMeshProUGUI label, StringBuilder sb)
     {
-        label.text = sb.ToString();
+        if (label != null)
+        {
+            label.text = sb.ToString();
+        }
     }
 
     public static void SetLabelText(TextMeshProUGUI label, string text)

@@ -505,12 +505,16 @@ public class StageScript : BaseStageScript {
 			//Push HUD
 			if(localPlayers.Count > 1) {
 				GameObject hud = PanelManager.Instance.Push("UI/Game/GameHudSplitscreen");
-				// Each local player's pad has its own disconnected panel.
-				var disconnected = hud.GetComponentInChildren<SplitScreenGamepadDisconnectedPanel>();
+				// Each local player has its own HUD parts and pad's disconnected panel.
+				Transform playerHud = hud.GetComponentInChildren<SplitScreenGamepadDisconnectedPanel>().transform.parent;
 				for(int i = 1; i < localPlayers.Count; i++) {
-					Instantiate(disconnected, disconnected.transform.parent).SetPlayer(localPlayers[i]);
+					foreach(HudOwner owner in Instantiate(playerHud, playerHud.parent).GetComponentsInChildren<HudOwner>()) {
+						owner.SetPlayer(localPlayers[i]);
+					}
 				}
-				disconnected.SetPlayer(localPlayers[0]);
+				foreach(HudOwner owner in playerHud.GetComponentsInChildren<HudOwner>()) {
+					owner.SetPlayer(localPlayers[0]);
+				}
 			} else {
 				PanelManager.Instance.Push("UI/Game/GameHud");
 			}

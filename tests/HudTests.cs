@@ -505,4 +505,37 @@ public class HudTests : IDisposable
         Application.Quit();
         Engine.Step();
     });
+
+    [Fact]
+    public void LevelGaugeOfTheHudFollowsALevelGained() => Start(() =>
+    {
+        SignIn();
+        PlayNewFarm();
+        LocalPlayerScript player = StageScript.Instance.LocalPlayer;
+        HudRoundProgress gauge = Object.FindObjectOfType<HudPlayer>().LevelProgress;
+        uint level = player.Experience.Level;
+        Assert.Equal(level.ToString(), gauge.Label.text);
+        player.EarnXp(player.Experience.ExperienceToNextLevel);
+        Assert.Equal((level + 1).ToString(), gauge.Label.text);
+    });
+
+    [Fact]
+    public void CompassTurnedOnInTheInterfaceSettingsShowsItAndOffHidesIt() => Start(() =>
+    {
+        SignIn();
+        PlayNewFarm();
+        CanvasGroup compass = Object.FindObjectOfType<HudCompass>().GetComponent<CanvasGroup>();
+        // Off by default.
+        Assert.Equal(0f, compass.alpha);
+        foreach (float alpha in new[] { 1f, 0f })
+        {
+            // Interface, its ninth row (Compass) changed, and back to the farm.
+            Press(KeyCode.Escape);
+            Choose("Settings");
+            Choose("UI");
+            Press(Enumerable.Repeat(KeyCode.DownArrow, 8).Concat(new[] { KeyCode.RightArrow, KeyCode.Escape, KeyCode.Escape, KeyCode.Escape }).ToArray());
+            Assert.Equal("UI/Game/GameHud", Panel);
+            Assert.Equal(alpha, compass.alpha);
+        }
+    });
 }
