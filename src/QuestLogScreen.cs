@@ -82,8 +82,7 @@ public class QuestLogScreen : MilkPanel
         base.OnInteractable(value);
         if (value)
         {
-            StopAllCoroutines();
-            StartCoroutine(updateButtons(lastSelectIndex));
+            refresh();
         }
     }
 
@@ -130,14 +129,7 @@ public class QuestLogScreen : MilkPanel
             }
 
             EventSystem.current.SetSelectedGameObject(buttonRoot.GetChild(selectIndex).gameObject);
-
-            var array = new Button[buttonRoot.childCount];
-            for (int i = 0; i < array.Length; i++)
-            {
-                array[i] = buttonRoot.GetChild(i).GetComponent<Button>();
-            }
-
-            centerOnSelectedRef.SetWidgets(array);
+            centerOnSelectedRef.SetWidgets(buttonRoot);
         }
 
         sb.Length = 0;
