@@ -491,9 +491,9 @@ public class ShopItemsTests
     }
 
     [Fact]
-    public void FieldItemsRoadAndFenceArePlacedBySpace() => Isolated(FieldItemsRoadAndFenceArePlacedBySpaceIn);
+    public void FieldItemsRoadAndFenceArePlacedBySpaceAndTheFenceIsJumped() => Isolated(FieldItemsRoadAndFenceArePlacedBySpaceAndTheFenceIsJumpedIn);
 
-    static void FieldItemsRoadAndFenceArePlacedBySpaceIn()
+    static void FieldItemsRoadAndFenceArePlacedBySpaceAndTheFenceIsJumpedIn()
     {
         using (var g = new Game())
         {
@@ -524,6 +524,20 @@ public class ShopItemsTests
             g.Place("FenceWoodFence", 24, 12);
             Assert.Single(chunk.Fences.Cast<FarmFence>().Where(f => f != null));
             Assert.NotNull(UnityEngine.Object.FindObjectOfType<FarmFenceView>().Collider);
+
+            // The fence stands on the left edge of (24,12). From the right edge of (23,12) walking
+            // along it does not jump; walking into it jumps it to (24,12).
+            Int2 Tile()
+            {
+                chunk.GetPosInCell(g.player.transform.position, out Int2 tile);
+                return tile;
+            }
+            Assert.NotNull(chunk.GetFence(new Int2(24, 12), FenceOrientation.Vertical));
+            g.player.Controller.SetPosition(GameGlobals.GetTilePosition(new Int2(2, 2), new Int2(23, 12), 0) + new Vector3(0.5f, 0, 0), false);
+            g.Walk(KeyCode.W, 5);
+            Assert.Equal(new Int2(23, 12), Tile());
+            g.Walk(KeyCode.D, 5);
+            Assert.Equal(new Int2(24, 12), Tile());
             Assert.Empty(g.errors);
         }
     }

@@ -66,19 +66,24 @@ namespace Lorrevia.Utils
             return new Vector2(v.x * cos - v.y * sin, v.x * sin + v.y * cos);
         }
 
+        /// <summary>
+        /// The screen direction nearest an angle, the screen being turned a quarter from the
+        /// farm's borders (BorderHelper.GetDirection): the angle 0 (+x) is Up, a quarter turn on
+        /// (+y) Left, then Down and Right.
+        /// </summary>
         public static Direction AngleTo4Direction(float angle)
         {
             int quarter = Mathf.RoundToInt(angle / (Mathf.PI * 0.5f));
             switch ((quarter % 4 + 4) % 4)
             {
                 case 0:
-                    return Direction.Right;
-                case 1:
                     return Direction.Up;
-                case 2:
+                case 1:
                     return Direction.Left;
-                default:
+                case 2:
                     return Direction.Down;
+                default:
+                    return Direction.Right;
             }
         }
 
