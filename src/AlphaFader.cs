@@ -43,6 +43,12 @@ public class AlphaFader : MonoBehaviour
 			mat.color = col;
 			yield return null;
 		}
+		if (time > 0)
+		{
+			var endCol = mat.color;
+			endCol.a = endValue;
+			mat.color = endCol;
+		}
 		fadeCoroutine = null;
 		
 		mat = null;
