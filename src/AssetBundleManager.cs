@@ -27,7 +27,7 @@ public static class AssetBundleManager {
         // Ids are lowercased to match the cache keys and the manifest's bundle names.
         bundleId = bundleId.ToLower();
         AssetBundle bundle;
-        if (loadedBundles.TryGetValue(bundleId, out bundle)) {
+        if (loadedBundles.TryGetValue(bundleId, out bundle) && bundle != null) {
             T ast = bundle.LoadAsset<T>(assetName);
             if (ast == null) {
                 Debug.LogError("Could not load asset " + bundleId + "." + assetName + ", asset not found");
