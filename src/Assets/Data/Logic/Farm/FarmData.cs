@@ -2295,7 +2295,9 @@ namespace Logic.Farm
 				}
 				if (animalFieldContents.Definition.Race == animalFieldContents2.Definition.Race)
 				{
-					animalFieldContents2.Field.Merge(animalFieldContents.Field);
+					AnimalField absorbedField = animalFieldContents.Field;
+					animalFieldContents2.Field.Merge(absorbedField);
+					RemoveAnimal(absorbedField);
                     tile3.StateChanged(true);
                     tile4.StateChanged(true);
                 }
@@ -2315,7 +2317,9 @@ namespace Logic.Farm
 				}
 				if (pondContents.Definition.Race == pondContents2.Definition.Race)
 				{
-					pondContents2.Pond.Merge(pondContents.Pond);
+					Pond absorbedPond = pondContents.Pond;
+					pondContents2.Pond.Merge(absorbedPond);
+					RemovePond(absorbedPond);
                     tile3.StateChanged(true);
                     tile4.StateChanged(true);
                 }
@@ -3659,7 +3663,7 @@ namespace Logic.Farm
 					num = stream.Read(buffer, 0, 1024000);
 					memoryStream.Write(buffer, 0, num);
 				}
-				while (num == 1024000);
+				while (num > 0);
 				memoryStream.Seek(0L, SeekOrigin.Begin);
 				JsonReader jsonReader;
 				if (versionBeingLoaded <= 54)
