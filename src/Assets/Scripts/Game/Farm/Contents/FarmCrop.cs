@@ -426,11 +426,11 @@ namespace Logic.Farm.Contents {
 			base.FromBinary(reader);
 
 			var typeId = reader.ReadInt32();
-			// A hash with no match leaves definition null; later code reading definition will
-			// throw.
+			// A hash with no match falls back to the default crop, as the JSON loader does.
 			shopItemDefinition = definition = ShopManager.GetFarmItemByHash<CropDefinition>(typeId);
 			if (definition == null) {
 				Debug.LogError("Crop definition not found! " + typeId);
+				shopItemDefinition = definition = ShopManager.GetDefaultCrop();
 			}
 
 			state = (PlantState)reader.ReadByte();
