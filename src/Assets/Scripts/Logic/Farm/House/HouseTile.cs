@@ -439,8 +439,8 @@ namespace Logic.Farm.House {
         }
 
         /// <summary>
-        /// Unlike FromJson, a furniture id that is not found is not rejected here, so baseFurniture
-        /// can end up null.
+        /// Unlike FromJson, a furniture id that is not found is not rejected here; the static
+        /// FromBinary then drops the contents.
         /// </summary>
         protected virtual void FromBinary(BinaryReader reader) {
             uint furnitureId = reader.ReadUInt32();
@@ -497,6 +497,10 @@ namespace Logic.Farm.House {
 
                 if (retVal != null) {
                     retVal.FromBinary(reader);
+                    if (retVal.baseFurniture == null) {
+                        Debug.LogError("Building not found!");
+                        retVal = null; // this content is not valid
+                    }
                 }
             } catch (Exception e) {
                 Debug.LogException(e);
