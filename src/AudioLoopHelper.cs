@@ -140,6 +140,10 @@ public class AudioLoopHelper : DistanceBasedUpdate
         {
             AudioUtils.FakeStereoSpatializer(audioSource, currentVolume);
         }
+        else
+        {
+            audioSource.volume = currentVolume;
+        }
 
         // A volume of 0 stops the loop even when the listener is in range.
         CheckLoopConditions(audioSource, CurrentDist < MaxDistance && currentVolume > 0f);
