@@ -76,6 +76,7 @@ public class AutoDisabler : MonoBehaviour {
 			HashList hl;
 			if (hashList.TryGetValue(hash, out hl)) {
 				foreach (var item in hl.Items) {
+					item.SetEnabled(false);
 					Dequeue(item);
 				}
 				hl.Enabled = false;
@@ -112,6 +113,9 @@ public class AutoDisabler : MonoBehaviour {
                 }
 
                 hl.Enabled = enable;
+                if (enable) {
+                    activeHashes.Add(hash);
+                }
                 behaviour.SetEnabled(enable);
             }
             else {
@@ -134,6 +138,7 @@ public class AutoDisabler : MonoBehaviour {
                 // Empty cells are dropped, so the dictionary holds only occupied cells.
                 if (hl.Items.Count == 0) {
                     hashList.Remove(hash);
+                    activeHashes.Remove(hash);
                 }
             }
 
@@ -227,6 +232,7 @@ public class AutoDisabler : MonoBehaviour {
                             // range is already the new one here.
                             if (!CheckBounds(hash) && hashList.TryGetValue(hash, out hl)) {
                                 hl.Enabled = false;
+                                activeHashes.Remove(hash);
                                 for (int k = 0, klen = hl.Items.Count; k < klen; k++) {
                                     var item = hl.Items[k];
                                     item.SetEnabled(false);
@@ -248,6 +254,7 @@ public class AutoDisabler : MonoBehaviour {
 						    if (hashList.TryGetValue(hash, out hl) && !hl.Enabled)
 						    {
 							    hl.Enabled = true;
+							    activeHashes.Add(hash);
 							    for (int k = 0, klen = hl.Items.Count; k < klen; k++) {
 								    var item = hl.Items[k];
 								    Enqueue(item, true);
