@@ -37,6 +37,8 @@ public abstract class BaseBuildingView : NightLightsView, AutoDisabler.IAutoDisa
 	protected void OnEnable()
 	{
 		transform.localScale = baseScale;
+		// Resumes a collision check that deactivation interrupted, so the colliders are turned back on.
+		if (playerCollisionCoroutine != null) StartCoroutine(playerCollisionCoroutine);
 	}
 
 	public virtual void Init(FarmDataView farmDataView, BaseBuilding building)
@@ -90,8 +92,8 @@ public abstract class BaseBuildingView : NightLightsView, AutoDisabler.IAutoDisa
 			transform.localScale = Vector3.one;
 			if (value)
 			{
-				// Only activation is done here; deactivation is passed to the wobble along with
-				// the gameObject.
+				// Activation is done here; deactivation is passed to the wobble along with
+				// the gameObject, or done below when Wobble is off.
 				gameObject.SetActive(value);
 				resetAnimators();
 			}
@@ -99,6 +101,10 @@ public abstract class BaseBuildingView : NightLightsView, AutoDisabler.IAutoDisa
 			if (Wobble)
 			{
 				DoWobbles(value);
+			}
+			else if (!value)
+			{
+				gameObject.SetActive(false);
 			}
 		}
 	}
