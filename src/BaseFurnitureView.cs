@@ -274,6 +274,7 @@ public abstract partial class BaseFurnitureView : MonoBehaviour
             if(farmTileContentView == null)
             {
                 Debug.LogWarning("No 'BaseFurnitureView' found in item " + building.Id + " " + instance.name);
+                return null;
             }
 
             farmTileContentView.Init(data, building);
