@@ -709,7 +709,8 @@ public abstract partial class BaseGameInit : MonoBehaviour
         if (anyButtonPressed && !gamepadInput && now - lastControllerFontUpdate >= 0.5f) {
             // With a main player signed in, a pad press only counts if that player has a main
             // gamepad. A keyboard-only player pressing a stray pad does not swap the prompts.
-            if (GameManager.MainPlayerIndex == null || PlatformInterface.Instance.GetGamer (GameManager.MainPlayerIndex.Value).MainGamepad != GamepadIndex.Invalid) {
+            ISignedInGamer mainGamer = GameManager.MainPlayerIndex != null ? PlatformInterface.Instance.GetGamer (GameManager.MainPlayerIndex.Value) : null;
+            if (mainGamer == null || (mainGamer.MainGamepad.HasValue && mainGamer.MainGamepad.Value != GamepadIndex.Invalid)) {
                 gamepadInput = true;
                 gamepadType = GamepadManager.Instance.GetGamepadType (pressedGamepad);
                 lastControllerFontUpdate = now;
