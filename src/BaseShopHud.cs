@@ -458,6 +458,15 @@ public abstract class BaseShopHud : MilkPanel
                         go.GetComponent<Animator>().SetTrigger("Disabled");
                     }
                 }
+                else
+                {
+                    go.GetComponent<Button>().animationTriggers.normalTrigger = "Normal";
+                    if(go.activeInHierarchy) //avoid animator crash
+                    {
+                        go.GetComponent<Animator>().ResetTrigger("Disabled");
+                        go.GetComponent<Animator>().SetTrigger("Normal");
+                    }
+                }
 
                 if (item == currentItem)
                 {
@@ -556,7 +565,10 @@ public abstract class BaseShopHud : MilkPanel
         var sortLabelText = Localization.Get("ShopSortFilter");
         sortLabelText = string.Format(sortLabelText, Localization.Get("SearchSort_" + currentSort));
 
-        sortLabel.text = sortLabelText;
+        if (sortLabel != null)
+        {
+            sortLabel.text = sortLabelText;
+        }
     }
 
 
@@ -738,6 +750,7 @@ public abstract class BaseShopHud : MilkPanel
         if (text.Length > 0)
         {
             label.SetText(text);
+            label.enabled = true;
             // The red background marks items that cannot be planted or are not unlocked; the blue
             // one marks usable items.
             if (!canBePlanted || !unlocked)
