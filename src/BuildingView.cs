@@ -26,6 +26,15 @@ internal class BuildingView : BaseBuildingView
 	}
 
 
+	protected override void OnDestroy()
+	{
+		if (building != null)
+		{
+			building.OnStateChange -= Building_OnStateChange;
+		}
+		base.OnDestroy();
+	}
+
 	private void Building_OnStateChange(Building.BuildingState state)
 	{
 		// Effects are skipped while the view is hidden, for example when it is auto-disabled.
