@@ -40,9 +40,13 @@ class BuildingViewFeeder : BuildingView
 
             if ( building != null )
             {
-                // Created but not started here; OnEnable starts it, so the fade runs only once the
-                // object is active.
+                // Started here if the object is already active; otherwise OnEnable starts it, so the
+                // fade runs only once the object is active.
                 troughCoroutine = animateTroughSize();
+                if ( gameObject.activeInHierarchy )
+                {
+                    StartCoroutine( troughCoroutine );
+                }
             }
         }
     }
