@@ -94,9 +94,11 @@ class CameraDownsampleEffect : MonoBehaviour {
             return;
 
         // Saved so OnDisable can put the camera back.
-        originalTarget = _camera.targetTexture;
-        originalFlags = _camera.clearFlags;
-        originalRect = _camera.rect;
+        if (childCamera == null) {
+            originalTarget = _camera.targetTexture;
+            originalFlags = _camera.clearFlags;
+            originalRect = _camera.rect;
+        }
 
         Camera camera;
         // The on-screen output area, captured before this camera is redirected to the texture.
@@ -186,7 +188,7 @@ class CameraDownsampleEffect : MonoBehaviour {
     /// restored and the texture released.
     /// </summary>
     void OnDisable() {
-        if (!started)
+        if (!started || downsampleTarget == null)
             return;
 
         if (childCamera != null) {
