@@ -184,6 +184,7 @@ public class CharacterAnimatorFX : MonoBehaviour
 
         if (!player.IsRemote)
         {
+            StartCoroutine(EnterHouseEffectDelayed());
             playClipGroup(EnterHouseSfx);
         }
         // If remote player, only play sound if different house than the one we're in.
