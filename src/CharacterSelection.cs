@@ -302,12 +302,12 @@ public class CharacterSelection
 		CharacterHeadDecoDefinition glasses = CharacterManager.GetCharacterItem<CharacterHeadDecoDefinition>(XDocHelper.GetAttribute(xe, "glasses"));
 		CharacterHeadDecoDefinition earrings = CharacterManager.GetCharacterItem<CharacterHeadDecoDefinition>(XDocHelper.GetAttribute(xe, "earrings"));
 		// An earrings item found in the glasses attribute is moved to the earrings slot, and
-		// glasses falls back to the default for the body type. This relies on body being non-null
-		// at this point.
+		// glasses falls back to the default for the body type, taken from the features when body
+		// is missing.
 		if (glasses != null && glasses.DecoType == CharacterHeadDecoTypes.Earrings)
 		{
 			earrings = glasses;
-			glasses = CharacterManager.GetDefaultItem<CharacterHeadDecoDefinition>(AvatarCustomizationCategory.Glasses, body.BodyType);
+			glasses = CharacterManager.GetDefaultItem<CharacterHeadDecoDefinition>(AvatarCustomizationCategory.Glasses, body != null ? body.BodyType : features.BodyType);
 		}
 		CharacterBackpackDefinition backpack = CharacterManager.GetCharacterItem<CharacterBackpackDefinition>(XDocHelper.GetAttribute(xe, "backpack"));
 		CharacterEmoteDefinition[] emotes = new CharacterEmoteDefinition[4];
@@ -334,7 +334,7 @@ public class CharacterSelection
 		if (glasses != null && glasses.DecoType == CharacterHeadDecoTypes.Earrings)
 		{
 			earrings = glasses;
-			glasses = CharacterManager.GetDefaultItem<CharacterHeadDecoDefinition>(AvatarCustomizationCategory.Glasses, body.BodyType);
+			glasses = CharacterManager.GetDefaultItem<CharacterHeadDecoDefinition>(AvatarCustomizationCategory.Glasses, body != null ? body.BodyType : features.BodyType);
 		}
 		CharacterBackpackDefinition backpack = CharacterManager.GetCharacterItem<CharacterBackpackDefinition>(JsonHelper.GetAttribute(json, "backpack"));
 		CharacterEmoteDefinition[] emotes = new CharacterEmoteDefinition[4];
