@@ -369,10 +369,40 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
 		if (BaseStageScript.HasInstance)
 		{
 			PlayerScript player = StageScript.Instance.GetPlayerFromSlot(slot);
+			if (player == null)
+			{
+				var gameData = Lorrevia.GameUtils.Mode.GameManager.GetGameData<Logic.Mode.FarmWithFriendsGameData>();
+				if (gameData != null && gameData.NetworkLogic != null)
+				{
+					gameData.NetworkLogic.AddPendingRPCCall(() => { __RpcSetPermissions(slot, permissions); });
+					Debug.Log("No player found, RpcSetPermissions enqueued!");
+				}
+				return;
+			}
 			PlayerPermissions oldPermissions = player.Permissions;
 			player.SetPermissions(permissions);
 			StageScript.Instance.PlayerPermissionsChanged(player, oldPermissions, permissions);
 		}
+	}
+
+	/// <summary>
+	/// Replay of queued permissions. It never re-queues.
+	/// </summary>
+	private void __RpcSetPermissions(byte slot, PlayerPermissions permissions)
+	{
+		if (!BaseStageScript.HasInstance)
+			return;
+
+		PlayerScript player = StageScript.Instance.GetPlayerFromSlot(slot);
+		if (player == null)
+		{
+			Debug.LogError("No player found, _RpcSetPermissions ignored!");
+			return;
+		}
+
+		PlayerPermissions oldPermissions = player.Permissions;
+		player.SetPermissions(permissions);
+		StageScript.Instance.PlayerPermissionsChanged(player, oldPermissions, permissions);
 	}
 
 	/// <summary>
