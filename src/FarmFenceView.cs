@@ -16,6 +16,8 @@ public class FarmFenceView : NightLightsView, AutoDisabler.IAutoDisable
 
     private bool targetEnabledValue;
     private IEnumerator wobbleCoroutine;
+    private bool checkPlayersPending;
+    private IEnumerator collisionCoroutine;
 
     public FarmFence Fence
     {
@@ -47,14 +49,14 @@ public class FarmFenceView : NightLightsView, AutoDisabler.IAutoDisable
         // plays the wobble.
         gameObject.SetActive(false);
 
-        view.FarmDataView.AutoDisabler.AddItem(transform.position, this);
-
-        // Because of the SetActive(false) above, activeInHierarchy is false here, so this branch
-        // never starts the coroutine.
-        if (fence.Definition.AllowJump && StageScript.Instance.LocalPlayers.Count >= 1 && gameObject.activeInHierarchy)
+        // Because of the SetActive(false) above, the check is started once the fence is activated,
+        // which AddItem does at once when the fence is in range.
+        if (fence.Definition.AllowJump && StageScript.Instance.LocalPlayers.Count >= 1)
         {
-            StartCoroutine(CheckPlayersCollision());
+            checkPlayersPending = true;
         }
+
+        view.FarmDataView.AutoDisabler.AddItem(transform.position, this);
     }
 
     /// <summary>
@@ -71,6 +73,12 @@ public class FarmFenceView : NightLightsView, AutoDisabler.IAutoDisable
             if (value)
             {
                 gameObject.SetActive(value);
+                if (checkPlayersPending)
+                {
+                    if (collisionCoroutine != null) StopCoroutine(collisionCoroutine);
+                    collisionCoroutine = CheckPlayersCollision();
+                    StartCoroutine(collisionCoroutine);
+                }
             }
             DoWobbles(value);
         }
@@ -172,6 +180,7 @@ public class FarmFenceView : NightLightsView, AutoDisabler.IAutoDisable
                 {
                     fenceColliders[k].enabled = true;
                 }
+                checkPlayersPending = false;
                 break;
             }
 
