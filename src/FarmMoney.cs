@@ -264,8 +264,8 @@ public struct FarmMoney : IComparable<FarmMoney>
     /// </summary>
     public static long FromReducedInt(int value)
     {
-        int nr = value & 0xFFFFFF;
-        byte amountOf1000 = (byte)(value >> 24);
+        int nr = (value << 8) >> 8;
+        byte amountOf1000 = (byte)((value - nr) >> 24);
         long helper = (long)Math.Round(Math.Pow(10, 3 * amountOf1000));
         long originalValue = nr * helper;
         return originalValue;
@@ -328,13 +328,13 @@ public struct FarmMoney : IComparable<FarmMoney>
         }
 
         int nrOfCharacters = 0;
-        // Adding the lower power pushes values that would round up to 1000 into the next tier. For
+        // Adding half the lower power pushes values that would round up to 1000 into the next tier. For
         // example, 999,500 would become "999.5K" alone but moves up to show "1.00M".
         for (; nrOfCharacters < 6; nrOfCharacters++)
         {
             long targetValue = (long)Math.Round((float)Math.Pow(10, 3 * (nrOfCharacters + 1)));
             long minTargetValue = (long)Math.Round((float)Math.Pow(10, 3 * nrOfCharacters));
-            if (number + minTargetValue < targetValue)
+            if (number + minTargetValue / 2 < targetValue)
                 break;
         }
 
