@@ -135,9 +135,12 @@ public class FindFarmsFilterScreen : MilkPanel
 			return;
 		}
 
-		// Confirming a name closes the screen without reading the selectors, so unsaved selector
-		// changes are lost; the name is kept as entered, empty included.
+		// Confirming a name reads the selectors and closes the screen; the name is kept as entered,
+		// empty included.
 		findParameters.Name = result;
+		findParameters.SortMode = (FindFarmsScreen.FindParameters.SortModes)sortSelector.Value;
+		findParameters.SearchFilter = (FindFarmsScreen.FindParameters.SearchFilters)searchFilterSelector.Value;
+		findParameters.MinimumPermissions = (PlayerPermissions)permissionsSelector.Value;
 		base.ActionBack();
 
 		if(OnBack != null)
