@@ -199,7 +199,8 @@ public class GameObjectPool : MonoBehaviour
             GameObject tempOBJ = data.Peek();
             if (tempOBJ == null)
             {
-                return null;
+                data.Pop();
+                return Grab();
             }
 
             // Detached to the scene root before it is handed out.
