@@ -98,9 +98,8 @@ class HouseBuildingView : BaseBuildingView
         }
 
         HouseBuildingResourceDefinition resources = ShopManager.GetResources<HouseBuildingResourceDefinition>(hb.Definition);
-        // The prefab follows the building's own completed step count, not the stepsComplete
-        // argument; that argument only decides the wobble.
-        GameObject prefab = resources.GetConstructionPrefab(hb.CompletedConstructionSteps);
+        // The prefab follows the stepsComplete argument, which also decides the wobble.
+        GameObject prefab = resources.GetConstructionPrefab(stepsComplete);
         stepInstance = Instantiate(prefab, transform);
         stepInstance.transform.Reset();
 
