@@ -337,7 +337,7 @@ public class HudCompass : HudOwner
 
         public override void Update(GameObject refObj)
         {
-            if ((GetTargetPosition() - refObj.transform.position._XZ()).sqrMagnitude
+            if (refObj != null && (GetTargetPosition() - refObj.transform.position._XZ()).sqrMagnitude
                 > maxDistance * maxDistance)
             {
                 slider.gameObject.SetActive(false);
