@@ -247,7 +247,9 @@ internal class InputMappings : MilkPanel
                 // A conflicting bind loses all its inputs for this controller, not just the
                 // clashing one, and its row text is refreshed.
                 binds.ClearBinds(controller);
-                FillInputControl(buttons[binds.Id], binds);
+                GameObject conflictButton;
+                if (buttons.TryGetValue(binds.Id, out conflictButton))
+                    FillInputControl(conflictButton, binds);
                 changed = true;
             }
         }
