@@ -33,6 +33,15 @@ public class InternalBuildingView : BaseBuildingView
         }
     }
 
+    protected override void OnDestroy()
+    {
+        if ( building != null )
+        {
+            building.OnInteract -= Building_OnInteract;
+        }
+        base.OnDestroy();
+    }
+
     void Building_OnInteract()
     {
         if ( InteractFxPrefab != null )
