@@ -1102,9 +1102,9 @@ public class LocalPlayerScript : PlayerScript
             return false;
         }
 
-        // The border is picked using PlacementRotation, which includes the extra turns. Picking up
-        // a fence therefore follows the same rotation the player sees while placing.
-        FarmTileId tileId = StageScript.Instance.FarmData.GetPosToBorder(transform.position, PlacementRotation, out Border border);
+        // The border is picked using OrientationRotation alone, as fence placement and recycle do.
+        // Picking up a fence therefore selects the border the player is facing.
+        FarmTileId tileId = StageScript.Instance.FarmData.GetPosToBorder(transform.position, OrientationRotation, out Border border);
 
         FarmFence fence = StageScript.Instance.FarmData.GetFence(tileId, border);
         // The selection is capped at 50 items. A fence that is already selected is not added a
