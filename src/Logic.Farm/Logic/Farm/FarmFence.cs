@@ -147,10 +147,11 @@ namespace Logic.Farm
 
             float height = chunk.Definition.GetFenceHeight(tile, orientation);
             FenceDefinition fDef = ShopManager.GetFarmItem<FenceDefinition>(json.GetAttribute("id", string.Empty));
-            // An unknown id only logs a warning. The fence is still built, with a null definition.
+            // An unknown id logs a warning and no fence is built.
             if (fDef == null)
             {
                 Debug.LogWarning("Could not find definition for fence: " + json.GetAttribute("id", string.Empty));
+                return null;
             }
             FarmFence data = new FarmFence(chunk, tile, orientation, flip, height, fDef);
 
@@ -180,6 +181,11 @@ namespace Logic.Farm
             // back through the shop lookup.
             int defHash = reader.ReadInt32();
             FenceDefinition fDef = ShopManager.GetFarmItemByHash<FenceDefinition>(defHash);
+            if (fDef == null)
+            {
+                Debug.LogWarning("Could not find definition for fence: " + defHash);
+                return null;
+            }
 
             FarmFence data = new FarmFence(chunk, tile, orientation, flip, height, fDef);
 
