@@ -905,7 +905,8 @@ namespace Logic.Farm
                 for ( int i = 0; i < animals.Count; i++ )
                 {
                     var race = FieldRaceData.FromJson(animals[i] as JObject);
-                    races.Add(race);
+                    if ( race != null )
+                        races.Add(race);
                 }
             }
 
