@@ -338,6 +338,10 @@ namespace Logic.Farm.Contents {
 
       State = (AnimalState) reader.ReadByte();
       foodConsumed = reader.ReadUInt32();
+      // Food is clamped to the interval in case the definition changed since saving.
+      if (Definition != null) {
+        foodConsumed = Math.Min(foodConsumed, HarvestInterval);
+      }
     }
   }
 }
