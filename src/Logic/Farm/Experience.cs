@@ -56,19 +56,18 @@ namespace Logic.Farm
             levelProgress += experienceIncrease;
             bool leveled = false;
 
-            // Levels rise only while under levelCap, so with a cap of 0 Earn only adds progress
-            // and never levels.
-            if (level < levelCap)
+            // Levels rise only while under levelCap; a cap of 0 means no cap.
+            if (levelCap == 0 || level < levelCap)
             {
                 uint experienceRequirement = experienceFunction.Invoke(level);
                 // Several levels can be gained at once. Example: needing 100 then 150, earning 260
                 // from 0 gives two levels with 10 left.
-                while (level < levelCap && levelProgress >= experienceRequirement)
+                while ((levelCap == 0 || level < levelCap) && levelProgress >= experienceRequirement)
                 {
                     levelProgress -= experienceRequirement;
                     level++;
                     // At the cap the requirement is not fetched again, so the loop ends.
-                    if (level < levelCap)
+                    if (levelCap == 0 || level < levelCap)
                         experienceRequirement = experienceFunction.Invoke(level);
                     leveled = true;
                 }
@@ -187,8 +186,8 @@ namespace Logic.Farm
                 levelProgress = XDocHelper.ParseUIntAttribute(xe, JSON_PROGRESS),
             };
 
-            // The XML load always clamps, so a cap of 0 sets the level to 0.
-            if (experience.level > levelCap)
+            // The XML load clamps to a nonzero cap.
+            if (levelCap != 0 && experience.level > levelCap)
 				experience.level = levelCap;
 
             return experience;
