@@ -33,12 +33,14 @@ namespace Logic.Farm.House.Furniture
         }
 
         /// <summary>
-        /// Load constructor: no events are wired and slots are created later by FromJson or
+        /// Load constructor: events are wired here and slots are created later by FromJson or
         /// FromBinary through InitAppliances.
         /// </summary>
         public HouseDecoration(HouseData farmData)
             : base(farmData)
         {
+            this.OnMoved += this.HouseDecoration_OnMoved;
+            this.OnRemoved += this.HouseDecoration_OnMoved;
         }
 
         public event Action OnInteractionTrigger;
