@@ -597,9 +597,14 @@ namespace Logic.Farm.House.Furniture
 
                 case ToolStates.InProgress:
                 case ToolStates.NeedsInteraction:
-                    // The binary path has no fallback, so an unknown hash leaves currentRecipe as
-                    // GetRecipeByHash returns it.
+                    // An unknown hash falls back to the tool type's default, as the JSON path
+                    // does, so a running tool keeps a recipe.
                     this.currentRecipe = ShopManager.GetRecipeByHash(reader.ReadInt32());
+                    if (this.currentRecipe == null)
+                    {
+                        Debug.LogWarning("Recipe hash not found!");
+                        this.currentRecipe = ShopManager.GetDefaultRecipe(Definition.ToolType);
+                    }
                     this.waitTimeElapsed = reader.ReadUInt32();
                     this.recipeCompletedSteps = reader.ReadByte();
                     break;
