@@ -483,9 +483,9 @@ public class MilkNetworkPlayerBehaviour : NetworkBehaviour
 	{
 		lastPingCheck = Time.realtimeSinceStartup;
 
-		var conn = GetComponent<NetworkIdentity>().clientAuthorityOwner;
+		var conn = GetComponent<NetworkIdentity>().clientAuthorityOwner ?? connectionToClient;
 
-		// Objects without a client-authority owner have no connection to measure.
+		// Objects without a client connection have nothing to measure.
 		if (conn == null)
 		{
 			return;
