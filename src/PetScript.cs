@@ -243,6 +243,9 @@ public abstract partial class PetScript : MonoBehaviour
 	{
 		yield return new WaitForSeconds(delayTime);
 
+		if (this.player.CurrentGesture == null)
+			yield break;
+
 		switch (this.state)
 		{
 			case PetState.Idle:
@@ -295,6 +298,7 @@ public abstract partial class PetScript : MonoBehaviour
 	protected virtual void OnDestroy()
 	{
 		if (IsRemote && BaseStageScript.HasInstance) StageScript.Instance.OnPlayerRemoved -= OnPlayerRemoved;
+		if (this.player != null) this.player.OnGestureStart -= Player_OnGestureStart;
 	}
 
 	private void OnPlayerRemoved(PlayerScript player)
