@@ -107,6 +107,8 @@ class PlanterEditPanel : MilkPanel
 			{
 				StageScript.Instance.Resume();
 			}));
+
+			base.ActionBack();
 		}
 	}
 
