@@ -218,7 +218,7 @@ public class PlayerAnimator : CharacterAnimator
 
         // Hand targets are assigned once, on first use, and stay bound to this vehicle's IK points
         // afterwards.
-        if(vehicle.LeftHandIK != null && vehicle.RightHandIK != null)
+        if(vehicle != null && vehicle.LeftHandIK != null && vehicle.RightHandIK != null)
         {
             if(ikScript.solver.leftHandEffector.target == null)
             {
