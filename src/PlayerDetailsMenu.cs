@@ -54,8 +54,8 @@ public class PlayerDetailsMenu : MilkPanel
 		{
 			if (SectionTitle != null)
 			{
-				// This path reads player.Gamer without a HasGamer check.
-				this.SectionTitle.text = this.player.Gamer.Gamertag.ToUpper();
+				// A network player without a gamer gets an empty title.
+				this.SectionTitle.text = this.player.HasGamer ? this.player.Gamer.Gamertag.ToUpper() : string.Empty;
 			}
 
 			if(mute != null)
