@@ -38,12 +38,20 @@ public class PrefabProxy : MonoBehaviour
     /// <param name="result">Value that this coroutine will fill with the instantiated object's instance.</param>
     public static IEnumerator InstantiateCoroutine(GameObject resource, Future<GameObject> result)
     {
-        // If the coroutine is stopped before it finishes, this stays false and no proxy opens
-        // itself in Awake afterwards.
+        // The flag is false only while an instance is created, so proxies elsewhere still open
+        // themselves in Awake, even if the coroutine is stopped before it finishes.
         OpenOnAwake = false;
 
 
-        GameObject instance = Instantiate(resource) as GameObject;
+        GameObject instance;
+        try
+        {
+            instance = Instantiate(resource) as GameObject;
+        }
+        finally
+        {
+            OpenOnAwake = true;
+        }
 
         //assign result as soon as possible
         result.Value = instance;
@@ -73,7 +81,16 @@ public class PrefabProxy : MonoBehaviour
             {
                 if (childProxies[i] == null)
                     continue;
-                var newObject = childProxies[i].Open();
+                GameObject newObject;
+                OpenOnAwake = false;
+                try
+                {
+                    newObject = childProxies[i].Open();
+                }
+                finally
+                {
+                    OpenOnAwake = true;
+                }
 
                 // Yields only when the interval has passed. lastYield is reset after resuming, so
                 // time spent elsewhere in the frame does not count.
