@@ -135,8 +135,11 @@ public class QuestLoreData : ScriptableObject
                 return null;
             }
             string id = JsonHelper.GetAttribute(json, QuestLore.JSON_QUESTLORE_ID, string.Empty);
-            // An unknown id gives a null description; no check follows.
+            // An unknown id gives null, and Quest.FromJson generates new lore.
             QuestLoreDescription description=QuestLoreData.Instance.GetDescription(id);
+            if (description == null) {
+                return null;
+            }
             uint townNameIndex = JsonHelper.ParseUIntAttribute(json, JSON_QUESTLORE_TOWNINDEX, 0);
             uint npcNameIndex = JsonHelper.ParseUIntAttribute(json, JSON_QUESTLORE_NPCINDEX, 0);
 
@@ -150,6 +153,9 @@ public class QuestLoreData : ScriptableObject
         {
             int hash= reader.ReadInt32();
             QuestLoreDescription description = QuestLoreData.Instance.GetDescriptionByHash(hash);
+            if (description == null && QuestLoreData.Instance.QuestList.Length > 0) {
+                description = QuestLoreData.Instance.QuestList[0];
+            }
             uint townNameIndex = reader.ReadByte();
             uint npcNameIndex = reader.ReadByte();
 
