@@ -206,8 +206,8 @@ namespace Logic.Farm.Buildings{
             this.topLeftTile = BinaryHelper.ReadTileId(reader);
             this.rotation = reader.ReadByte();
             int fullIdHash = reader.ReadInt32();
-            // Unlike FromJson, a missing definition is only logged here and the building is still
-            // returned with a null definition.
+            // Unlike FromJson, a missing definition is only logged here; the static FromBinary
+            // then discards the building.
             this.definition = ShopManager.GetFarmItemByHash<BaseBuildingDefinition>(fullIdHash);
             if(this.definition == null)
             {
@@ -293,6 +293,10 @@ namespace Logic.Farm.Buildings{
                 return null;
             }
             building.FromBinary(reader);
+            if(building.Definition == null)
+            {
+                return null;
+            }
 
             return building;
         }
