@@ -612,6 +612,8 @@ namespace Logic.Farm.Buildings
 					DecodeSellGoldData(rotation, out exchangeData, out numberOfItemsToExchange);
 
 					farmData.PerformGoldExchange(player, this, performWork, exchangeData, numberOfItemsToExchange, out failReason);
+					if (failReason != FailedActionReason.None)
+						return false;
 
 					break;
 				}
