@@ -276,7 +276,7 @@ namespace Logic.Farm.House.Furniture
         
         /// <summary>
         /// The category byte has already been read by the static FromBinary. An unknown hash leaves
-        /// definition null, and the UpdateCenter call below would then fail.
+        /// definition null, and the position is then not computed.
         /// </summary>
         public virtual void FromBinary(BinaryReader reader)
         {
@@ -289,6 +289,7 @@ namespace Logic.Farm.House.Furniture
             if (definition == null)
             {
                 Debug.LogError("Building definition not found! " + definitionHash);
+                return;
             }
 
             UpdateCenter();
@@ -345,6 +346,11 @@ namespace Logic.Farm.House.Furniture
             }
 
             far.FromBinary(reader);
+
+            if (far.Definition == null)
+            {
+                return null;
+            }
 
             return far;
         }
