@@ -457,7 +457,7 @@ partial class SelectedTiles : MonoBehaviour {
                     // then replaced entry by entry from the map.
                     Material[] newMats = r.materials;
                     for (int i = 0; i < rendMats.Length; ++i) {
-                        newMats[i] = mats[rendMats[i]];
+                        newMats[i] = rendMats[i] != null ? mats[rendMats[i]] : null;
                     }
                     r.materials = newMats;
                     r.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
