@@ -104,8 +104,8 @@ public class SettingsVideoAdvancedScreen: MilkPanel
 
     
     /// <summary>
-    /// The motion blur selector gets no change listener, so changing it alone does not trigger the
-    /// discard prompt.
+    /// The motion blur selector gets its change listener after the saved value is set, like the
+    /// other selectors.
     /// </summary>
     private void GetMotionBlur()
     {
@@ -117,6 +117,7 @@ public class SettingsVideoAdvancedScreen: MilkPanel
         motionBlurSelector.Options.Add(Get("VeryHigh"));
         motionBlurSelector.Value = (int)GlobalConfig.Instance.MotionBlur;
         motionBlurSelector.Refresh();
+        motionBlurSelector.onValueChanged.AddListener(valueChanged);
     }
     void GetRenderSize()
     {
