@@ -179,6 +179,12 @@ internal class TreeView : FarmTileContentsView
         {
             StartCoroutine(updateCoroutine);
         }
+
+        // Resumes a collision check that deactivation interrupted, so the colliders are turned back on.
+        if (playerCollisionCoroutine != null)
+        {
+            StartCoroutine(playerCollisionCoroutine);
+        }
     }
 
     protected IEnumerator updateTree()
