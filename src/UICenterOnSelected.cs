@@ -84,8 +84,8 @@ public class UICenterOnSelected : MonoBehaviour
         {
             UISelectedElementToCenter centerTracker = widgets[i].gameObject.AddMissingComponent<UISelectedElementToCenter>();
             centerTracker.ClearOnSelected();
-            // Copies the loop index so that each closure keeps its own value.
-            var u = i;
+            // Copies the widget's transform so that each closure keeps its own target.
+            var target = widgets[i].transform as RectTransform;
             centerTracker.OnSelected += () =>
             {
                 // A direct selection cancels a pending delayed centering, so the two never fight
@@ -95,7 +95,7 @@ public class UICenterOnSelected : MonoBehaviour
                     StopCoroutine(centerContentDelayedCoroutine);
                     centerContentDelayedCoroutine = null;
                 }
-                CenterContent(widgets[u].transform as RectTransform);
+                CenterContent(target);
             };
 
             // An item that already has focus is centered one frame later, after the layout has
