@@ -76,7 +76,8 @@ public class UIMessageBoxContainer : MilkPanel
     public virtual void SetValues(string titleText, string bodyText, string okText, bool delayInteraction)
     {
 		this.gameObject.SetActive (true);
-		// Single-button mode. The OK button itself is not reactivated here.
+		// Single-button mode. The OK button is reactivated here.
+		okButton.SetActive (true);
 		yesButton.SetActive (false);
 		noButton.SetActive (false);
         this.delayInteraction = delayInteraction;
@@ -89,6 +90,8 @@ public class UIMessageBoxContainer : MilkPanel
 		this.gameObject.SetActive (true);
 		// New couple of buttons style
         okButton.SetActive(false);
+        yesButton.SetActive(true);
+        noButton.SetActive(true);
         this.delayInteraction = delayInteraction;
         SetValues(titleText, bodyText);
 		yesButton.GetComponentInChildren<TextMeshProUGUI>().text = yesText;
