@@ -101,7 +101,7 @@ public class UIProgressBar : MonoBehaviour {
                 int EdgePoint = fillDirection == FillDirection.TopToBottom ? 1 : 0;
                 if (size * progress < spriteSize) {
                     slider.enabled = false;
-                    filler.rectTransform.anchorMin = new Vector2(0, 0);
+                    filler.rectTransform.anchorMin = new Vector2(0, EdgePoint);
                     filler.rectTransform.anchorMax = new Vector2(1, EdgePoint);
                     filler.rectTransform.pivot = new Vector2(filler.rectTransform.pivot.x, EdgePoint);
                     filler.rectTransform.sizeDelta = new Vector2(0, spriteSize);
