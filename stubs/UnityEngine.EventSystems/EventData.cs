@@ -75,6 +75,8 @@ namespace UnityEngine.EventSystems
 
         public GameObject pointerEnter { get; set; }
 
+        public System.Collections.Generic.List<GameObject> hovered = new System.Collections.Generic.List<GameObject>();
+
         public GameObject lastPress { get; private set; }
 
         public GameObject pointerPress

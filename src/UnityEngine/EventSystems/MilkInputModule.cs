@@ -310,6 +310,7 @@ namespace UnityEngine.EventSystems
                         break;
 
                     ExecuteEvents.Execute(t.gameObject, currentPointerData, ExecuteEvents.pointerExitHandler);
+                    currentPointerData.hovered.Remove(t.gameObject);
                     t = t.parent;
                 }
             }
@@ -321,6 +322,7 @@ namespace UnityEngine.EventSystems
                 while (t != null && t.gameObject != commonRoot)
                 {
                     ExecuteEvents.Execute(t.gameObject, currentPointerData, ExecuteEvents.pointerEnterHandler);
+                    currentPointerData.hovered.Add(t.gameObject);
 
                     Selectable selectable = t.GetComponent<Selectable>();
                     if (selectable != null)
