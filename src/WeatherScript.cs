@@ -94,8 +94,10 @@ public class WeatherScript : MonoBehaviour {
 		public ParticleSystem snowParticles;
 		public ParticleSystem heatParticles;
 		public ParticleSystem nightParticles;
+		public LocalPlayerScript player;
 	}
 	PlayerData[] playerData;
+	bool particlesPlayerInHouse;
 
 	[Header("Skybox FX")]
 	public GameObject SkyboxFarm;
@@ -304,6 +306,7 @@ public class WeatherScript : MonoBehaviour {
 				for (int i = 0; i < StageScript.Instance.LocalPlayers.Count; ++i) {
 					LocalPlayerScript p = StageScript.Instance.LocalPlayers[i];
 					playerData[i] = new PlayerData();
+					playerData[i].player = p;
 
 					//WeatherFX
 					GameObject wfx = new GameObject( "WeatherFX" );
@@ -504,6 +507,7 @@ public class WeatherScript : MonoBehaviour {
 		if ( playerData != null ) {
 			for ( int i = 0; i < playerData.Length; ++i ) {
 				PlayerData pd = playerData[i];
+				particlesPlayerInHouse = pd.player.IsInHouse;
 				checkParticles( pd.rainParticles, WeatherParams.Instance.RainAmount > 0 );
 				checkParticles( pd.rainCameraParticles, WeatherParams.Instance.RainAmount > 0 );
 				checkParticles( pd.snowParticles, WeatherParams.Instance.SnowAmount > 0.3f );
@@ -535,7 +539,7 @@ public class WeatherScript : MonoBehaviour {
 		if ( ps == null )
 			return;
 		
-		bool playerInHouse = StageScript.Instance.LocalPlayer.IsInHouse;
+		bool playerInHouse = particlesPlayerInHouse;
 		if ( shouldBePlaying == false ) {
 			if ( ps.isPlaying ) {
 				ps.Stop();
