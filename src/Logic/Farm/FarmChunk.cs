@@ -127,7 +127,7 @@ namespace Logic.Farm
 
         private void SetFence(FarmFence fence)
         {
-            if (InChunk(fence.Tile))
+            if (fence != null && InChunk(fence.Tile))
             {
                 fences[fence.Tile.x, fence.Tile.y, (int)fence.Orientation] = fence;
             }
