@@ -84,6 +84,8 @@ internal class FlagEditPanel : MilkPanel {
 			StartCoroutine(Coroutines.DelayUntilEndOfFrame(() => {
 				StageScript.Instance.Resume();
 			}));
+
+			base.ActionBack();
 		}
 	}
 
