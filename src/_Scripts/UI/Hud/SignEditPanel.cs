@@ -94,8 +94,8 @@ namespace _Scripts.UI.Hud
 
         public void ActionOK()
         {
-            // Confirm clicks the grid's selected button; with none it only resumes the stage and
-            // leaves the panel open.
+            // Confirm clicks the grid's selected button; with none it resumes the stage and closes
+            // the panel, as back does.
             if (gridSelection != null)
             {
                 gridSelection.onClick.Invoke();
@@ -106,6 +106,8 @@ namespace _Scripts.UI.Hud
                 {
                     StageScript.Instance.Resume();
                 }));
+
+                base.ActionBack();
             }
         }
 
