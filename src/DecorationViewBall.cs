@@ -35,6 +35,15 @@ class DecorationViewBall : DecorationView
         }
     }
 
+    protected override void OnDestroy()
+    {
+        if (Decoration != null)
+        {
+            Decoration.OnDataChange -= OnDataChange;
+        }
+        base.OnDestroy();
+    }
+
     void OnDataChange(Logic.Farm.Buildings.Decoration.DecorationData decorationData)
     {
         switch (Decoration.Definition.Interaction)
