@@ -41,6 +41,15 @@ class DecorationViewPlanter : DecorationView
         }
     }
 
+    protected override void OnDestroy()
+    {
+        if ( Decoration != null )
+        {
+            Decoration.OnDataChange -= OnDataChange;
+        }
+        base.OnDestroy();
+    }
+
     void OnDataChange( Logic.Farm.Buildings.Decoration.DecorationData decorationData )
     {
         switch ( Decoration.Definition.Interaction )
