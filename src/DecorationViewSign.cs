@@ -23,6 +23,15 @@ class DecorationViewSign : DecorationView
         }
     }
 
+    protected override void OnDestroy()
+    {
+        if (Decoration != null)
+        {
+            Decoration.OnDataChange -= OnDataChange;
+        }
+        base.OnDestroy();
+    }
+
     void OnDataChange(Logic.Farm.Buildings.Decoration.DecorationData decorationData)
     {
         switch (Decoration.Definition.Interaction)
