@@ -37,12 +37,14 @@ namespace Logic.Farm.Buildings
 		}
 
 		/// <summary>
-		/// This constructor does not hook OnMoved or OnRemoved and gives a planter no default crop.
-		/// A decoration built this way gets its payload only from FromJson or FromBinary.
+		/// This constructor gives a planter no default crop. A decoration built this way gets its
+		/// payload only from FromJson or FromBinary.
 		/// </summary>
 		public Decoration(FarmData farmData)
 			: base(farmData)
 		{
+			OnMoved += Decoration_OnMoved;
+			OnRemoved += Decoration_OnMoved;
 		}
 
 		public event System.Action<DecorationData> OnDataChange;
