@@ -250,6 +250,11 @@ namespace Logic.Farm
                 }
                 if (contents != null)
                     contents.FromBinary(reader);
+                if (contents is BaseBuildingTileContents buildingContents && buildingContents.BaseBuilding == null)
+                {
+                    Debug.LogError("Building not found!");
+                    contents = null;
+                }
             }
             catch(Exception e)
             {

@@ -84,7 +84,7 @@ namespace Logic.Farm.Contents {
     protected override void FromBinary(BinaryReader reader) {
       base.FromBinary(reader);
       var id = reader.ReadUInt32();
-      // The binary loader does not check for a missing building, unlike the JSON loader.
+      // A missing building is checked by the static FarmTileContents.FromBinary, which drops the tile.
       baseBuilding = farmTile.FarmData.GetBuilding(id);
     }
   }
