@@ -44,7 +44,7 @@ namespace Logic.Farm
         /// A fence sits between two tiles: its own tile and the neighbour below (vertical) or to
         /// the left (any other orientation).
         /// </summary>
-        public FarmTileId OtherTileId => TileId + (orientation == FenceOrientation.Vertical ? Int2.Down : Int2.Left);
+        public FarmTileId OtherTileId => TileId + (orientation == FenceOrientation.Vertical ? Int2.Left : Int2.Down);
             
         public FenceOrientation Orientation => orientation;
 
@@ -63,11 +63,11 @@ namespace Logic.Farm
                 Vector3 offset = new Vector3();
                 if (orientation == FenceOrientation.Vertical)
                 {
-                    offset.z = -1f;
+                    offset.x = -1f;
                 }
                 else
                 {
-                    offset.x = -1f;
+                    offset.z = -1f;
                 }
 
                 return worldPosition + offset;
