@@ -259,6 +259,12 @@ public class ExtraScreensTests : IDisposable
         Press("Video");
         Press("Advanced");
         Assert.Equal("UI/Menu/SettingsVideoAdvanced", Panel);
+        // A changed motion blur alone is not left unasked.
+        Select("MotionBlur");
+        Key(KeyCode.RightArrow);
+        Key(KeyCode.Escape);
+        Assert.Equal("UI/Menu/Dialog", Panel);
+        Key(KeyCode.Escape);
         Select("Framerate");
         Key(KeyCode.LeftArrow);
         Press("Apply");

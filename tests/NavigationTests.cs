@@ -354,8 +354,11 @@ public class NavigationTests
         public void EveryControlsRowIsReachedAndARebindSaved()
         {
             Open("UI/Menu/SettingsControls");
+            // Run, the third row, takes T, the key of the voice chat, whose row is hidden.
+            Keys(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return, KeyCode.T);
+            Assert.Equal("UI/Menu/SettingsControls", Panel);
             // Past the last row (the map's key), which takes N.
-            Keys(Enumerable.Repeat(KeyCode.DownArrow, 25).ToArray());
+            Keys(Enumerable.Repeat(KeyCode.DownArrow, 23).ToArray());
             Keys(KeyCode.Return);
             Assert.Equal("UI/Menu/InputMapDialog", Panel);
             Keys(KeyCode.N);
@@ -364,6 +367,7 @@ public class NavigationTests
             string saved = File.ReadAllText(Directory.GetFiles(data, "controls_*.json").Single());
             var map = JObject.Parse(saved)[((int)CharacterInput.InputActions.Map).ToString()];
             Assert.Contains(map, bind => (int)bind["Id"] == (int)KeyCode.N);
+            Assert.Contains(JObject.Parse(saved)[((int)CharacterInput.InputActions.Run).ToString()], bind => (int)bind["Id"] == (int)KeyCode.T);
         }
 
         public void VideoSettingsApply()

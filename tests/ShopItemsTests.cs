@@ -538,6 +538,22 @@ public class ShopItemsTests
             Assert.Equal(new Int2(23, 12), Tile());
             g.Walk(KeyCode.D, 5);
             Assert.Equal(new Int2(24, 12), Tile());
+
+            // A turn given to a picked item (F) and dropped (Q) does not keep F from moving the fence faced.
+            g.Place("FenceWoodFence", 23, 14);
+            g.player.ChangeSelectedItem(ShopManager.GetFarmItem("FenceWoodFence"), true);
+            g.Press(KeyCode.F);
+            g.Press(KeyCode.Q);
+            g.Press(KeyCode.F);
+            Assert.Equal(LocalPlayerScript.ControlStates.Moving, g.player.ControlState);
+
+            // Chickens on both sides of a fence are two fields; the fence recycled, they are one.
+            FarmTileId fenced = new FarmTileId(new Int2(2, 2), new Int2(28, 8));
+            Assert.True(g.farm.PlaceFence(ShopManager.GetFarmItem<FenceDefinition>("FenceWoodFence"), fenced, Border.Left, false, out _));
+            g.Place("AnimalChicken", 28, 8);
+            Assert.Equal(2, g.farm.AnimalFields.Count);
+            g.farm.GetFence(fenced, Border.Left).Recycle(g.player);
+            Assert.Equal(3, g.farm.AnimalFields.Single().Tiles.Count);
             Assert.Empty(g.errors);
         }
     }
