@@ -14,7 +14,7 @@ public partial class FWFNetworkLogicBehaviour
         // an error and is dropped rather than sent.
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"Command function CmdInteractionTrigger called on server.");
+            UnityEngine.Debug.LogError("Command function CmdInteractionTrigger called on server.");
             return;
         }
 
@@ -55,7 +55,7 @@ public partial class FWFNetworkLogicBehaviour
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"Command function CmdResetBall called on server.");
+            UnityEngine.Debug.LogError("Command function CmdResetBall called on server.");
             return;
         }
 
@@ -83,7 +83,7 @@ public partial class FWFNetworkLogicBehaviour
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"Command function CmdFarmhandStartWork called on server.");
+            UnityEngine.Debug.LogError("Command function CmdFarmhandStartWork called on server.");
             return;
         }
 
@@ -111,7 +111,7 @@ public partial class FWFNetworkLogicBehaviour
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"Command function CmdFarmhandIdle called on server.");
+            UnityEngine.Debug.LogError("Command function CmdFarmhandIdle called on server.");
             return;
         }
 
@@ -137,7 +137,7 @@ public partial class FWFNetworkLogicBehaviour
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"Command function CmdFarmhandPerformWork called on server.");
+            UnityEngine.Debug.LogError("Command function CmdFarmhandPerformWork called on server.");
             return;
         }
 
@@ -164,7 +164,7 @@ public partial class FWFNetworkLogicBehaviour
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"Command function CmdFarmhandGoToTile called on server.");
+            UnityEngine.Debug.LogError("Command function CmdFarmhandGoToTile called on server.");
             return;
         }
 
@@ -191,7 +191,7 @@ public partial class FWFNetworkLogicBehaviour
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"Command function CmdFarmhandTeleport called on server.");
+            UnityEngine.Debug.LogError("Command function CmdFarmhandTeleport called on server.");
             return;
         }
 
@@ -218,7 +218,7 @@ public partial class FWFNetworkLogicBehaviour
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"Command function CmdFarmhandStartTeleport called on server.");
+            UnityEngine.Debug.LogError("Command function CmdFarmhandStartTeleport called on server.");
             return;
         }
 
@@ -244,7 +244,7 @@ public partial class FWFNetworkLogicBehaviour
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"Command function CmdFarmhandJumpFence called on server.");
+            UnityEngine.Debug.LogError("Command function CmdFarmhandJumpFence called on server.");
             return;
         }
 
@@ -271,7 +271,7 @@ public partial class FWFNetworkLogicBehaviour
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"Command function CmdHouseInteractionTrigger called on server.");
+            UnityEngine.Debug.LogError("Command function CmdHouseInteractionTrigger called on server.");
             return;
         }
 
@@ -303,10 +303,10 @@ public partial class FWFNetworkLogicBehaviour
         // message is logged and ignored.
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC RpcTick called on server.");
+            UnityEngine.Debug.LogError("RPC RpcTick called on server.");
             return;
         }
-        ((FWFNetworkLogicBehaviour)(object)obj).RpcTick(reader.ReadPackedUInt32());
+        ((FWFNetworkLogicBehaviour)obj).RpcTick(reader.ReadPackedUInt32());
     }
 
     /// <summary>
@@ -317,10 +317,10 @@ public partial class FWFNetworkLogicBehaviour
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC RpcSanityCheck called on server.");
+            UnityEngine.Debug.LogError("RPC RpcSanityCheck called on server.");
             return;
         }
-        ((FWFNetworkLogicBehaviour)(object)obj).RpcSanityCheck((long)reader.ReadPackedUInt64());
+        ((FWFNetworkLogicBehaviour)obj).RpcSanityCheck((long)reader.ReadPackedUInt64());
     }
 
     /// <summary>
@@ -331,10 +331,10 @@ public partial class FWFNetworkLogicBehaviour
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC RpcAbandonQuest called on server.");
+            UnityEngine.Debug.LogError("RPC RpcAbandonQuest called on server.");
             return;
         }
-        ((FWFNetworkLogicBehaviour)(object)obj).RpcAbandonQuest((byte)reader.ReadPackedUInt32(), (QuestLengths)reader.ReadInt32());
+        ((FWFNetworkLogicBehaviour)obj).RpcAbandonQuest((byte)reader.ReadPackedUInt32(), (QuestLengths)reader.ReadInt32());
     }
 
     /// <summary>
@@ -344,20 +344,20 @@ public partial class FWFNetworkLogicBehaviour
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC RpcPinQuest called on server.");
+            UnityEngine.Debug.LogError("RPC RpcPinQuest called on server.");
             return;
         }
-        ((FWFNetworkLogicBehaviour)(object)obj).RpcPinQuest((byte)reader.ReadPackedUInt32(), (QuestLengths)reader.ReadInt32());
+        ((FWFNetworkLogicBehaviour)obj).RpcPinQuest((byte)reader.ReadPackedUInt32(), (QuestLengths)reader.ReadInt32());
     }
 
     protected static void InvokeRpcRpcUnpinQuest(NetworkBehaviour obj, NetworkReader reader)
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC RpcUnpinQuest called on server.");
+            UnityEngine.Debug.LogError("RPC RpcUnpinQuest called on server.");
             return;
         }
-        ((FWFNetworkLogicBehaviour)(object)obj).RpcUnpinQuest((byte)reader.ReadPackedUInt32());
+        ((FWFNetworkLogicBehaviour)obj).RpcUnpinQuest((byte)reader.ReadPackedUInt32());
     }
 
     /// <summary>
@@ -368,20 +368,20 @@ public partial class FWFNetworkLogicBehaviour
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC RpcSetPermissions called on server.");
+            UnityEngine.Debug.LogError("RPC RpcSetPermissions called on server.");
             return;
         }
-        ((FWFNetworkLogicBehaviour)(object)obj).RpcSetPermissions((byte)reader.ReadPackedUInt32(), (PlayerPermissions)reader.ReadInt32());
+        ((FWFNetworkLogicBehaviour)obj).RpcSetPermissions((byte)reader.ReadPackedUInt32(), (PlayerPermissions)reader.ReadInt32());
     }
 
     protected static void InvokeRpcRpcSetCustomPermissions(NetworkBehaviour obj, NetworkReader reader)
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC RpcSetCustomPermissions called on server.");
+            UnityEngine.Debug.LogError("RPC RpcSetCustomPermissions called on server.");
             return;
         }
-        ((FWFNetworkLogicBehaviour)(object)obj).RpcSetCustomPermissions((SpecificPermissionActions)reader.ReadInt32());
+        ((FWFNetworkLogicBehaviour)obj).RpcSetCustomPermissions((SpecificPermissionActions)reader.ReadInt32());
     }
 
     /// <summary>
@@ -393,10 +393,10 @@ public partial class FWFNetworkLogicBehaviour
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC RpcStartWork called on server.");
+            UnityEngine.Debug.LogError("RPC RpcStartWork called on server.");
             return;
         }
-        ((FWFNetworkLogicBehaviour)(object)obj).RpcStartWork((byte)reader.ReadPackedUInt32(), (WorkType)reader.ReadInt32(), (int)reader.ReadPackedUInt32(), (short)reader.ReadPackedUInt32(), Unity.GeneratedNetworkCode._ReadArrayFarmTileId_None(reader));
+        ((FWFNetworkLogicBehaviour)obj).RpcStartWork((byte)reader.ReadPackedUInt32(), (WorkType)reader.ReadInt32(), (int)reader.ReadPackedUInt32(), (short)reader.ReadPackedUInt32(), Unity.GeneratedNetworkCode._ReadArrayFarmTileId_None(reader));
     }
 
     /// <summary>
@@ -407,10 +407,10 @@ public partial class FWFNetworkLogicBehaviour
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC RpcStartWorkHouse called on server.");
+            UnityEngine.Debug.LogError("RPC RpcStartWorkHouse called on server.");
             return;
         }
-        ((FWFNetworkLogicBehaviour)(object)obj).RpcStartWorkHouse((byte)reader.ReadPackedUInt32(), (WorkType)reader.ReadInt32(), (int)reader.ReadPackedUInt32(), (short)reader.ReadPackedUInt32(), Unity.GeneratedNetworkCode._ReadArrayHouseTileData_None(reader));
+        ((FWFNetworkLogicBehaviour)obj).RpcStartWorkHouse((byte)reader.ReadPackedUInt32(), (WorkType)reader.ReadInt32(), (int)reader.ReadPackedUInt32(), (short)reader.ReadPackedUInt32(), Unity.GeneratedNetworkCode._ReadArrayHouseTileData_None(reader));
     }
 
     /// <summary>
@@ -421,10 +421,10 @@ public partial class FWFNetworkLogicBehaviour
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC RpcPerformWork called on server.");
+            UnityEngine.Debug.LogError("RPC RpcPerformWork called on server.");
             return;
         }
-        ((FWFNetworkLogicBehaviour)(object)obj).RpcPerformWork((byte)reader.ReadPackedUInt32(), (WorkType)reader.ReadInt32(), (int)reader.ReadPackedUInt32(), Unity.GeneratedNetworkCode._ReadArrayFarmTileId_None(reader), (int)reader.ReadPackedUInt32(), reader.ReadBoolean());
+        ((FWFNetworkLogicBehaviour)obj).RpcPerformWork((byte)reader.ReadPackedUInt32(), (WorkType)reader.ReadInt32(), (int)reader.ReadPackedUInt32(), Unity.GeneratedNetworkCode._ReadArrayFarmTileId_None(reader), (int)reader.ReadPackedUInt32(), reader.ReadBoolean());
     }
 
     /// <summary>
@@ -434,20 +434,20 @@ public partial class FWFNetworkLogicBehaviour
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC RpcPerformWorkHouse called on server.");
+            UnityEngine.Debug.LogError("RPC RpcPerformWorkHouse called on server.");
             return;
         }
-        ((FWFNetworkLogicBehaviour)(object)obj).RpcPerformWorkHouse((byte)reader.ReadPackedUInt32(), (WorkType)reader.ReadInt32(), (int)reader.ReadPackedUInt32(), Unity.GeneratedNetworkCode._ReadArrayHouseTileData_None(reader), (int)reader.ReadPackedUInt32());
+        ((FWFNetworkLogicBehaviour)obj).RpcPerformWorkHouse((byte)reader.ReadPackedUInt32(), (WorkType)reader.ReadInt32(), (int)reader.ReadPackedUInt32(), Unity.GeneratedNetworkCode._ReadArrayHouseTileData_None(reader), (int)reader.ReadPackedUInt32());
     }
 
     protected static void InvokeRpcRpcEndWork(NetworkBehaviour obj, NetworkReader reader)
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC RpcEndWork called on server.");
+            UnityEngine.Debug.LogError("RPC RpcEndWork called on server.");
             return;
         }
-        ((FWFNetworkLogicBehaviour)(object)obj).RpcEndWork((byte)reader.ReadPackedUInt32());
+        ((FWFNetworkLogicBehaviour)obj).RpcEndWork((byte)reader.ReadPackedUInt32());
     }
 
     /// <summary>
@@ -457,20 +457,20 @@ public partial class FWFNetworkLogicBehaviour
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC RpcJumpFence called on server.");
+            UnityEngine.Debug.LogError("RPC RpcJumpFence called on server.");
             return;
         }
-        ((FWFNetworkLogicBehaviour)(object)obj).RpcJumpFence((byte)reader.ReadPackedUInt32(), Unity.GeneratedNetworkCode._ReadFarmTileId_None(reader), (FenceOrientation)reader.ReadInt32(), (Border)reader.ReadInt32());
+        ((FWFNetworkLogicBehaviour)obj).RpcJumpFence((byte)reader.ReadPackedUInt32(), Unity.GeneratedNetworkCode._ReadFarmTileId_None(reader), (FenceOrientation)reader.ReadInt32(), (Border)reader.ReadInt32());
     }
 
     protected static void InvokeRpcRpcStartGesture(NetworkBehaviour obj, NetworkReader reader)
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC RpcStartGesture called on server.");
+            UnityEngine.Debug.LogError("RPC RpcStartGesture called on server.");
             return;
         }
-        ((FWFNetworkLogicBehaviour)(object)obj).RpcStartGesture((byte)reader.ReadPackedUInt32(), (GestureIndex)reader.ReadInt32());
+        ((FWFNetworkLogicBehaviour)obj).RpcStartGesture((byte)reader.ReadPackedUInt32(), (GestureIndex)reader.ReadInt32());
     }
 
     /// <summary>
@@ -481,40 +481,40 @@ public partial class FWFNetworkLogicBehaviour
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC RpcStartDecorationGesture called on server.");
+            UnityEngine.Debug.LogError("RPC RpcStartDecorationGesture called on server.");
             return;
         }
-        ((FWFNetworkLogicBehaviour)(object)obj).RpcStartDecorationGesture((byte)reader.ReadPackedUInt32(), reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32(), reader.ReadBoolean());
+        ((FWFNetworkLogicBehaviour)obj).RpcStartDecorationGesture((byte)reader.ReadPackedUInt32(), reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32(), reader.ReadBoolean());
     }
 
     protected static void InvokeRpcRpcEndGesture(NetworkBehaviour obj, NetworkReader reader)
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC RpcEndGesture called on server.");
+            UnityEngine.Debug.LogError("RPC RpcEndGesture called on server.");
             return;
         }
-        ((FWFNetworkLogicBehaviour)(object)obj).RpcEndGesture((byte)reader.ReadPackedUInt32());
+        ((FWFNetworkLogicBehaviour)obj).RpcEndGesture((byte)reader.ReadPackedUInt32());
     }
 
     protected static void InvokeRpcRpcSendEnterHouse(NetworkBehaviour obj, NetworkReader reader)
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC RpcSendEnterHouse called on server.");
+            UnityEngine.Debug.LogError("RPC RpcSendEnterHouse called on server.");
             return;
         }
-        ((FWFNetworkLogicBehaviour)(object)obj).RpcSendEnterHouse((byte)reader.ReadPackedUInt32(), reader.ReadPackedUInt32());
+        ((FWFNetworkLogicBehaviour)obj).RpcSendEnterHouse((byte)reader.ReadPackedUInt32(), reader.ReadPackedUInt32());
     }
 
     protected static void InvokeRpcRpcSendExitHouse(NetworkBehaviour obj, NetworkReader reader)
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC RpcSendExitHouse called on server.");
+            UnityEngine.Debug.LogError("RPC RpcSendExitHouse called on server.");
             return;
         }
-        ((FWFNetworkLogicBehaviour)(object)obj).RpcSendExitHouse((byte)reader.ReadPackedUInt32());
+        ((FWFNetworkLogicBehaviour)obj).RpcSendExitHouse((byte)reader.ReadPackedUInt32());
     }
 
     /// <summary>
@@ -525,40 +525,40 @@ public partial class FWFNetworkLogicBehaviour
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC RpcSetRoomMaterial called on server.");
+            UnityEngine.Debug.LogError("RPC RpcSetRoomMaterial called on server.");
             return;
         }
-        ((FWFNetworkLogicBehaviour)(object)obj).RpcSetRoomMaterial((byte)reader.ReadPackedUInt32(), reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
+        ((FWFNetworkLogicBehaviour)obj).RpcSetRoomMaterial((byte)reader.ReadPackedUInt32(), reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
     }
 
     protected static void InvokeRpcRpcTeleport(NetworkBehaviour obj, NetworkReader reader)
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC RpcTeleport called on server.");
+            UnityEngine.Debug.LogError("RPC RpcTeleport called on server.");
             return;
         }
-        ((FWFNetworkLogicBehaviour)(object)obj).RpcTeleport((byte)reader.ReadPackedUInt32(), reader.ReadPackedUInt32());
+        ((FWFNetworkLogicBehaviour)obj).RpcTeleport((byte)reader.ReadPackedUInt32(), reader.ReadPackedUInt32());
     }
 
     protected static void InvokeRpcRpcSetSignData(NetworkBehaviour obj, NetworkReader reader)
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC RpcSetSignData called on server.");
+            UnityEngine.Debug.LogError("RPC RpcSetSignData called on server.");
             return;
         }
-        ((FWFNetworkLogicBehaviour)(object)obj).RpcSetSignData((byte)reader.ReadPackedUInt32(), reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
+        ((FWFNetworkLogicBehaviour)obj).RpcSetSignData((byte)reader.ReadPackedUInt32(), reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
     }
 
     protected static void InvokeRpcRpcSetFlagData(NetworkBehaviour obj, NetworkReader reader)
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC RpcSetFlagData called on server.");
+            UnityEngine.Debug.LogError("RPC RpcSetFlagData called on server.");
             return;
         }
-        ((FWFNetworkLogicBehaviour)(object)obj).RpcSetFlagData((byte)reader.ReadPackedUInt32(), reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
+        ((FWFNetworkLogicBehaviour)obj).RpcSetFlagData((byte)reader.ReadPackedUInt32(), reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
     }
 
     /// <summary>
@@ -569,60 +569,60 @@ public partial class FWFNetworkLogicBehaviour
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC RpcStartRecipe called on server.");
+            UnityEngine.Debug.LogError("RPC RpcStartRecipe called on server.");
             return;
         }
-        ((FWFNetworkLogicBehaviour)(object)obj).RpcStartRecipe((byte)reader.ReadPackedUInt32(), reader.ReadPackedUInt32(), reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
+        ((FWFNetworkLogicBehaviour)obj).RpcStartRecipe((byte)reader.ReadPackedUInt32(), reader.ReadPackedUInt32(), reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
     }
 
     protected static void InvokeRpcRpcSetPlanterData(NetworkBehaviour obj, NetworkReader reader)
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC RpcSetPlanterData called on server.");
+            UnityEngine.Debug.LogError("RPC RpcSetPlanterData called on server.");
             return;
         }
-        ((FWFNetworkLogicBehaviour)(object)obj).RpcSetPlanterData((byte)reader.ReadPackedUInt32(), reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
+        ((FWFNetworkLogicBehaviour)obj).RpcSetPlanterData((byte)reader.ReadPackedUInt32(), reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
     }
 
     protected static void InvokeRpcRpcSendSignGuestBook(NetworkBehaviour obj, NetworkReader reader)
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC RpcSendSignGuestBook called on server.");
+            UnityEngine.Debug.LogError("RPC RpcSendSignGuestBook called on server.");
             return;
         }
-        ((FWFNetworkLogicBehaviour)(object)obj).RpcSendSignGuestBook((byte)reader.ReadPackedUInt32(), reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
+        ((FWFNetworkLogicBehaviour)obj).RpcSendSignGuestBook((byte)reader.ReadPackedUInt32(), reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
     }
 
     protected static void InvokeRpcRpcEmptyFarm(NetworkBehaviour obj, NetworkReader reader)
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC RpcEmptyFarm called on server.");
+            UnityEngine.Debug.LogError("RPC RpcEmptyFarm called on server.");
             return;
         }
-        ((FWFNetworkLogicBehaviour)(object)obj).RpcEmptyFarm((byte)reader.ReadPackedUInt32());
+        ((FWFNetworkLogicBehaviour)obj).RpcEmptyFarm((byte)reader.ReadPackedUInt32());
     }
 
     protected static void InvokeRpcRpcInteractionTrigger(NetworkBehaviour obj, NetworkReader reader)
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC RpcInteractionTrigger called on server.");
+            UnityEngine.Debug.LogError("RPC RpcInteractionTrigger called on server.");
             return;
         }
-        ((FWFNetworkLogicBehaviour)(object)obj).RpcInteractionTrigger((byte)reader.ReadPackedUInt32(), reader.ReadPackedUInt32());
+        ((FWFNetworkLogicBehaviour)obj).RpcInteractionTrigger((byte)reader.ReadPackedUInt32(), reader.ReadPackedUInt32());
     }
 
     protected static void InvokeRpcRpcResetBall(NetworkBehaviour obj, NetworkReader reader)
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC RpcResetBall called on server.");
+            UnityEngine.Debug.LogError("RPC RpcResetBall called on server.");
             return;
         }
-        ((FWFNetworkLogicBehaviour)(object)obj).RpcResetBall((byte)reader.ReadPackedUInt32(), reader.ReadPackedUInt32());
+        ((FWFNetworkLogicBehaviour)obj).RpcResetBall((byte)reader.ReadPackedUInt32(), reader.ReadPackedUInt32());
     }
 
     /// <summary>
@@ -633,80 +633,80 @@ public partial class FWFNetworkLogicBehaviour
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC RpcFarmhandStartWork called on server.");
+            UnityEngine.Debug.LogError("RPC RpcFarmhandStartWork called on server.");
             return;
         }
-        ((FWFNetworkLogicBehaviour)(object)obj).RpcFarmhandStartWork(reader.ReadPackedUInt32(), Unity.GeneratedNetworkCode._ReadFarmTileId_None(reader));
+        ((FWFNetworkLogicBehaviour)obj).RpcFarmhandStartWork(reader.ReadPackedUInt32(), Unity.GeneratedNetworkCode._ReadFarmTileId_None(reader));
     }
 
     protected static void InvokeRpcRpcFarmhandIdle(NetworkBehaviour obj, NetworkReader reader)
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC RpcFarmhandIdle called on server.");
+            UnityEngine.Debug.LogError("RPC RpcFarmhandIdle called on server.");
             return;
         }
-        ((FWFNetworkLogicBehaviour)(object)obj).RpcFarmhandIdle(reader.ReadPackedUInt32());
+        ((FWFNetworkLogicBehaviour)obj).RpcFarmhandIdle(reader.ReadPackedUInt32());
     }
 
     protected static void InvokeRpcRpcFarmhandPerformWork(NetworkBehaviour obj, NetworkReader reader)
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC RpcFarmhandPerformWork called on server.");
+            UnityEngine.Debug.LogError("RPC RpcFarmhandPerformWork called on server.");
             return;
         }
-        ((FWFNetworkLogicBehaviour)(object)obj).RpcFarmhandPerformWork(reader.ReadPackedUInt32(), Unity.GeneratedNetworkCode._ReadFarmTileId_None(reader));
+        ((FWFNetworkLogicBehaviour)obj).RpcFarmhandPerformWork(reader.ReadPackedUInt32(), Unity.GeneratedNetworkCode._ReadFarmTileId_None(reader));
     }
 
     protected static void InvokeRpcRpcFarmhandGoToTile(NetworkBehaviour obj, NetworkReader reader)
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC RpcFarmhandGoToTile called on server.");
+            UnityEngine.Debug.LogError("RPC RpcFarmhandGoToTile called on server.");
             return;
         }
-        ((FWFNetworkLogicBehaviour)(object)obj).RpcFarmhandGoToTile(reader.ReadPackedUInt32(), Unity.GeneratedNetworkCode._ReadFarmTileId_None(reader));
+        ((FWFNetworkLogicBehaviour)obj).RpcFarmhandGoToTile(reader.ReadPackedUInt32(), Unity.GeneratedNetworkCode._ReadFarmTileId_None(reader));
     }
 
     protected static void InvokeRpcRpcFarmhandTeleport(NetworkBehaviour obj, NetworkReader reader)
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC RpcFarmhandTeleport called on server.");
+            UnityEngine.Debug.LogError("RPC RpcFarmhandTeleport called on server.");
             return;
         }
-        ((FWFNetworkLogicBehaviour)(object)obj).RpcFarmhandTeleport(reader.ReadPackedUInt32(), Unity.GeneratedNetworkCode._ReadFarmTileId_None(reader));
+        ((FWFNetworkLogicBehaviour)obj).RpcFarmhandTeleport(reader.ReadPackedUInt32(), Unity.GeneratedNetworkCode._ReadFarmTileId_None(reader));
     }
 
     protected static void InvokeRpcRpcFarmhandStartTeleport(NetworkBehaviour obj, NetworkReader reader)
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC RpcFarmhandStartTeleport called on server.");
+            UnityEngine.Debug.LogError("RPC RpcFarmhandStartTeleport called on server.");
             return;
         }
-        ((FWFNetworkLogicBehaviour)(object)obj).RpcFarmhandStartTeleport(reader.ReadPackedUInt32());
+        ((FWFNetworkLogicBehaviour)obj).RpcFarmhandStartTeleport(reader.ReadPackedUInt32());
     }
 
     protected static void InvokeRpcRpcFarmhandJumpFence(NetworkBehaviour obj, NetworkReader reader)
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC RpcFarmhandJumpFence called on server.");
+            UnityEngine.Debug.LogError("RPC RpcFarmhandJumpFence called on server.");
             return;
         }
-        ((FWFNetworkLogicBehaviour)(object)obj).RpcFarmhandJumpFence(reader.ReadPackedUInt32());
+        ((FWFNetworkLogicBehaviour)obj).RpcFarmhandJumpFence(reader.ReadPackedUInt32());
     }
 
     protected static void InvokeRpcRpcHouseInteractionTrigger(NetworkBehaviour obj, NetworkReader reader)
     {
         if (!NetworkClient.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC RpcHouseInteractionTrigger called on server.");
+            UnityEngine.Debug.LogError("RPC RpcHouseInteractionTrigger called on server.");
             return;
         }
-        ((FWFNetworkLogicBehaviour)(object)obj).RpcHouseInteractionTrigger((byte)reader.ReadPackedUInt32(), reader.ReadPackedUInt32(), reader.ReadPackedUInt32());
+        ((FWFNetworkLogicBehaviour)obj).RpcHouseInteractionTrigger((byte)reader.ReadPackedUInt32(), reader.ReadPackedUInt32(), reader.ReadPackedUInt32());
     }
 
     /// <summary>
@@ -719,7 +719,7 @@ public partial class FWFNetworkLogicBehaviour
         // originate RPCs.
         if (!NetworkServer.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC Function RpcTick called on client.");
+            UnityEngine.Debug.LogError("RPC Function RpcTick called on client.");
             return;
         }
 
@@ -742,7 +742,7 @@ public partial class FWFNetworkLogicBehaviour
     {
         if (!NetworkServer.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC Function RpcSanityCheck called on client.");
+            UnityEngine.Debug.LogError("RPC Function RpcSanityCheck called on client.");
             return;
         }
 
@@ -765,7 +765,7 @@ public partial class FWFNetworkLogicBehaviour
     {
         if (!NetworkServer.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC Function RpcAbandonQuest called on client.");
+            UnityEngine.Debug.LogError("RPC Function RpcAbandonQuest called on client.");
             return;
         }
 
@@ -788,7 +788,7 @@ public partial class FWFNetworkLogicBehaviour
     {
         if (!NetworkServer.active)
         {
-            UnityEngine.Debug.LogError((object)"RPC Function RpcPinQuest called on client.");
+            UnityEngine.Debug.LogError("RPC Function RpcPinQuest called on client.");
             return;
         }
 

@@ -3,7 +3,7 @@ using UnityEngine.Networking;
 public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 		public void CallRpcUnpinQuest(byte playerSlot) {
 				if (!NetworkServer.active) {
-						UnityEngine.Debug.LogError((object)"RPC Function RpcUnpinQuest called on client.");
+						UnityEngine.Debug.LogError("RPC Function RpcUnpinQuest called on client.");
 						return;
 				}
 				NetworkWriter writer = new NetworkWriter();
@@ -19,7 +19,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 
 		public void CallRpcSetPermissions(byte slot, PlayerPermissions permissions) {
 				if (!NetworkServer.active) {
-						UnityEngine.Debug.LogError((object)"RPC Function RpcSetPermissions called on client.");
+						UnityEngine.Debug.LogError("RPC Function RpcSetPermissions called on client.");
 						return;
 				}
 				NetworkWriter writer = new NetworkWriter();
@@ -36,7 +36,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 
 		public void CallRpcSetCustomPermissions(SpecificPermissionActions customPermissions) {
 				if (!NetworkServer.active) {
-						UnityEngine.Debug.LogError((object)"RPC Function RpcSetCustomPermissions called on client.");
+						UnityEngine.Debug.LogError("RPC Function RpcSetCustomPermissions called on client.");
 						return;
 				}
 				NetworkWriter writer = new NetworkWriter();
@@ -52,7 +52,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 
 		public void CallRpcStartWork(byte playerSlot, WorkType workType, int itemHash, short rotation, FarmTileId[] tiles) {
 				if (!NetworkServer.active) {
-						UnityEngine.Debug.LogError((object)"RPC Function RpcStartWork called on client.");
+						UnityEngine.Debug.LogError("RPC Function RpcStartWork called on client.");
 						return;
 				}
 				// The server check is the only guard: a client call logs an error and sends
@@ -91,7 +91,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 
 		public void CallRpcStartWorkHouse(byte playerSlot, WorkType workType, int itemHash, short rotation, FWFNetworkLogicBehaviour.HouseTileData[] tiles) {
 				if (!NetworkServer.active) {
-						UnityEngine.Debug.LogError((object)"RPC Function RpcStartWorkHouse called on client.");
+						UnityEngine.Debug.LogError("RPC Function RpcStartWorkHouse called on client.");
 						return;
 				}
 				NetworkWriter writer = new NetworkWriter();
@@ -109,7 +109,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 
 		public void CallRpcPerformWork(byte playerSlot, WorkType workType, int itemHash, FarmTileId[] tiles, int rotation, bool usingVehicle) {
 				if (!NetworkServer.active) {
-						UnityEngine.Debug.LogError((object)"RPC Function RpcPerformWork called on client.");
+						UnityEngine.Debug.LogError("RPC Function RpcPerformWork called on client.");
 						return;
 				}
 				NetworkWriter writer = new NetworkWriter();
@@ -134,7 +134,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 
 		public void CallRpcPerformWorkHouse(byte playerSlot, WorkType workType, int itemHash, FWFNetworkLogicBehaviour.HouseTileData[] tiles, int rotation) {
 				if (!NetworkServer.active) {
-						UnityEngine.Debug.LogError((object)"RPC Function RpcPerformWorkHouse called on client.");
+						UnityEngine.Debug.LogError("RPC Function RpcPerformWorkHouse called on client.");
 						return;
 				}
 				NetworkWriter writer = new NetworkWriter();
@@ -154,7 +154,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 
 		public void CallRpcEndWork(byte playerSlot) {
 				if (!NetworkServer.active) {
-						UnityEngine.Debug.LogError((object)"RPC Function RpcEndWork called on client.");
+						UnityEngine.Debug.LogError("RPC Function RpcEndWork called on client.");
 						return;
 				}
 				NetworkWriter writer = new NetworkWriter();
@@ -168,7 +168,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 
 		public void CallRpcJumpFence(byte playerSlot, FarmTileId tileId, FenceOrientation orientation, Border direction) {
 				if (!NetworkServer.active) {
-						UnityEngine.Debug.LogError((object)"RPC Function RpcJumpFence called on client.");
+						UnityEngine.Debug.LogError("RPC Function RpcJumpFence called on client.");
 						return;
 				}
 				NetworkWriter writer = new NetworkWriter();
@@ -187,7 +187,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 
 		public void CallRpcStartGesture(byte playerSlot, GestureIndex index) {
 				if (!NetworkServer.active) {
-						UnityEngine.Debug.LogError((object)"RPC Function RpcStartGesture called on client.");
+						UnityEngine.Debug.LogError("RPC Function RpcStartGesture called on client.");
 						return;
 				}
 				NetworkWriter writer = new NetworkWriter();
@@ -203,7 +203,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 
 		public void CallRpcStartDecorationGesture(byte playerSlot, uint decorationId, int gestureSlot, bool isWork) {
 				if (!NetworkServer.active) {
-						UnityEngine.Debug.LogError((object)"RPC Function RpcStartDecorationGesture called on client.");
+						UnityEngine.Debug.LogError("RPC Function RpcStartDecorationGesture called on client.");
 						return;
 				}
 				NetworkWriter writer = new NetworkWriter();
@@ -225,7 +225,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 
 		public void CallRpcEndGesture(byte playerSlot) {
 				if (!NetworkServer.active) {
-						UnityEngine.Debug.LogError((object)"RPC Function RpcEndGesture called on client.");
+						UnityEngine.Debug.LogError("RPC Function RpcEndGesture called on client.");
 						return;
 				}
 				NetworkWriter writer = new NetworkWriter();
@@ -239,7 +239,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 
 		public void CallRpcSendEnterHouse(byte playerSlot, uint decorationId) {
 				if (!NetworkServer.active) {
-						UnityEngine.Debug.LogError((object)"RPC Function RpcSendEnterHouse called on client.");
+						UnityEngine.Debug.LogError("RPC Function RpcSendEnterHouse called on client.");
 						return;
 				}
 				NetworkWriter writer = new NetworkWriter();
@@ -256,7 +256,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 
 		public void CallRpcSendExitHouse(byte playerSlot) {
 				if (!NetworkServer.active) {
-						UnityEngine.Debug.LogError((object)"RPC Function RpcSendExitHouse called on client.");
+						UnityEngine.Debug.LogError("RPC Function RpcSendExitHouse called on client.");
 						return;
 				}
 				NetworkWriter writer = new NetworkWriter();
@@ -270,7 +270,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 
 		public void CallRpcSetRoomMaterial(byte playerSlot, uint houseId, int roomIndex, int definitionHash) {
 				if (!NetworkServer.active) {
-						UnityEngine.Debug.LogError((object)"RPC Function RpcSetRoomMaterial called on client.");
+						UnityEngine.Debug.LogError("RPC Function RpcSetRoomMaterial called on client.");
 						return;
 				}
 				NetworkWriter writer = new NetworkWriter();
@@ -289,7 +289,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 
 		public void CallRpcTeleport(byte playerSlot, uint buildingId) {
 				if (!NetworkServer.active) {
-						UnityEngine.Debug.LogError((object)"RPC Function RpcTeleport called on client.");
+						UnityEngine.Debug.LogError("RPC Function RpcTeleport called on client.");
 						return;
 				}
 				NetworkWriter writer = new NetworkWriter();
@@ -304,7 +304,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 
 		public void CallRpcSetSignData(byte playerSlot, uint decorationId, int itemHash) {
 				if (!NetworkServer.active) {
-						UnityEngine.Debug.LogError((object)"RPC Function RpcSetSignData called on client.");
+						UnityEngine.Debug.LogError("RPC Function RpcSetSignData called on client.");
 						return;
 				}
 				NetworkWriter writer = new NetworkWriter();
@@ -322,7 +322,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 
 		public void CallRpcSetFlagData(byte playerSlot, uint decorationId, int itemHash) {
 				if (!NetworkServer.active) {
-						UnityEngine.Debug.LogError((object)"RPC Function RpcSetFlagData called on client.");
+						UnityEngine.Debug.LogError("RPC Function RpcSetFlagData called on client.");
 						return;
 				}
 				NetworkWriter writer = new NetworkWriter();
@@ -338,7 +338,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 
 		public void CallRpcStartRecipe(byte playerSlot, uint houseId, uint toolId, int itemHash) {
 				if (!NetworkServer.active) {
-						UnityEngine.Debug.LogError((object)"RPC Function RpcStartRecipe called on client.");
+						UnityEngine.Debug.LogError("RPC Function RpcStartRecipe called on client.");
 						return;
 				}
 				NetworkWriter writer = new NetworkWriter();
@@ -357,7 +357,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 
 		public void CallRpcSetPlanterData(byte playerSlot, uint decorationId, int itemHash) {
 				if (!NetworkServer.active) {
-						UnityEngine.Debug.LogError((object)"RPC Function RpcSetPlanterData called on client.");
+						UnityEngine.Debug.LogError("RPC Function RpcSetPlanterData called on client.");
 						return;
 				}
 				NetworkWriter writer = new NetworkWriter();
@@ -373,7 +373,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 
 		public void CallRpcSendSignGuestBook(byte playerSlot, uint decorationId, int textId) {
 				if (!NetworkServer.active) {
-						UnityEngine.Debug.LogError((object)"RPC Function RpcSendSignGuestBook called on client.");
+						UnityEngine.Debug.LogError("RPC Function RpcSendSignGuestBook called on client.");
 						return;
 				}
 				NetworkWriter writer = new NetworkWriter();
@@ -390,7 +390,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 
 		public void CallRpcEmptyFarm(byte playerSlot) {
 				if (!NetworkServer.active) {
-						UnityEngine.Debug.LogError((object)"RPC Function RpcEmptyFarm called on client.");
+						UnityEngine.Debug.LogError("RPC Function RpcEmptyFarm called on client.");
 						return;
 				}
 				NetworkWriter writer = new NetworkWriter();
@@ -404,7 +404,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 
 		public void CallRpcInteractionTrigger(byte playerSlot, uint decorationId) {
 				if (!NetworkServer.active) {
-						UnityEngine.Debug.LogError((object)"RPC Function RpcInteractionTrigger called on client.");
+						UnityEngine.Debug.LogError("RPC Function RpcInteractionTrigger called on client.");
 						return;
 				}
 				NetworkWriter writer = new NetworkWriter();
@@ -419,7 +419,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 
 		public void CallRpcResetBall(byte playerSlot, uint decorationId) {
 				if (!NetworkServer.active) {
-						UnityEngine.Debug.LogError((object)"RPC Function RpcResetBall called on client.");
+						UnityEngine.Debug.LogError("RPC Function RpcResetBall called on client.");
 						return;
 				}
 				NetworkWriter writer = new NetworkWriter();
@@ -434,7 +434,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 
 		public void CallRpcFarmhandStartWork(uint buildingId, FarmTileId tile) {
 				if (!NetworkServer.active) {
-						UnityEngine.Debug.LogError((object)"RPC Function RpcFarmhandStartWork called on client.");
+						UnityEngine.Debug.LogError("RPC Function RpcFarmhandStartWork called on client.");
 						return;
 				}
 				NetworkWriter writer = new NetworkWriter();
@@ -453,7 +453,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 
 		public void CallRpcFarmhandIdle(uint buildingId) {
 				if (!NetworkServer.active) {
-						UnityEngine.Debug.LogError((object)"RPC Function RpcFarmhandIdle called on client.");
+						UnityEngine.Debug.LogError("RPC Function RpcFarmhandIdle called on client.");
 						return;
 				}
 				NetworkWriter writer = new NetworkWriter();
@@ -467,7 +467,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 
 		public void CallRpcFarmhandPerformWork(uint buildingId, FarmTileId farmTile) {
 				if (!NetworkServer.active) {
-						UnityEngine.Debug.LogError((object)"RPC Function RpcFarmhandPerformWork called on client.");
+						UnityEngine.Debug.LogError("RPC Function RpcFarmhandPerformWork called on client.");
 						return;
 				}
 				NetworkWriter writer = new NetworkWriter();
@@ -482,7 +482,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 
 		public void CallRpcFarmhandGoToTile(uint buildingId, FarmTileId farmTile) {
 				if (!NetworkServer.active) {
-						UnityEngine.Debug.LogError((object)"RPC Function RpcFarmhandGoToTile called on client.");
+						UnityEngine.Debug.LogError("RPC Function RpcFarmhandGoToTile called on client.");
 						return;
 				}
 				NetworkWriter writer = new NetworkWriter();
@@ -497,7 +497,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 
 		public void CallRpcFarmhandTeleport(uint buildingId, FarmTileId farmTile) {
 				if (!NetworkServer.active) {
-						UnityEngine.Debug.LogError((object)"RPC Function RpcFarmhandTeleport called on client.");
+						UnityEngine.Debug.LogError("RPC Function RpcFarmhandTeleport called on client.");
 						return;
 				}
 				NetworkWriter writer = new NetworkWriter();
@@ -512,7 +512,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 
 		public void CallRpcFarmhandStartTeleport(uint buildingId) {
 				if (!NetworkServer.active) {
-						UnityEngine.Debug.LogError((object)"RPC Function RpcFarmhandStartTeleport called on client.");
+						UnityEngine.Debug.LogError("RPC Function RpcFarmhandStartTeleport called on client.");
 						return;
 				}
 				NetworkWriter writer = new NetworkWriter();
@@ -528,7 +528,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 
 		public void CallRpcFarmhandJumpFence(uint buildingId) {
 				if (!NetworkServer.active) {
-						UnityEngine.Debug.LogError((object)"RPC Function RpcFarmhandJumpFence called on client.");
+						UnityEngine.Debug.LogError("RPC Function RpcFarmhandJumpFence called on client.");
 						return;
 				}
 				NetworkWriter writer = new NetworkWriter();
@@ -544,7 +544,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 
 		public void CallRpcHouseInteractionTrigger(byte playerSlot, uint houseId, uint decorationId) {
 				if (!NetworkServer.active) {
-						UnityEngine.Debug.LogError((object)"RPC Function RpcHouseInteractionTrigger called on client.");
+						UnityEngine.Debug.LogError("RPC Function RpcHouseInteractionTrigger called on client.");
 						return;
 				}
 				NetworkWriter writer = new NetworkWriter();

@@ -4101,7 +4101,7 @@ namespace Logic.Farm
 			string text = string.Empty;
 			foreach (GameDLCs ownerDLC in ownerDLCs)
 			{
-				text = text + (object)ownerDLC + ", ";
+				text = text + ownerDLC + ", ";
 			}
 			if (string.IsNullOrEmpty(text))
 			{
@@ -4150,7 +4150,7 @@ namespace Logic.Farm
 			{
 				if (money.Get(moneyTypes) < 0)
 				{
-					Debug.LogError("Money type " + (object)moneyTypes + " was negative, setting to 0");
+					Debug.LogError("Money type " + moneyTypes + " was negative, setting to 0");
 					money.Set(moneyTypes, 0L);
 				}
 			}
