@@ -31,7 +31,7 @@ public partial class FWFNetworkLogicBehaviour
         // header fields changes how the transport parses the whole message.
         NetworkWriter networkWriter = new NetworkWriter();
         networkWriter.Write((short)0);
-        networkWriter.Write((short)5);
+        networkWriter.Write(MsgType.Command);
         // The hash selects which command handler the receiver invokes. It must stay in sync with
         // the handler registered under the same constant.
         networkWriter.WritePackedUInt32((uint)kCmdCmdInteractionTrigger);
@@ -67,7 +67,7 @@ public partial class FWFNetworkLogicBehaviour
 
         NetworkWriter networkWriter = new NetworkWriter();
         networkWriter.Write((short)0);
-        networkWriter.Write((short)5);
+        networkWriter.Write(MsgType.Command);
         networkWriter.WritePackedUInt32((uint)kCmdCmdResetBall);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
         networkWriter.WritePackedUInt32((uint)playerSlot);
@@ -95,7 +95,7 @@ public partial class FWFNetworkLogicBehaviour
 
         NetworkWriter networkWriter = new NetworkWriter();
         networkWriter.Write((short)0);
-        networkWriter.Write((short)5);
+        networkWriter.Write(MsgType.Command);
         networkWriter.WritePackedUInt32((uint)kCmdCmdFarmhandStartWork);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
         networkWriter.WritePackedUInt32(buildingId);
@@ -123,7 +123,7 @@ public partial class FWFNetworkLogicBehaviour
 
         NetworkWriter networkWriter = new NetworkWriter();
         networkWriter.Write((short)0);
-        networkWriter.Write((short)5);
+        networkWriter.Write(MsgType.Command);
         networkWriter.WritePackedUInt32((uint)kCmdCmdFarmhandIdle);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
         networkWriter.WritePackedUInt32(buildingId);
@@ -149,7 +149,7 @@ public partial class FWFNetworkLogicBehaviour
 
         NetworkWriter networkWriter = new NetworkWriter();
         networkWriter.Write((short)0);
-        networkWriter.Write((short)5);
+        networkWriter.Write(MsgType.Command);
         networkWriter.WritePackedUInt32((uint)kCmdCmdFarmhandPerformWork);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
         networkWriter.WritePackedUInt32(buildingId);
@@ -176,7 +176,7 @@ public partial class FWFNetworkLogicBehaviour
 
         NetworkWriter networkWriter = new NetworkWriter();
         networkWriter.Write((short)0);
-        networkWriter.Write((short)5);
+        networkWriter.Write(MsgType.Command);
         networkWriter.WritePackedUInt32((uint)kCmdCmdFarmhandGoToTile);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
         networkWriter.WritePackedUInt32(buildingId);
@@ -203,7 +203,7 @@ public partial class FWFNetworkLogicBehaviour
 
         NetworkWriter networkWriter = new NetworkWriter();
         networkWriter.Write((short)0);
-        networkWriter.Write((short)5);
+        networkWriter.Write(MsgType.Command);
         networkWriter.WritePackedUInt32((uint)kCmdCmdFarmhandTeleport);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
         networkWriter.WritePackedUInt32(buildingId);
@@ -230,7 +230,7 @@ public partial class FWFNetworkLogicBehaviour
 
         NetworkWriter networkWriter = new NetworkWriter();
         networkWriter.Write((short)0);
-        networkWriter.Write((short)5);
+        networkWriter.Write(MsgType.Command);
         networkWriter.WritePackedUInt32((uint)kCmdCmdFarmhandStartTeleport);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
         networkWriter.WritePackedUInt32(buildingId);
@@ -256,7 +256,7 @@ public partial class FWFNetworkLogicBehaviour
 
         NetworkWriter networkWriter = new NetworkWriter();
         networkWriter.Write((short)0);
-        networkWriter.Write((short)5);
+        networkWriter.Write(MsgType.Command);
         networkWriter.WritePackedUInt32((uint)kCmdCmdFarmhandJumpFence);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
         networkWriter.WritePackedUInt32(buildingId);
@@ -283,7 +283,7 @@ public partial class FWFNetworkLogicBehaviour
 
         NetworkWriter networkWriter = new NetworkWriter();
         networkWriter.Write((short)0);
-        networkWriter.Write((short)5);
+        networkWriter.Write(MsgType.Command);
         networkWriter.WritePackedUInt32((uint)kCmdCmdHouseInteractionTrigger);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
         networkWriter.WritePackedUInt32((uint)playerSlot);
@@ -726,7 +726,7 @@ public partial class FWFNetworkLogicBehaviour
         NetworkWriter networkWriter = new NetworkWriter();
         networkWriter.Write((short)0);
         // Message type 2 marks an RPC, where commands in this file use 5.
-        networkWriter.Write((short)2);
+        networkWriter.Write(MsgType.Rpc);
         networkWriter.WritePackedUInt32((uint)kRpcRpcTick);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
         // Ticks are written packed, so small counts take fewer bytes than large ones.
@@ -748,7 +748,7 @@ public partial class FWFNetworkLogicBehaviour
 
         NetworkWriter networkWriter = new NetworkWriter();
         networkWriter.Write((short)0);
-        networkWriter.Write((short)2);
+        networkWriter.Write(MsgType.Rpc);
         networkWriter.WritePackedUInt32((uint)kRpcRpcSanityCheck);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
         // Negative seeds have the top bit set, so they take the longest packed encoding. Positive
@@ -771,7 +771,7 @@ public partial class FWFNetworkLogicBehaviour
 
         NetworkWriter networkWriter = new NetworkWriter();
         networkWriter.Write((short)0);
-        networkWriter.Write((short)2);
+        networkWriter.Write(MsgType.Rpc);
         networkWriter.WritePackedUInt32((uint)kRpcRpcAbandonQuest);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
         networkWriter.WritePackedUInt32((uint)playerSlot);
@@ -794,7 +794,7 @@ public partial class FWFNetworkLogicBehaviour
 
         NetworkWriter networkWriter = new NetworkWriter();
         networkWriter.Write((short)0);
-        networkWriter.Write((short)2);
+        networkWriter.Write(MsgType.Rpc);
         networkWriter.WritePackedUInt32((uint)kRpcRpcPinQuest);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
         networkWriter.WritePackedUInt32((uint)playerSlot);

@@ -8,7 +8,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				}
 				NetworkWriter writer = new NetworkWriter();
 				writer.Write((short)0);
-				writer.Write((short)2);
+				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcUnpinQuest);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
 				// The byte slot is widened to uint and packed, so any slot 0 to 255 takes one or
@@ -24,7 +24,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				}
 				NetworkWriter writer = new NetworkWriter();
 				writer.Write((short)0);
-				writer.Write((short)2);
+				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcSetPermissions);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
 				writer.WritePackedUInt32((uint)slot);
@@ -41,7 +41,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				}
 				NetworkWriter writer = new NetworkWriter();
 				writer.Write((short)0);
-				writer.Write((short)2);
+				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcSetCustomPermissions);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
 				// There is no player slot in this message. It carries only the custom permission
@@ -63,7 +63,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				writer.Write((short)0);
 				// Message type 2 is UNET's RPC message type. It tells receivers to route the
 				// payload by RPC hash and netId.
-				writer.Write((short)2);
+				writer.Write(MsgType.Rpc);
 				// This hash selects the client handler. It must be the one that matches this
 				// method's name, or clients run the wrong handler or drop the message.
 				writer.WritePackedUInt32((uint)kRpcRpcStartWork);
@@ -96,7 +96,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				}
 				NetworkWriter writer = new NetworkWriter();
 				writer.Write((short)0);
-				writer.Write((short)2);
+				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcStartWorkHouse);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
 				writer.WritePackedUInt32((uint)playerSlot);
@@ -114,7 +114,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				}
 				NetworkWriter writer = new NetworkWriter();
 				writer.Write((short)0);
-				writer.Write((short)2);
+				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcPerformWork);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
 				writer.WritePackedUInt32((uint)playerSlot);
@@ -139,7 +139,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				}
 				NetworkWriter writer = new NetworkWriter();
 				writer.Write((short)0);
-				writer.Write((short)2);
+				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcPerformWorkHouse);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
 				writer.WritePackedUInt32((uint)playerSlot);
@@ -159,7 +159,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				}
 				NetworkWriter writer = new NetworkWriter();
 				writer.Write((short)0);
-				writer.Write((short)2);
+				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcEndWork);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
 				writer.WritePackedUInt32((uint)playerSlot);
@@ -173,7 +173,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				}
 				NetworkWriter writer = new NetworkWriter();
 				writer.Write((short)0);
-				writer.Write((short)2);
+				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcJumpFence);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
 				writer.WritePackedUInt32((uint)playerSlot);
@@ -192,7 +192,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				}
 				NetworkWriter writer = new NetworkWriter();
 				writer.Write((short)0);
-				writer.Write((short)2);
+				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcStartGesture);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
 				writer.WritePackedUInt32((uint)playerSlot);
@@ -208,7 +208,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				}
 				NetworkWriter writer = new NetworkWriter();
 				writer.Write((short)0);
-				writer.Write((short)2);
+				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcStartDecorationGesture);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
 				writer.WritePackedUInt32((uint)playerSlot);
@@ -230,7 +230,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				}
 				NetworkWriter writer = new NetworkWriter();
 				writer.Write((short)0);
-				writer.Write((short)2);
+				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcEndGesture);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
 				writer.WritePackedUInt32((uint)playerSlot);
@@ -244,7 +244,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				}
 				NetworkWriter writer = new NetworkWriter();
 				writer.Write((short)0);
-				writer.Write((short)2);
+				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcSendEnterHouse);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
 				writer.WritePackedUInt32((uint)playerSlot);
@@ -261,7 +261,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				}
 				NetworkWriter writer = new NetworkWriter();
 				writer.Write((short)0);
-				writer.Write((short)2);
+				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcSendExitHouse);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
 				writer.WritePackedUInt32((uint)playerSlot);
@@ -275,7 +275,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				}
 				NetworkWriter writer = new NetworkWriter();
 				writer.Write((short)0);
-				writer.Write((short)2);
+				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcSetRoomMaterial);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
 				writer.WritePackedUInt32((uint)playerSlot);
@@ -294,7 +294,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				}
 				NetworkWriter writer = new NetworkWriter();
 				writer.Write((short)0);
-				writer.Write((short)2);
+				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcTeleport);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
 				writer.WritePackedUInt32((uint)playerSlot);
@@ -309,7 +309,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				}
 				NetworkWriter writer = new NetworkWriter();
 				writer.Write((short)0);
-				writer.Write((short)2);
+				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcSetSignData);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
 				writer.WritePackedUInt32((uint)playerSlot);
@@ -327,7 +327,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				}
 				NetworkWriter writer = new NetworkWriter();
 				writer.Write((short)0);
-				writer.Write((short)2);
+				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcSetFlagData);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
 				writer.WritePackedUInt32((uint)playerSlot);
@@ -343,7 +343,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				}
 				NetworkWriter writer = new NetworkWriter();
 				writer.Write((short)0);
-				writer.Write((short)2);
+				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcStartRecipe);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
 				writer.WritePackedUInt32((uint)playerSlot);
@@ -362,7 +362,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				}
 				NetworkWriter writer = new NetworkWriter();
 				writer.Write((short)0);
-				writer.Write((short)2);
+				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcSetPlanterData);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
 				writer.WritePackedUInt32((uint)playerSlot);
@@ -378,7 +378,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				}
 				NetworkWriter writer = new NetworkWriter();
 				writer.Write((short)0);
-				writer.Write((short)2);
+				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcSendSignGuestBook);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
 				writer.WritePackedUInt32((uint)playerSlot);
@@ -395,7 +395,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				}
 				NetworkWriter writer = new NetworkWriter();
 				writer.Write((short)0);
-				writer.Write((short)2);
+				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcEmptyFarm);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
 				writer.WritePackedUInt32((uint)playerSlot);
@@ -409,7 +409,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				}
 				NetworkWriter writer = new NetworkWriter();
 				writer.Write((short)0);
-				writer.Write((short)2);
+				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcInteractionTrigger);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
 				writer.WritePackedUInt32((uint)playerSlot);
@@ -424,7 +424,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				}
 				NetworkWriter writer = new NetworkWriter();
 				writer.Write((short)0);
-				writer.Write((short)2);
+				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcResetBall);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
 				writer.WritePackedUInt32((uint)playerSlot);
@@ -439,7 +439,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				}
 				NetworkWriter writer = new NetworkWriter();
 				writer.Write((short)0);
-				writer.Write((short)2);
+				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcFarmhandStartWork);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
 				// Farmhand messages are keyed by building id, not by player slot, and carry no
@@ -458,7 +458,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				}
 				NetworkWriter writer = new NetworkWriter();
 				writer.Write((short)0);
-				writer.Write((short)2);
+				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcFarmhandIdle);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
 				writer.WritePackedUInt32(buildingId);
@@ -472,7 +472,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				}
 				NetworkWriter writer = new NetworkWriter();
 				writer.Write((short)0);
-				writer.Write((short)2);
+				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcFarmhandPerformWork);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
 				writer.WritePackedUInt32(buildingId);
@@ -487,7 +487,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				}
 				NetworkWriter writer = new NetworkWriter();
 				writer.Write((short)0);
-				writer.Write((short)2);
+				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcFarmhandGoToTile);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
 				writer.WritePackedUInt32(buildingId);
@@ -502,7 +502,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				}
 				NetworkWriter writer = new NetworkWriter();
 				writer.Write((short)0);
-				writer.Write((short)2);
+				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcFarmhandTeleport);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
 				writer.WritePackedUInt32(buildingId);
@@ -517,7 +517,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				}
 				NetworkWriter writer = new NetworkWriter();
 				writer.Write((short)0);
-				writer.Write((short)2);
+				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcFarmhandStartTeleport);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
 				writer.WritePackedUInt32(buildingId);
@@ -533,7 +533,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				}
 				NetworkWriter writer = new NetworkWriter();
 				writer.Write((short)0);
-				writer.Write((short)2);
+				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcFarmhandJumpFence);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
 				writer.WritePackedUInt32(buildingId);
@@ -549,7 +549,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				}
 				NetworkWriter writer = new NetworkWriter();
 				writer.Write((short)0);
-				writer.Write((short)2);
+				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcHouseInteractionTrigger);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
 				writer.WritePackedUInt32((uint)playerSlot);

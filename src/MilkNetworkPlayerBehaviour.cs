@@ -584,7 +584,7 @@ public class MilkNetworkPlayerBehaviour : NetworkBehaviour
 		}
 		NetworkWriter writer = new NetworkWriter();
 		writer.Write((short)0);
-		writer.Write((short)5);
+		writer.Write(MsgType.Command);
 		writer.WritePackedUInt32((uint)kCmdCmdLeave);
 		writer.Write(GetComponent<NetworkIdentity>().netId);
 		SendCommandInternal(writer, 0, "CmdLeave");
@@ -594,7 +594,7 @@ public class MilkNetworkPlayerBehaviour : NetworkBehaviour
 	{
 		NetworkWriter writer = new NetworkWriter();
 		writer.Write((short)0);
-		writer.Write((short)2);
+		writer.Write(MsgType.Rpc);
 		writer.WritePackedUInt32((uint)kTargetRpcTargetKicked);
 		writer.Write(GetComponent<NetworkIdentity>().netId);
 		SendTargetRPCInternal(nc, writer, 0, "TargetKicked");
@@ -609,7 +609,7 @@ public class MilkNetworkPlayerBehaviour : NetworkBehaviour
 		}
 		NetworkWriter writer = new NetworkWriter();
 		writer.Write((short)0);
-		writer.Write((short)5);
+		writer.Write(MsgType.Command);
 		writer.WritePackedUInt32((uint)kCmdCmdUpdateGamerData);
 		writer.Write(GetComponent<NetworkIdentity>().netId);
 		writer.Write(data);
@@ -620,7 +620,7 @@ public class MilkNetworkPlayerBehaviour : NetworkBehaviour
 	{
 		NetworkWriter writer = new NetworkWriter();
 		writer.Write((short)0);
-		writer.Write((short)2);
+		writer.Write(MsgType.Rpc);
 		writer.WritePackedUInt32((uint)kRpcRpcUpdatePing);
 		writer.Write(GetComponent<NetworkIdentity>().netId);
 		writer.Write(ping);
