@@ -873,6 +873,6 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
             Debug.LogError("Command CmdStartDecorationGesture called on client.");
             return;
         }
-        ((FWFNetworkLogicBehaviour)obj).CmdStartDecorationGesture((byte)reader.ReadPackedUInt32(), (uint)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32(), reader.ReadBoolean());
+        ((FWFNetworkLogicBehaviour)obj).CmdStartDecorationGesture((byte)reader.ReadPackedUInt32(), reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32(), reader.ReadBoolean());
     }
 }

@@ -319,7 +319,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
         networkWriter.WritePackedUInt32((uint)kCmdCmdAbandonQuest);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
         // The slot is packed; any byte value fits in one or two bytes.
-        networkWriter.WritePackedUInt32((uint)playerSlot);
+        networkWriter.WritePackedUInt32(playerSlot);
         // The enum goes out as a fixed 4-byte int, not packed, so the reader must use a plain int
         // read.
         networkWriter.Write((int)questLength);
@@ -349,7 +349,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
         networkWriter.Write(MsgType.Command);
         networkWriter.WritePackedUInt32((uint)kCmdCmdPinQuest);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
-        networkWriter.WritePackedUInt32((uint)playerSlot);
+        networkWriter.WritePackedUInt32(playerSlot);
         networkWriter.Write((int)questLength);
         SendCommandInternal(networkWriter, 0, "CmdPinQuest");
     }
@@ -376,7 +376,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
         networkWriter.Write(MsgType.Command);
         networkWriter.WritePackedUInt32((uint)kCmdCmdUnpinQuest);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
-        networkWriter.WritePackedUInt32((uint)playerSlot);
+        networkWriter.WritePackedUInt32(playerSlot);
         SendCommandInternal(networkWriter, 0, "CmdUnpinQuest");
     }
 
@@ -403,7 +403,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
         networkWriter.Write(MsgType.Command);
         networkWriter.WritePackedUInt32((uint)kCmdCmdStartWork);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
-        networkWriter.WritePackedUInt32((uint)playerSlot);
+        networkWriter.WritePackedUInt32(playerSlot);
         networkWriter.Write((int)workType);
         // A negative itemHash is sent as its uint bit pattern and costs the full five packed
         // bytes.
@@ -438,7 +438,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
         networkWriter.Write(MsgType.Command);
         networkWriter.WritePackedUInt32((uint)kCmdCmdStartWorkHouse);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
-        networkWriter.WritePackedUInt32((uint)playerSlot);
+        networkWriter.WritePackedUInt32(playerSlot);
         networkWriter.Write((int)workType);
         networkWriter.WritePackedUInt32((uint)itemHash);
         networkWriter.WritePackedUInt32((uint)rotation);
@@ -469,7 +469,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
         networkWriter.Write(MsgType.Command);
         networkWriter.WritePackedUInt32((uint)kCmdCmdPerformWork);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
-        networkWriter.WritePackedUInt32((uint)playerSlot);
+        networkWriter.WritePackedUInt32(playerSlot);
         networkWriter.Write((int)workType);
         networkWriter.WritePackedUInt32((uint)itemHash);
         // The tiles go after itemHash and before rotation, and the server must read them in that
@@ -503,7 +503,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
         networkWriter.Write(MsgType.Command);
         networkWriter.WritePackedUInt32((uint)kCmdCmdPerformWorkHouse);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
-        networkWriter.WritePackedUInt32((uint)playerSlot);
+        networkWriter.WritePackedUInt32(playerSlot);
         networkWriter.Write((int)workType);
         networkWriter.WritePackedUInt32((uint)itemHash);
         // The tiles sit between itemHash and rotation, as in CmdPerformWork.
@@ -534,7 +534,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
         networkWriter.Write(MsgType.Command);
         networkWriter.WritePackedUInt32((uint)kCmdCmdEndWork);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
-        networkWriter.WritePackedUInt32((uint)playerSlot);
+        networkWriter.WritePackedUInt32(playerSlot);
         SendCommandInternal(networkWriter, 0, "CmdEndWork");
     }
 
@@ -561,7 +561,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
         networkWriter.Write(MsgType.Command);
         networkWriter.WritePackedUInt32((uint)kCmdCmdJumpFence);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
-        networkWriter.WritePackedUInt32((uint)playerSlot);
+        networkWriter.WritePackedUInt32(playerSlot);
         global::Unity.GeneratedNetworkCode._WriteFarmTileId_None(networkWriter, tileId);
         networkWriter.Write((int)orientation);
         networkWriter.Write((int)direction);
@@ -590,7 +590,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
         networkWriter.Write(MsgType.Command);
         networkWriter.WritePackedUInt32((uint)kCmdCmdStartGesture);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
-        networkWriter.WritePackedUInt32((uint)playerSlot);
+        networkWriter.WritePackedUInt32(playerSlot);
         networkWriter.Write((int)index);
         SendCommandInternal(networkWriter, 0, "CmdStartGesture");
     }
@@ -618,7 +618,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
         networkWriter.Write(MsgType.Command);
         networkWriter.WritePackedUInt32((uint)kCmdCmdStartDecorationGesture);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
-        networkWriter.WritePackedUInt32((uint)playerSlot);
+        networkWriter.WritePackedUInt32(playerSlot);
         networkWriter.WritePackedUInt32(decorationId);
         networkWriter.WritePackedUInt32((uint)gestureSlot);
         networkWriter.Write(isWork);
@@ -647,7 +647,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
         networkWriter.Write(MsgType.Command);
         networkWriter.WritePackedUInt32((uint)kCmdCmdEndGesture);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
-        networkWriter.WritePackedUInt32((uint)playerSlot);
+        networkWriter.WritePackedUInt32(playerSlot);
         SendCommandInternal(networkWriter, 0, "CmdEndGesture");
     }
 
@@ -673,7 +673,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
         networkWriter.Write(MsgType.Command);
         networkWriter.WritePackedUInt32((uint)kCmdCmdSendEnterHouse);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
-        networkWriter.WritePackedUInt32((uint)playerSlot);
+        networkWriter.WritePackedUInt32(playerSlot);
         networkWriter.WritePackedUInt32(decorationId);
         SendCommandInternal(networkWriter, 0, "CmdSendEnterHouse");
     }
@@ -700,7 +700,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
         networkWriter.Write(MsgType.Command);
         networkWriter.WritePackedUInt32((uint)kCmdCmdSendExitHouse);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
-        networkWriter.WritePackedUInt32((uint)playerSlot);
+        networkWriter.WritePackedUInt32(playerSlot);
         SendCommandInternal(networkWriter, 0, "CmdSendExitHouse");
     }
 
@@ -727,7 +727,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
         networkWriter.Write(MsgType.Command);
         networkWriter.WritePackedUInt32((uint)kCmdCmdSetRoomMaterial);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
-        networkWriter.WritePackedUInt32((uint)playerSlot);
+        networkWriter.WritePackedUInt32(playerSlot);
         networkWriter.WritePackedUInt32(houseId);
         networkWriter.WritePackedUInt32((uint)roomIndex);
         networkWriter.WritePackedUInt32((uint)definitionHash);
@@ -756,7 +756,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
         networkWriter.Write(MsgType.Command);
         networkWriter.WritePackedUInt32((uint)kCmdCmdTeleport);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
-        networkWriter.WritePackedUInt32((uint)playerSlot);
+        networkWriter.WritePackedUInt32(playerSlot);
         networkWriter.WritePackedUInt32(buildingId);
         SendCommandInternal(networkWriter, 0, "CmdTeleport");
     }
@@ -783,7 +783,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
         networkWriter.Write(MsgType.Command);
         networkWriter.WritePackedUInt32((uint)kCmdCmdSetSignData);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
-        networkWriter.WritePackedUInt32((uint)playerSlot);
+        networkWriter.WritePackedUInt32(playerSlot);
         networkWriter.WritePackedUInt32(decorationId);
         networkWriter.WritePackedUInt32((uint)itemHash);
         SendCommandInternal(networkWriter, 0, "CmdSetSignData");
@@ -811,7 +811,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
         networkWriter.Write(MsgType.Command);
         networkWriter.WritePackedUInt32((uint)kCmdCmdSetFlagData);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
-        networkWriter.WritePackedUInt32((uint)playerSlot);
+        networkWriter.WritePackedUInt32(playerSlot);
         networkWriter.WritePackedUInt32(decorationId);
         networkWriter.WritePackedUInt32((uint)itemHash);
         SendCommandInternal(networkWriter, 0, "CmdSetFlagData");
@@ -840,7 +840,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
         networkWriter.Write(MsgType.Command);
         networkWriter.WritePackedUInt32((uint)kCmdCmdStartRecipe);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
-        networkWriter.WritePackedUInt32((uint)playerSlot);
+        networkWriter.WritePackedUInt32(playerSlot);
         networkWriter.WritePackedUInt32(houseId);
         networkWriter.WritePackedUInt32(toolId);
         networkWriter.WritePackedUInt32((uint)itemHash);
@@ -869,7 +869,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
         networkWriter.Write(MsgType.Command);
         networkWriter.WritePackedUInt32((uint)kCmdCmdSetPlanterData);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
-        networkWriter.WritePackedUInt32((uint)playerSlot);
+        networkWriter.WritePackedUInt32(playerSlot);
         networkWriter.WritePackedUInt32(decorationId);
         networkWriter.WritePackedUInt32((uint)itemHash);
         SendCommandInternal(networkWriter, 0, "CmdSetPlanterData");
@@ -898,7 +898,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
         networkWriter.Write(MsgType.Command);
         networkWriter.WritePackedUInt32((uint)kCmdCmdSendSignGuestBook);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
-        networkWriter.WritePackedUInt32((uint)playerSlot);
+        networkWriter.WritePackedUInt32(playerSlot);
         networkWriter.WritePackedUInt32(decorationId);
         networkWriter.WritePackedUInt32((uint)textId);
         SendCommandInternal(networkWriter, 0, "CmdSendSignGuestBook");
@@ -926,7 +926,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
         networkWriter.Write(MsgType.Command);
         networkWriter.WritePackedUInt32((uint)kCmdCmdEmptyFarm);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
-        networkWriter.WritePackedUInt32((uint)playerSlot);
+        networkWriter.WritePackedUInt32(playerSlot);
         SendCommandInternal(networkWriter, 0, "CmdEmptyFarm");
     }
 

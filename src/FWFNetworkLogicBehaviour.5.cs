@@ -40,7 +40,7 @@ public partial class FWFNetworkLogicBehaviour
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
         // The byte slot is widened to uint only so it can be written as a packed integer. A value
         // like 3 takes one byte on the wire, and the reader narrows it back to byte.
-        networkWriter.WritePackedUInt32((uint)playerSlot);
+        networkWriter.WritePackedUInt32(playerSlot);
         networkWriter.WritePackedUInt32(decorationId);
         // Channel 0 is used for every command and RPC in this file. The name string is only used
         // for diagnostics.
@@ -70,7 +70,7 @@ public partial class FWFNetworkLogicBehaviour
         networkWriter.Write(MsgType.Command);
         networkWriter.WritePackedUInt32((uint)kCmdCmdResetBall);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
-        networkWriter.WritePackedUInt32((uint)playerSlot);
+        networkWriter.WritePackedUInt32(playerSlot);
         networkWriter.WritePackedUInt32(decorationId);
         SendCommandInternal(networkWriter, 0, "CmdResetBall");
     }
@@ -286,7 +286,7 @@ public partial class FWFNetworkLogicBehaviour
         networkWriter.Write(MsgType.Command);
         networkWriter.WritePackedUInt32((uint)kCmdCmdHouseInteractionTrigger);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
-        networkWriter.WritePackedUInt32((uint)playerSlot);
+        networkWriter.WritePackedUInt32(playerSlot);
         networkWriter.WritePackedUInt32(houseId);
         networkWriter.WritePackedUInt32(decorationId);
         SendCommandInternal(networkWriter, 0, "CmdHouseInteractionTrigger");
@@ -774,7 +774,7 @@ public partial class FWFNetworkLogicBehaviour
         networkWriter.Write(MsgType.Rpc);
         networkWriter.WritePackedUInt32((uint)kRpcRpcAbandonQuest);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
-        networkWriter.WritePackedUInt32((uint)playerSlot);
+        networkWriter.WritePackedUInt32(playerSlot);
         // The enum is sent as its underlying int value. Renumbering QuestLengths members changes
         // what the receiver decodes.
         networkWriter.Write((int)questLength);
@@ -797,7 +797,7 @@ public partial class FWFNetworkLogicBehaviour
         networkWriter.Write(MsgType.Rpc);
         networkWriter.WritePackedUInt32((uint)kRpcRpcPinQuest);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
-        networkWriter.WritePackedUInt32((uint)playerSlot);
+        networkWriter.WritePackedUInt32(playerSlot);
         networkWriter.Write((int)questLength);
         SendRPCInternal(networkWriter, 0, "RpcPinQuest");
     }

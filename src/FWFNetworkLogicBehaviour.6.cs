@@ -13,7 +13,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				writer.Write(GetComponent<NetworkIdentity>().netId);
 				// The byte slot is widened to uint and packed, so any slot 0 to 255 takes one or
 				// two bytes. The reader must narrow it back to a byte.
-				writer.WritePackedUInt32((uint)playerSlot);
+				writer.WritePackedUInt32(playerSlot);
 				SendRPCInternal(writer, 0, "RpcUnpinQuest");
 		}
 
@@ -27,7 +27,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcSetPermissions);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
-				writer.WritePackedUInt32((uint)slot);
+				writer.WritePackedUInt32(slot);
 				// The permissions enum goes out as a fixed four-byte int. Its numeric values must
 				// agree between server and client builds.
 				writer.Write((int)permissions);
@@ -72,7 +72,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				writer.Write(GetComponent<NetworkIdentity>().netId);
 				// From here on, fields are read back in exactly this order and with these
 				// encodings. Reordering, adding or changing a write breaks the matching reader.
-				writer.WritePackedUInt32((uint)playerSlot);
+				writer.WritePackedUInt32(playerSlot);
 				writer.Write((int)workType);
 				// The int hash goes through a uint cast. Negative hashes keep their bits but take
 				// the largest packed size, so the reader must cast back to int.
@@ -99,7 +99,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcStartWorkHouse);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
-				writer.WritePackedUInt32((uint)playerSlot);
+				writer.WritePackedUInt32(playerSlot);
 				writer.Write((int)workType);
 				writer.WritePackedUInt32((uint)itemHash);
 				writer.WritePackedUInt32((uint)rotation);
@@ -117,7 +117,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcPerformWork);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
-				writer.WritePackedUInt32((uint)playerSlot);
+				writer.WritePackedUInt32(playerSlot);
 				writer.Write((int)workType);
 				writer.WritePackedUInt32((uint)itemHash);
 				// The tiles come before rotation and the vehicle flag. This order differs from the
@@ -142,7 +142,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcPerformWorkHouse);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
-				writer.WritePackedUInt32((uint)playerSlot);
+				writer.WritePackedUInt32(playerSlot);
 				writer.Write((int)workType);
 				writer.WritePackedUInt32((uint)itemHash);
 				// The house tiles use their own writer, distinct from the field tile writer. The
@@ -162,7 +162,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcEndWork);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
-				writer.WritePackedUInt32((uint)playerSlot);
+				writer.WritePackedUInt32(playerSlot);
 				SendRPCInternal(writer, 0, "RpcEndWork");
 		}
 
@@ -176,7 +176,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcJumpFence);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
-				writer.WritePackedUInt32((uint)playerSlot);
+				writer.WritePackedUInt32(playerSlot);
 				// A single tile uses the same generated FarmTileId writer as the farmhand
 				// messages. Enums after it are written as fixed four-byte ints, not packed.
 				Unity.GeneratedNetworkCode._WriteFarmTileId_None(writer, tileId);
@@ -195,7 +195,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcStartGesture);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
-				writer.WritePackedUInt32((uint)playerSlot);
+				writer.WritePackedUInt32(playerSlot);
 				// The gesture index is written as a raw four-byte int, not packed.
 				writer.Write((int)index);
 				SendRPCInternal(writer, 0, "RpcStartGesture");
@@ -211,7 +211,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcStartDecorationGesture);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
-				writer.WritePackedUInt32((uint)playerSlot);
+				writer.WritePackedUInt32(playerSlot);
 				// The decoration id is already a uint, so it goes in packed without a cast. Ids
 				// above 240 take more bytes.
 				writer.WritePackedUInt32(decorationId);
@@ -233,7 +233,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcEndGesture);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
-				writer.WritePackedUInt32((uint)playerSlot);
+				writer.WritePackedUInt32(playerSlot);
 				SendRPCInternal(writer, 0, "RpcEndGesture");
 		}
 
@@ -247,7 +247,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcSendEnterHouse);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
-				writer.WritePackedUInt32((uint)playerSlot);
+				writer.WritePackedUInt32(playerSlot);
 				// Only the decoration id identifies the house being entered. Exiting sends just
 				// the slot.
 				writer.WritePackedUInt32(decorationId);
@@ -264,7 +264,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcSendExitHouse);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
-				writer.WritePackedUInt32((uint)playerSlot);
+				writer.WritePackedUInt32(playerSlot);
 				SendRPCInternal(writer, 0, "RpcSendExitHouse");
 		}
 
@@ -278,7 +278,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcSetRoomMaterial);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
-				writer.WritePackedUInt32((uint)playerSlot);
+				writer.WritePackedUInt32(playerSlot);
 				writer.WritePackedUInt32(houseId);
 				// Room index and definition hash are both ints cast to uint. Negative values
 				// survive only if the reader casts back to int.
@@ -297,7 +297,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcTeleport);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
-				writer.WritePackedUInt32((uint)playerSlot);
+				writer.WritePackedUInt32(playerSlot);
 				writer.WritePackedUInt32(buildingId);
 				SendRPCInternal(writer, 0, "RpcTeleport");
 		}
@@ -312,7 +312,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcSetSignData);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
-				writer.WritePackedUInt32((uint)playerSlot);
+				writer.WritePackedUInt32(playerSlot);
 				writer.WritePackedUInt32(decorationId);
 				// Sign, flag and planter data share the same layout of slot, decoration id and
 				// item hash. Only the RPC hash tells them apart.
@@ -330,7 +330,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcSetFlagData);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
-				writer.WritePackedUInt32((uint)playerSlot);
+				writer.WritePackedUInt32(playerSlot);
 				writer.WritePackedUInt32(decorationId);
 				writer.WritePackedUInt32((uint)itemHash);
 				SendRPCInternal(writer, 0, "RpcSetFlagData");
@@ -346,7 +346,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcStartRecipe);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
-				writer.WritePackedUInt32((uint)playerSlot);
+				writer.WritePackedUInt32(playerSlot);
 				writer.WritePackedUInt32(houseId);
 				// The tool id is a uint and is written unchanged, between the house id and the
 				// item hash.
@@ -365,7 +365,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcSetPlanterData);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
-				writer.WritePackedUInt32((uint)playerSlot);
+				writer.WritePackedUInt32(playerSlot);
 				writer.WritePackedUInt32(decorationId);
 				writer.WritePackedUInt32((uint)itemHash);
 				SendRPCInternal(writer, 0, "RpcSetPlanterData");
@@ -381,7 +381,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcSendSignGuestBook);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
-				writer.WritePackedUInt32((uint)playerSlot);
+				writer.WritePackedUInt32(playerSlot);
 				writer.WritePackedUInt32(decorationId);
 				// The text id is an int packed through a uint cast, like the item hashes.
 				writer.WritePackedUInt32((uint)textId);
@@ -398,7 +398,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcEmptyFarm);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
-				writer.WritePackedUInt32((uint)playerSlot);
+				writer.WritePackedUInt32(playerSlot);
 				SendRPCInternal(writer, 0, "RpcEmptyFarm");
 		}
 
@@ -412,7 +412,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcInteractionTrigger);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
-				writer.WritePackedUInt32((uint)playerSlot);
+				writer.WritePackedUInt32(playerSlot);
 				writer.WritePackedUInt32(decorationId);
 				SendRPCInternal(writer, 0, "RpcInteractionTrigger");
 		}
@@ -427,7 +427,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcResetBall);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
-				writer.WritePackedUInt32((uint)playerSlot);
+				writer.WritePackedUInt32(playerSlot);
 				writer.WritePackedUInt32(decorationId);
 				SendRPCInternal(writer, 0, "RpcResetBall");
 		}
@@ -552,7 +552,7 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour {
 				writer.Write(MsgType.Rpc);
 				writer.WritePackedUInt32((uint)kRpcRpcHouseInteractionTrigger);
 				writer.Write(GetComponent<NetworkIdentity>().netId);
-				writer.WritePackedUInt32((uint)playerSlot);
+				writer.WritePackedUInt32(playerSlot);
 				// The house id comes before the decoration id. Both are uints, and swapping them
 				// would make the reader look up the wrong objects.
 				writer.WritePackedUInt32(houseId);

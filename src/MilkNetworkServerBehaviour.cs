@@ -50,7 +50,7 @@ public class MilkNetworkServerBehaviour : NetworkBehaviour
 	{
 		if (forceAll)
 		{
-			writer.WritePackedUInt32((uint)hostSlot);
+			writer.WritePackedUInt32(hostSlot);
 			return true;
 		}
 		writer.WritePackedUInt32(syncVarDirtyBits);
@@ -58,7 +58,7 @@ public class MilkNetworkServerBehaviour : NetworkBehaviour
 		{
 			return false;
 		}
-		writer.WritePackedUInt32((uint)hostSlot);
+		writer.WritePackedUInt32(hostSlot);
 		return true;
 	}
 
