@@ -361,8 +361,8 @@ public partial class FWFNetworkLogicBehaviour : NetworkBehaviour
 	}
 
 	/// <summary>
-	/// Runs only if a stage exists and is not queued. The old permissions are read before
-	/// SetPermissions so the change event receives both values.
+	/// Runs only if a stage exists; a player not yet on the stage gets it queued. The old
+	/// permissions are read before SetPermissions so the change event receives both values.
 	/// </summary>
 	void _RpcSetPermissions(byte slot, PlayerPermissions permissions)
 	{

@@ -66,9 +66,6 @@ public class PrefabProxy : MonoBehaviour
         {
             yield return null;
         }
-
-        //enable open on awake again.
-        OpenOnAwake = true;
     }
 
     private static IEnumerator OpenChildren(GameObject instance)
