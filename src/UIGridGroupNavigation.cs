@@ -44,6 +44,16 @@ public class UIGridGroupNavigation : MonoBehaviour
         }
     }
 
+    void OnEnable()
+    {
+        // A rebuild cut off by deactivation left the flag set; it runs again now.
+        if (processingChildren)
+        {
+            processingChildren = false;
+            Refresh();
+        }
+    }
+
     void OnTransformChildrenChanged()
     {
         Refresh();
@@ -116,9 +126,9 @@ public class UIGridGroupNavigation : MonoBehaviour
                 EventSystem.current.SetSelectedGameObject(transform.GetChild(last).gameObject);
             }
 
-            if (direction == toNextDir)
+            // A single child has no index 1; the last item's handler below wraps it to itself.
+            if (direction == toNextDir && last > 0)
             {
-                // Assumes a child at index 1. With only one child, this GetChild call throws.
                 EventSystem.current.SetSelectedGameObject(transform.GetChild(1).gameObject);
             }
 
@@ -137,7 +147,7 @@ public class UIGridGroupNavigation : MonoBehaviour
             {
                 EventSystem.current.SetSelectedGameObject(transform.GetChild(0).gameObject);
             }
-            if (direction == toPreviousDir)
+            if (direction == toPreviousDir && last > 0)
             {
                 EventSystem.current.SetSelectedGameObject(transform.GetChild(last-1).gameObject);
             }
@@ -157,18 +167,18 @@ public class UIGridGroupNavigation : MonoBehaviour
             bool wrapToFirstRow = false;
             bool wrapToLastItem = false;
 
-            // Items in the first row wrap "next row" into column indexInRow. This is only correct
-            // when the first row equals the last row.
+            // Items in the first row wrap "previous row" into the last row, and items in the last
+            // row wrap "next row" into column indexInRow of the first.
             if (i < groupCount)
             {
-                wrapToFirstRow = true;
+                wrapToLastItem = true;
                 if (indexInRow == groupCount - 1) goToNextRow = true;
 
                 setNavigator(i, activeChildCount, goToPreviousRow, goToNextRow, wrapToFirstRow, wrapToLastItem, indexInRow);
             }
             else if (i >= lastThreshold)
             {
-                wrapToLastItem = true;
+                wrapToFirstRow = true;
                 if (indexInRow == 0) goToPreviousRow = true;
 
                 setNavigator(i, activeChildCount, goToPreviousRow, goToNextRow, wrapToFirstRow, wrapToLastItem, indexInRow);
