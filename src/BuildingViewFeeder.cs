@@ -116,6 +116,8 @@ class BuildingViewFeeder : BuildingView
 
     void OnEnable()
     {
+        base.OnEnable();
+
         if ( troughCoroutine != null )
         {
             StartCoroutine( troughCoroutine );
