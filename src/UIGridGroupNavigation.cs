@@ -215,7 +215,8 @@ public class UIGridGroupNavigation : MonoBehaviour
         {
             otherNavigator.OnMoveAction += (direction) =>
             {
-                if (direction == toNextDir)
+                // The last item, ending a single full row, has no next; its own handler wraps it.
+                if (direction == toNextDir && index + 1 < activeChildCount)
                 {
                     EventSystem.current.SetSelectedGameObject(transform.GetChild(index + 1).gameObject);
                 }
