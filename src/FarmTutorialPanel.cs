@@ -101,6 +101,13 @@ internal class FarmTutorialPanel : MonoBehaviour {
 	}
 
 
+	// A panel destroyed by a skip or the tutorial's end must not take a later skip.
+	private void OnDestroy() {
+		if (StageScript.Instance != null) {
+			StageScript.Instance.OnSkipTutorial -= OnSkipTutorial;
+		}
+	}
+
 	private void Update() {
 		// Destroy in Start only takes effect at the end of the frame, whose Update still comes.
 		if (tutorial == null) {
